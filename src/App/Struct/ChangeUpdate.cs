@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+using System.Runtime.Serialization.Formatters.Binary;
+namespace App.Struct
+{
+    /// <summary>
+    /// Serializable so containers holding it can be cloned by serialization.
+    /// </summary>
+    [Serializable]
+    public class ChangeUpdate
+    {
+        public bool Aadd;
+        public bool Eedit;
+        public bool Ddelete;
+        public int m_BtnTabIndex;
+    }
+
+}

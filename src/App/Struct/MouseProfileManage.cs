@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace App.Struct
+{
+    public class MouseProfileManage : FileManage
+    {
+        public UsedMouseProfileManage m_usedMouseManage;
+        public ProfileManage profileManage;
+
+        public MouseProfileManage(UsedMouseProfileManage usedMouseManage, CallBackCreateFile onCreateFile)
+        {
+            OnCreateFile = onCreateFile;
+            DefaultName = "Profile";
+            m_usedMouseManage = usedMouseManage;
+
+            // The used-profile manager shares this same list instance, so rescans and edits here
+            // are seen there.
+            m_usedMouseManage.FileList = this.fileList;
+            // FilePath is set last because its setter triggers GetFiles, which reads
+            // m_usedMouseManage and may call AddFiles.
+            this.FilePath = usedMouseManage.FilePath;
+        }
+
+        public UsedMouseProfileManage UsedMouseManage
+        {
+            get { return m_usedMouseManage; }
+        }
+
+        public new String AddFiles()
+        {
+            String strNewName = base.AddFiles();
+            String usedProfileName = m_usedMouseManage.MouseProfileName;
+            return strNewName;
+        }
+
+        public override int DelFile(string name)
+        {
+            int iFileIdx = -1;
+            // The last remaining profile is never deleted; -1 is returned instead.
+            if (fileList.Count > 1)
+            {
+                iFileIdx = base.DelFile(name);
+                bool bIncreseIndex = true;
+                // Walks forward, then backward, from the neighbour index until it finds a name
+                // that does not contain the used profile's name.
+                while (true)
+                {
+                    String strName = GetNameByIndex(iFileIdx);
+                    bool bHasMaker = false;
+                    string usedName = m_usedMouseManage.MouseProfileName;
+                    bHasMaker = strName.Contains(usedName);
+                    if (!bHasMaker)
+                    {
+                        for (int i = 0; i < usedName.Length; i++)
+                        {
+                            if (usedName == name)
+                            {
+                                usedName = strName;
+                            }
+                        }
+                        break;
+                    }
+
+                    if (bIncreseIndex)
+                        iFileIdx++;
+                    else
+                        iFileIdx--;
+                    if (iFileIdx >= fileList.Count)
+                        bIncreseIndex = false;
+                    if (iFileIdx < 0)
+                        bIncreseIndex = true;
+                }
+            }
+
+            return iFileIdx;
+        }
+
+        public override String RenameFile(String oldName, String newName)
+        {
+            newName = base.RenameFile(oldName, newName);
+            String usedProfileName = m_usedMouseManage.MouseProfileName;
+            return newName;
+        }
+
+        public override void GetFiles()
+        {
+            if (FilePath == null || FilePath.Length <= 0)
+                return;
+
+            base.GetFiles();
+
+            int count = m_usedMouseManage.FileList.Count;
+            // An empty folder always gets one default profile, so the list never stays empty after
+            // a scan.
+            if (count <= 0)
+                AddFiles();
+        }
+    }
+}
