@@ -201,7 +201,7 @@ namespace App
 		{
 			// The language folder is prefixed before the cache lookup, so callers pass a file name
 			// relative to that folder.
-			bmpFileName = Main_Control.g_Setting.CurrentLangFolder + bmpFileName;
+			bmpFileName = (Main_Control.g_Setting.CurrentLangFolder + bmpFileName).Replace('\\', Path.DirectorySeparatorChar);
 			if (imageList.ContainsKey(bmpFileName))
 			{
 				return imageList[bmpFileName];

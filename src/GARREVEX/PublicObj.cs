@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace GARREVEX
 {
-    class PublicObj
+    static class PublicObj
     {
         /// <summary>
         /// Cache keyed by full file name. Bitmaps are shared between callers and kept for the life
@@ -61,6 +61,7 @@ namespace GARREVEX
 
         public static Bitmap GetImageFileByFileName(string bmpFileName)
         {
+            bmpFileName = bmpFileName.Replace('\\', Path.DirectorySeparatorChar);
             if (imageList.ContainsKey(bmpFileName))
                 return imageList[bmpFileName];
 
@@ -104,7 +105,7 @@ namespace GARREVEX
             return value;
         }
 
-        public static string GetXmlChildNodeValueStr(XmlNode aNode, string ChildNodeName)
+        public static string GetXmlChildNodeValueStr(this XmlNode aNode, string ChildNodeName)
         {
             XmlNode node = aNode.SelectSingleNode(ChildNodeName);
             if (node != null)
@@ -114,14 +115,14 @@ namespace GARREVEX
             return "";
         }
 
-        public static int GetXmlChildNodeValueInt(XmlNode aNode, string ChildNodeName)
+        public static int GetXmlChildNodeValueInt(this XmlNode aNode, string ChildNodeName)
         {
             int value;
             int.TryParse(GetXmlChildNodeValueStr(aNode, ChildNodeName), out value);
             return value;
         }
 
-        public static bool GetXmlChildNodeValueBool(XmlNode aNode, string ChildNodeName)
+        public static bool GetXmlChildNodeValueBool(this XmlNode aNode, string ChildNodeName)
         {
             bool value = false;
             bool.TryParse(GetXmlChildNodeValueStr(aNode, ChildNodeName), out value);
