@@ -650,4 +650,25 @@ namespace App
             CycleSwitchUp = 131
         }
     }
+
+    /// <summary>
+    /// The function groups of the key assignment menu: the NoValue code of each subclass, so
+    /// GetDeriveObj gives that subclass and GetName the group name. Not part of
+    /// DefaultKey.FuncTypes, which GetDeriveObj searches first.
+    /// </summary>
+    public enum FuncGroup : byte
+    {
+        UnDefine = (byte)DefaultKey.FuncTypes.NoValue,
+        KeyboardFunc = (byte)KeyboardKey.FuncTypes.NoValue,
+        MouseFunc = (byte)MouseKey.FuncTypes.NoValue,
+        MultimediaFunc = (byte)MultimediaKey.FuncTypes.NoValue,
+        MacroFunc = (byte)MacroKey.FuncTypes.NoValue,
+        ShortcutFunc = (byte)ShortcutKey.FuncTypes.NoValue,
+        LaunchFunc = (byte)LaunchKey.FuncTypes.NoValue,
+        ProfileSwitch = (byte)ProfileSwitchKey.FuncTypes.NoValue,
+        TextFunc = (byte)TextKey.FuncTypes.NoValue,
+        DpidownFunc = (byte)DpiKey.FuncTypes.NoValue,
+        Sniper = (byte)SniperKey.FuncTypes.NoValue,
+        Disable = (byte)DisableKey.FuncTypes.NoValue,
+    }
 }

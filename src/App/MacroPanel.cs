@@ -281,7 +281,7 @@ private void MenuExtension_Click(Object sender, EventArgs e)
 		ListItem listItem = m_extensionMenu.SelectedItemObj as ListItem;
 		ExtensionMenu.MenuIndex menuIdx = (ExtensionMenu.MenuIndex)listItem.value;
 
-		if (menuIdx == ExtensionMenu.MenuIndex.AddMenu) {
+		if (menuIdx == ExtensionMenu.MenuIndex.CopyMenu) {
 			if (m_extensionMenu.Parent == m_BtnExt) {
 				string strName = m_MacroManage.Copy(m_BtnName.Text);
 				m_BtnName.Text = strName;
@@ -325,7 +325,7 @@ private void MenuExtension_Click(Object sender, EventArgs e)
 private void InitMenu()
 {
 	Font font = new Font("this.Font.Name", 9, FontStyle.Regular);
-	ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnName.Left + 2, m_BtnName.Top + m_BtnName.Height + 2, m_BtnName.Width + m_BtnSelName.Width, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), font);
+	ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnName.Left + 2, m_BtnName.Top + m_BtnName.Height + 2, m_BtnName.Width + m_BtnSelName.Width, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), font, 19, 10);
 
 	ddmMenuSelect.Click += MenuSelect_Click;
 }
@@ -561,7 +561,7 @@ public void PutAllSetting(object sender, EventArgs e)
 		if (e is SettingEvent) {
 			DrawingControl.SuspendDrawing(this);
 		
-			Main_Control mainControl = Main_Control.g_Setting;
+			ZalleRa mainControl = Main_Control.g_Setting;
 			ModeData currentModeData = mainControl.currentModeData;
 			SettingEvent se = e as SettingEvent;
 			if (se.Msg == SettingEvent.MSG_LIST.MSG_ALL || se.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_MACRO) {
@@ -1997,7 +1997,7 @@ private class InsertTool
 	private void SetMenu()
 	{
 		Font font = new Font("this.Font.Name", 9, FontStyle.Regular);
-		ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnSelInsert.Left + 2, m_BtnSelInsert.Top + m_BtnSelInsert.Height + 2, m_BtnSelInsert.Width- 4, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(255, 0, 0), font);
+		ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnSelInsert.Left + 2, m_BtnSelInsert.Top + m_BtnSelInsert.Height + 2, m_BtnSelInsert.Width- 4, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(255, 0, 0), font, 19, 10);
 		ddmMenuSelect.Click += this.MenuSelect_Click;
 		Main_Control.ClickAutoEvent += new System.EventHandler(this.ClickAutoEvent);
 	}

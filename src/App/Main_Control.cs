@@ -445,7 +445,7 @@ namespace App
 
             ModeData curModeData = g_Setting.currentModeData;
             LightingData lightData = curModeData.lightData;
-            CustomData custData = curModeData.custData;
+            CustomizeData custData = curModeData.custData;
 
             // Effect and Macro are refreshed on every selection, not only on creation. The calls
             // go through hid.m_MainUI, so hid and its m_MainUI must already be set.

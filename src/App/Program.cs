@@ -26,7 +26,7 @@ namespace App
                 // A second instance only signals the running window by its title and exits; if no
                 // such window is found it still exits.
                 CommunicationWnd dlgCom = new CommunicationWnd();
-                if (dlgCom.FindWnd("Example Mouse Hid", null))
+                if (dlgCom.FindWnd(CommDefine.PRODUCT_HID_NAME, null))
                     dlgCom.PostMessage(5125u, 0, 0);
                 return;
             }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using App;
-using Check_Device;
 using System.Text;
 using App.Struct;
 

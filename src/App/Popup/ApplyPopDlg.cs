@@ -13,7 +13,6 @@ using GARREVEX;
 
 using GARREVEX.Tools;
 
-using Check_Device;
 #endregion
 
 namespace App.Popup
@@ -111,7 +110,7 @@ namespace App.Popup
 
             // The write request is posted to the HID window found by this title; progress is reset
             // to 0 only when that window exists.
-            bool bWnd = m_PostWnd.FindWnd("ZALLERA RIPJAWS MX780 Hid", null);
+            bool bWnd = m_PostWnd.FindWnd(CommDefine.PRODUCT_HID_NAME, null);
 
             if (bWnd == true)
             {

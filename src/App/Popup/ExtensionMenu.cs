@@ -12,7 +12,6 @@ using App;
 
 using GARREVEX;
 
-using Check_Device;
 
 
 

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using GARREVEX;
 using App.Struct;
-using MacroPanel;
+using static App.MacroPanel;
 namespace App.Popup
 {
 	/// <summary>
@@ -882,18 +882,18 @@ namespace App.Popup
 			ddmMenuSelect.Width = rectBtn.Width;
 			ddmMenuSelect.Items.Clear();
 			// 放要選擇的功能
-			SetMainMenu((byte)DefaultKey.FuncTypes.UnDefine);
-			SetMainMenu((byte)DefaultKey.FuncTypes.KeyboardFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.MouseFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.MultimediaFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.MacroFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.ShortcutFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.LaunchFunc);
-            SetMainMenu((byte)DefaultKey.FuncTypes.ProfileSwitch);
-			SetMainMenu((byte)DefaultKey.FuncTypes.TextFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.DpidownFunc);
-			SetMainMenu((byte)DefaultKey.FuncTypes.Sniper);
-			SetMainMenu((byte)DefaultKey.FuncTypes.Disable);
+			SetMainMenu((byte)FuncGroup.UnDefine);
+			SetMainMenu((byte)FuncGroup.KeyboardFunc);
+			SetMainMenu((byte)FuncGroup.MouseFunc);
+			SetMainMenu((byte)FuncGroup.MultimediaFunc);
+			SetMainMenu((byte)FuncGroup.MacroFunc);
+			SetMainMenu((byte)FuncGroup.ShortcutFunc);
+			SetMainMenu((byte)FuncGroup.LaunchFunc);
+            SetMainMenu((byte)FuncGroup.ProfileSwitch);
+			SetMainMenu((byte)FuncGroup.TextFunc);
+			SetMainMenu((byte)FuncGroup.DpidownFunc);
+			SetMainMenu((byte)FuncGroup.Sniper);
+			SetMainMenu((byte)FuncGroup.Disable);
 
 			int itemCount = ddmMenuSelect.Items.Count;
 			// At most 17 rows are shown at once.

@@ -6,7 +6,6 @@ using System.Drawing.Text;
 using System.Windows.Forms;
 using System.Xml;
 
-using App.Struct.XmlSetting;
 using GARREVEX;
 using App.Struct;
 

@@ -19,7 +19,7 @@ namespace App.Popup
 
 		private BitmapBtn m_BtnCancel = new BitmapBtn();
 
-		private string m_SkinPath = "PROF_ENABLE_WARDLG";
+		private string m_SkinPath;
 
 		private IContainer components;
 
@@ -27,8 +27,14 @@ namespace App.Popup
 
 		private int firstMouseY;
 
-		public ProfEnable()
+		public ProfEnable() : this("PROF_ENABLE_WARDLG")
 		{
+		}
+
+		// skinPath names the root/ node of xmlSkinSet and xmlBtnSet that skins the dialog.
+		public ProfEnable(string skinPath)
+		{
+			m_SkinPath = skinPath;
 			InitializeComponent();
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, value: true);
 			UpdateStyles();
@@ -49,7 +55,6 @@ namespace App.Popup
 		{
 			XmlDocument xmlSkinSet = Main_Control.g_Setting.xmlSkinSet;
 			string currentLangFolder = Main_Control.g_Setting.CurrentLangFolder;
-			XmlNode profileData = Main_Control.g_Setting.profileData;
 			Bitmap src_img = PublicObj.GetImageFile("root/" + m_SkinPath + "/NORMAL", xmlSkinSet, currentLangFolder + "Skins\\");
 			Bitmap over_img = PublicObj.GetImageFile("root/" + m_SkinPath + "/OVER", xmlSkinSet, currentLangFolder + "Skins\\");
 			Bitmap down_img = PublicObj.GetImageFile("root/" + m_SkinPath + "/DOWN", xmlSkinSet, currentLangFolder + "Skins\\");

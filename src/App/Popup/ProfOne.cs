@@ -17,10 +17,16 @@ namespace App.Popup
 		private GARREVEX.BitmapBtn m_BtnSave = new GARREVEX.BitmapBtn();
 		private GARREVEX.BitmapBtn m_BtnCancel = new GARREVEX.BitmapBtn();
 
-		private string m_SkinPath = "PROF_ONE_WARDLG";
+		private string m_SkinPath;
 
-		public ProfOne()
+		public ProfOne() : this("PROF_ONE_WARDLG")
 		{
+		}
+
+		// skinPath names the root/ node of xmlSkinSet and xmlBtnSet that skins the dialog.
+		public ProfOne(string skinPath)
+		{
+			m_SkinPath = skinPath;
 			InitializeComponent();
 
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
@@ -81,7 +87,6 @@ namespace App.Popup
 		{
 			XmlDocument xmlBtnSet = Main_Control.g_Setting.xmlSkinSet;
 			string path = Main_Control.g_Setting.CurrentLangFolder;
-			Rectangle[] regionRects = Main_Control.g_Setting.profileData;
 			Bitmap normalImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/NORMAL", xmlBtnSet, path + "Skins\\");
 			Bitmap overImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/OVER", xmlBtnSet, path + "Skins\\");
 			Bitmap downImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/DOWN", xmlBtnSet, path + "Skins\\");

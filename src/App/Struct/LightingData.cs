@@ -1,4 +1,3 @@
-using App.Lighting;
 namespace App.Struct
 {
     //燈光資料

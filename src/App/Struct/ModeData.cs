@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 using GARREVEX;
-using GARREVEX.Devices;
 using System.Xml;
 
 namespace App.Struct
@@ -71,7 +70,7 @@ namespace App.Struct
 
         public readonly XmlDocument rootXml = new XmlDocument();
 
-        Feline.Feline feline = new Feline.Feline();
+        App.Feline feline = new App.Feline();
 
         /// <summary>
         /// Sets the field directly so that LoadMode is not triggered. The profile is then filled
@@ -665,7 +664,7 @@ namespace App.Struct
                 }
                 // The settings view is told to refresh before the save, so the lighting panel
                 // shows the repaired state.
-                Main_Control.g_Setting.RefreshData(new gspFmt.SettingEvent(gspFmt.SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
+                Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
             }
 
             bNeedSave |= bNeed;

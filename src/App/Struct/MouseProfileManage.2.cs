@@ -5,10 +5,12 @@ namespace App.Struct {
     /// Mouse profile file handling; the flag and the create callback are passed to the base class
     /// fields.
     /// </summary>
-    public class MouseProfileManage : FileManage {
+    public partial class MouseProfileManage : FileManage {
+
+        public bool Usedlb1;
 
         public MouseProfileManage(bool Usedlb1, CallBackCreateFile callBackCreateFile) {
-            this.callBackCreateFile = callBackCreateFile;
+            OnCreateFile = callBackCreateFile;
             this.Usedlb1 = Usedlb1;
         }
     }

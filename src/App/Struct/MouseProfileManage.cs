@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace App.Struct
 {
-    public class MouseProfileManage : FileManage
+    public partial class MouseProfileManage : FileManage
     {
         public UsedMouseProfileManage m_usedMouseManage;
         public ProfileManage profileManage;

@@ -45,6 +45,28 @@ namespace GARREVEX.DLL
         public const int VK_OEMMULY = 0x99;
 
         /// <summary>
+        /// Key codes the recorder stores in MacroStep.map: the mouse events 0xF0-0xF5 (wheel: the
+        /// direction is in IsKeyUp) and the left/right modifier keys.
+        /// </summary>
+        public enum VKCode : byte
+        {
+            VK_MENUDOWN = 0xF0,
+            VK_MENURECLICK = 0xF1,
+            VK_MENUWHCLICK = 0xF2,
+            VK_MENUDOUBLECLICK = 0xF3,
+            VK_MENUKEY3CLICK = 0xF4,
+            VK_MENUKEY4CLICK = 0xF5,
+            VK_LSHIFT = 0xA0,
+            VK_RSHIFT = 0xA1,
+            VK_LCONTROL = 0xA2,
+            VK_RCONTROL = 0xA3,
+            VK_LMENU = 0xA4,
+            VK_RMENU = 0xA5,
+            VK_LWIN = 0x5B,
+            VK_RWIN = 0x5C,
+        }
+
+        /// <summary>
         /// Raised after every start or stop call, with the record's Sender as the sender and the
         /// RecordEvent itself as the arguments.
         /// </summary>
