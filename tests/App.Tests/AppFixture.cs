@@ -46,9 +46,11 @@ namespace App.Tests
             UiThread.SetApartmentState(ApartmentState.STA);
             UiThread.IsBackground = true;
             UiThread.Start();
-            WaitFor(() => Main_Control.hid != null && Main_Control.hid.IsHandleCreated && Main_Control.hid.m_MainUI != null
-                && Main_Control.hid.m_MainUI.Visible);
+            WaitFor(() => Main_Control.hid != null && Main_Control.hid.IsHandleCreated && Main_Control.hid.m_MainUI != null);
             Hid = Main_Control.hid;
+            // Started: the main window is up with its Customize tab.
+            WaitFor(() => Ui(() => Hid.m_MainUI != null && Hid.m_MainUI.Visible && Field<Control>(Hid.m_MainUI, "pnlCustomize") != null
+                && Field<Control>(Hid.m_MainUI, "pnlCustomize").Visible));
         }
 
         /// <summary>Runs f on the UI thread and returns its result.</summary>
@@ -86,8 +88,11 @@ namespace App.Tests
                 | System.Reflection.BindingFlags.Public).GetValue(o);
         }
 
+        /// <summary>Ends the program through the tray's Exit, as a user does.</summary>
         public void Dispose()
         {
+            Ui(() => Field<SysTrayApp>(Hid, "m_sysTray").CallbackOnSysTrayClick(SysTrayApp.TRAY_CLICK.TRAY_EXIT));
+            UiThread.Join(10000);
         }
     }
 
