@@ -78,7 +78,9 @@ namespace App.Tests
         /// <summary>Sends one line to the emulated mouse, as the user's hand on it.</summary>
         public static void Mouse(string command)
         {
-            File.AppendAllText(MouseFifo, command + "\n");
+            // A FIFO cannot seek, so it is opened plainly rather than appended to.
+            using (StreamWriter writer = new StreamWriter(new FileStream(MouseFifo, FileMode.Open, FileAccess.Write)))
+                writer.Write(command + "\n");
         }
 
         /// <summary>Reads a private field of the program's own objects.</summary>

@@ -521,7 +521,7 @@ namespace App.Popup
                 m_BtnDpiStage.Text = (Convert.ToInt32(dpiKey.Stage)).ToString();
 				//因為service要求DPI switch功能不作變更,所以還是用Direct DPI Change那個替代輸入dpi stage欄位
 
-                if (m_BtnDpi.Text == "Direct DPI Change")
+                if (dpiKey.func == (byte)DpiKey.FuncTypes.DirectDpiChange)
                 {
                     m_BtnDpiStagelab.Visible = true;
                     m_BtnDpiStage.Visible = true;
