@@ -14,7 +14,7 @@
  *   MOUSE_STUB_LOG=file   every SetFeature appends one line: its first 16 bytes in hex ("0C C7 0B 01 ...").
  *   MOUSE_STUB_FIFO=path  at Open the FIFO is created (if absent) and read line by line, reopened after
  *                         each writer closes it. Commands (the user's hand):
- *     unplug    post removals (bOpen 0) of all interfaces
+ *     unplug    post removals (bOpen 0) of all interfaces; SetFeature then fails until plug
  *     plug      post the arrivals again (same IDs)
  *     dpi N     DPI button: read callback (command interface ID) gets 03 A3 N x y of the current profile
  *     button N  launch button: read callback gets 03 A5 00 N (N = firmware button index)
@@ -44,7 +44,7 @@ static HID_READ_CB readcb;
 static unsigned long hwnd, devmsg;
 static DEVICE_STATE *states;   /* [0..9] arrivals, [10..19] removals */
 static uint8_t prof[5][PSIZE], macro[50][MSIZE];
-static int inited, curprof, selprof, selmacro, cyclic;
+static int inited, curprof, selprof, selmacro, cyclic, plugged;
 static const uint8_t version = 0x01;
 static pthread_t fifo_thread;
 static int fifo_started;
@@ -101,6 +101,7 @@ static void announce(int open)
     int i, n;
 
     pthread_mutex_lock(&mtx);
+    plugged = open;
     w = hwnd;
     m = devmsg;
     n = cap.DeviceNumber < 10 ? cap.DeviceNumber : 10;
@@ -300,6 +301,10 @@ int HidDevice_SetFeature(uint32_t id, uint8_t *buf, uint32_t len, uint32_t produ
     logcmd(buf, len);
     pthread_mutex_lock(&mtx);
     init();
+    if (!plugged) {
+        pthread_mutex_unlock(&mtx);
+        return 0;
+    }
     if (len >= 4 && buf[0] == 0x0C && buf[1] == 0xC4) {
         switch (buf[2]) {
         case 0x07: if (buf[3] < 5) curprof = buf[3]; break;               /* SetProfileID */

@@ -484,14 +484,19 @@ namespace App.Hid
         }
 
         /// <summary>
-        /// A block as a profile: the profile file the block is named after, with the settings the
-        /// block holds put over it. So when the device holds what the file holds, it saves byte for
-        /// byte like that file, which is what Main_Control.CloseUI compares.
+        /// A block as a profile: the profile file the block is named after, with what the block
+        /// holds put over it. A button, the colours or the effects that the block holds as the file
+        /// would write them (FillProfileDATA) keep the file's own setting. So when the device holds
+        /// what the file holds, it saves byte for byte like that file, which is what
+        /// Main_Control.CloseUI compares.
         /// </summary>
         private ModeData ToModeData(ProfileDATA pd)
         {
             ModeData modeData = new ModeData();
             modeData.FullFilePathName = Main_Control.g_Setting.profileData.ProfilePath + pd.ProfileName + ".xml";
+            ProfileDATA filePd = new ProfileDATA();
+            filePd.SetData(pd.FWData);
+            FillProfileDATA(filePd, modeData, 0, new List<KeyValuePair<int, MacroDATA>>());
 
             SettingsData sd = modeData.settingsData;
             sd.pollingRate = (SettingsData.POLLING_RATE)pd.ReportRate;
@@ -508,11 +513,79 @@ namespace App.Hid
                     sd.MouseDPIs[i].DPI_Y = pd.FWData[9 + 2 * i] * 50;
             }
 
+            for (int ui = 0; ui < CommDefine.MOUSE_NORMAL_NUM; ui++)
+            {
+                int fw = usb.UITOFWBTN(ui, 0);
+                if (!SameBytes(pd, filePd, 0x137 + ButtonData.FW_SIZE * fw, ButtonData.FW_SIZE))
+                    modeData.mousenormalkeys[ui] = ToBtnKey(pd.GetBtnData(fw));
+            }
+
             LightingData ld = modeData.lightData;
             ld.lightKind = pd.GetLightingSwitch() ? LightingData.LightKind.EffectLighting : LightingData.LightKind.BackLighting;
             ld.enableSyncWithSystem = pd.GetlightingSyncWithSystem();
-            ld.brightness = Convert.ToInt32(pd.FWData[0x12] / 2.4);
+            // Brightness and the seven background colours.
+            if (!SameBytes(pd, filePd, 0x12, 0x28 - 0x12))
+            {
+                pd.GetBackgroundlight(ld);
+                for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
+                    ld.btnColor[i] = ld.mouselightingkeys[i].lightBtnColor;
+            }
+            // The effects are files, which a block does not name: other effects than the file's
+            // read back as none.
+            if (!SameBytes(pd, filePd, 0x28, 0x12F - 0x28))
+                Array.Clear(ld.btnEffectCheck, 0, ld.btnEffectCheck.Length);
             return modeData;
+        }
+
+        private static bool SameBytes(ProfileDATA a, ProfileDATA b, int pos, int len)
+        {
+            for (int i = pos; i < pos + len; i++)
+            {
+                if (a.FWData[i] != b.FWData[i])
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The key a button function reads back as, the inverse of SetButtonData. A macro (also a
+        /// shortcut or double click played as one) reads back as a macro key without a macro file.
+        /// </summary>
+        private static BtnKey ToBtnKey(ButtonData bd)
+        {
+            byte p = bd.parameter[0];
+            switch (bd.Func)
+            {
+                case ButtonData.FUNC_TABLE.MouseBtnRemap:
+                    // Bits 1, 2, 4, 8, 16 in the order LeftClick .. Foward.
+                    return BtnKey.GetDeriveObj((byte)(MouseKey.FuncTypes.LeftClick + Array.IndexOf(new byte[] { 1, 2, 4, 8, 16 }, p)));
+                case ButtonData.FUNC_TABLE.WheelFunc:
+                    return BtnKey.GetDeriveObj((byte)(p == 0 ? MouseKey.FuncTypes.ScrollUp : MouseKey.FuncTypes.ScrollDown));
+                case ButtonData.FUNC_TABLE.ConsumerEmulation:
+                    // Usages in the order VolumeUp .. Stop.
+                    return BtnKey.GetDeriveObj((byte)(MultimediaKey.FuncTypes.VolumeUp + Array.IndexOf(new byte[] { 233, 234, 226, 205, 182, 181, 183 }, p)));
+                case ButtonData.FUNC_TABLE.KeyboardEmulation:
+                    return new KeyboardKey((Keys)KBHook.FWCodeToVK(p));
+                case ButtonData.FUNC_TABLE.DPIAdd: return BtnKey.GetDeriveObj((byte)DpiKey.FuncTypes.DpiUp);
+                case ButtonData.FUNC_TABLE.DPISub: return BtnKey.GetDeriveObj((byte)DpiKey.FuncTypes.DpiDown);
+                case ButtonData.FUNC_TABLE.CycleDPIAdd: return BtnKey.GetDeriveObj((byte)DpiKey.FuncTypes.CycleDpiUp);
+                case ButtonData.FUNC_TABLE.CycleDPISub: return BtnKey.GetDeriveObj((byte)DpiKey.FuncTypes.CycleDpiDown);
+                case ButtonData.FUNC_TABLE.TemporalCPIAdjustment:
+                case ButtonData.FUNC_TABLE.DirectDPIChange:
+                    DpiKey dpiKey = (DpiKey)BtnKey.GetDeriveObj((byte)(bd.Func == ButtonData.FUNC_TABLE.DirectDPIChange
+                        ? DpiKey.FuncTypes.DirectDpiChange : DpiKey.FuncTypes.TemporalCpiAdjustment));
+                    dpiKey.Stage = p + 1;
+                    return dpiKey;
+                case ButtonData.FUNC_TABLE.Aim:
+                    SniperKey sniperKey = new SniperKey();
+                    sniperKey.SliderValue = p * 50;
+                    return sniperKey;
+                case ButtonData.FUNC_TABLE.ProfileSwitch: return new ProfileSwitchKey();
+                case ButtonData.FUNC_TABLE.CycleProfileIncrease: return BtnKey.GetDeriveObj((byte)ProfileSwitchKey.FuncTypes.CycleSwitchUp);
+                case ButtonData.FUNC_TABLE.LaunchAP: return BtnKey.GetDeriveObj((byte)LaunchKey.FuncTypes.LaunchProgram);
+                case ButtonData.FUNC_TABLE.DisableFunc: return new DisableKey();
+                default: return new MacroKey();
+            }
         }
 
         public void SetProfileID(int slot)
@@ -542,7 +615,10 @@ namespace App.Hid
                             pd.SetData(m_fwData[slot]);
                             pd.ProfileName = name;
                             if (!usb.WriteProfileData(slot))
+                            {
                                 m_fwData[slot] = (byte[])pd.FWData.Clone();
+                                m_fwModeData[slot] = ToModeData(pd);
+                            }
                         }
                     }
                 }

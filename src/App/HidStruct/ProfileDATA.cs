@@ -248,9 +248,8 @@ namespace App.HidStruct
             var data = new ButtonData();
             var basePos = 0;
             basePos = 5 * iBtn;
-            // Unlike the setter, this reads the redirection byte for every button; above 7 it
-            // reads into the 0x137 function area.
-            data.FuncRedirection = FWData[0x12f + iBtn];
+            // As in the setter, only buttons 0 to 7 have a redirection byte.
+            if (iBtn <= 7) data.FuncRedirection = FWData[0x12f + iBtn];
             data.Func = (ButtonData.FUNC_TABLE)(FWData[0x137 + basePos]);
             Array.Copy(FWData, 0x138 + basePos, data.parameter, 0, data.parameter.Length);
             return data;
@@ -265,7 +264,7 @@ namespace App.HidStruct
 
         public bool GetLightingSwitch()
         {
-            if ((FWData[6] & 0x1fa) == 0x00)
+            if ((FWData[6] & 0x02) == 0x00)
                 return false;
             return true;
         }
@@ -488,7 +487,7 @@ namespace App.HidStruct
             var CurLightMode = 0;
             for (var i = 0; i < 7; i++)
             {
-                switch (lightData.btnColor[i])
+                switch (i)
                 {
                     case 0:
                         CurLightMode = 5;

@@ -117,9 +117,9 @@ namespace App.Popup
                 m_PostWnd.PostMessage(Message, wParam, lParam);
                 Main_Control.hid.ProgressWriteFW = 0;
             }
-            if (AutoProgressTime > m_maxPassTime)
+            if (AutoProgressTime / 10 > m_maxPassTime)
             {
-                m_maxPassTime = AutoProgressTime;
+                m_maxPassTime = AutoProgressTime / 10;
             }
         }
 
