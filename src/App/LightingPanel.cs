@@ -146,6 +146,7 @@ namespace App
                 for (int i = 0; i < 24; i++)
                 {
                     lblLightingColorRect[i].IsSelected = false;
+                    feline.Colorindex[i] = false;
                 }
 
                 // m_iSelColor indexes the 24 swatches, so it must be 0..23. Exactly one swatch is
@@ -172,27 +173,27 @@ namespace App
                 lblDisableLighting.IsSelected = ld.enableDisLight;
                 lblDisableLighting1.IsSelected = ld.enableDisLight;
 
-                if (ld.enableDisLight == true)
+                foreach (Control cl in this.Controls)
                 {
-                    foreach (Control cl in this.Controls)
+                    if (this.lblDisableLighting != cl && this.lblDisableLighting1 != cl)
                     {
-                        if (this.lblDisableLighting != cl && this.lblDisableLighting1 != cl)
+                        lblLightingBackgroundLighting.IsDisabled = feline.EnableDisableLighting;
+                        lblLightingLightingEffect.IsDisabled = feline.EnableDisableLighting;
+                        lblLightingSyncWithSystem.IsDisabled = feline.EnableDisableLighting;
+                        m_SdBrightness.ControlBar.Enabled = !feline.EnableDisableLighting;//滑桿
+                        for (int i = 0; i < 24; i++)
                         {
-                            lblLightingBackgroundLighting.IsDisabled = feline.EnableDisableLighting;
-                            lblLightingLightingEffect.IsDisabled = feline.EnableDisableLighting;
-                            lblLightingSyncWithSystem.IsDisabled = feline.EnableDisableLighting;
-                            m_SdBrightness.ControlBar.Enabled = !feline.EnableDisableLighting;//滑桿
-                            for (int i = 0; i < 24; i++)
-                            {
-                                lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
-                            }
-                            for (int i = 0; i < 7; i++)
-                            {
-                                lblLightingButton[i].IsDisabled = feline.EnableDisableLighting;
-                                lblLightingButtonRegion[i].IsDisabled = feline.EnableDisableLighting;
-                            }
+                            lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
+                        }
+                        for (int i = 0; i < 7; i++)
+                        {
+                            lblLightingButton[i].IsDisabled = feline.EnableDisableLighting;
+                            lblLightingButtonRegion[i].IsDisabled = feline.EnableDisableLighting;
                         }
                     }
+                }
+                if (ld.enableDisLight == true)
+                {
                     // Only the on-screen slider is zeroed here. ld.brightness keeps its saved
                     // value, so switching lighting back on restores it.
                     this.m_SdBrightness.Value = 0;
@@ -596,8 +597,8 @@ namespace App
       {
         if (sender == fl)
         {
-          // Clicking a swatch toggles its highlight. LightingColorRectCheck and m_iSelColor still
-          // record it as the chosen colour even when the highlight is toggled off.
+          // Clicking the highlighted swatch again toggles its highlight off. LightingColorRectCheck
+          // and m_iSelColor still record it as the chosen colour.
           feline.Colorindex[i] = !feline.Colorindex[i];
           lblLightingColorRect[i].IsSelected = feline.Colorindex[i];
           ld.LightingColorRectCheck[i] = true;
@@ -605,6 +606,7 @@ namespace App
         }
         else
         {
+          feline.Colorindex[i] = false;
           lblLightingColorRect[i].IsSelected = false;
           ld.LightingColorRectCheck[i] = false;
         }
@@ -670,7 +672,7 @@ namespace App
               //---- ld.mouselightingkeys
               ld.mouselightingkeys[j].effectname = ld.effItem.name;
               ld.mouselightingkeys[j].effectKind = ld.effItem.kind.ToString();
-              ld.mouselightingkeys[j].effectID = (byte)ld.effItem.iID;
+              ld.mouselightingkeys[j].effectID = ld.effItem.iID;
 
               // Cycle is rejected for buttons 0, 5 and 6. The method returns here, after
               // mouselightingkeys has already been updated but before the preview, the save and
@@ -689,10 +691,12 @@ namespace App
               {
                 for (int k = 1; k < 5; k++)
                 {
-                  ld.mouselightingkeys[k] = ld.mouselightingkeys[j];
+                  ld.mouselightingkeys[k].effectname = ld.mouselightingkeys[j].effectname;
+                  ld.mouselightingkeys[k].effectKind = ld.mouselightingkeys[j].effectKind;
+                  ld.mouselightingkeys[k].effectID = ld.mouselightingkeys[j].effectID;
                   lblLightingEffectButton[k].IsSelected = true;
-                  ld.btnEffectCheck[k] = lblLightingEffectButton[j].IsSelected;
-                  feline.BtnEffect[k] = lblLightingEffectButton[j].IsSelected;
+                  ld.btnEffectCheck[k] = lblLightingEffectButton[k].IsSelected;
+                  feline.BtnEffect[k] = lblLightingEffectButton[k].IsSelected;
                 }
               }
               effect_data = effect_Doc.LoadData();//取得effect_Doc資料
@@ -875,7 +879,8 @@ namespace App
       }
 
       Bitmap brmp = GARREVEX.PublicObj.GetImageFileByFileName(LangPath + colorStr);
-      Bitmap unbmp = brmp.Clone(rect[LightingButton], brmp.PixelFormat);
+      // Under Mono a Clone cut from a JPEG draws nothing; a new Bitmap made from it draws.
+      Bitmap unbmp = new Bitmap(brmp.Clone(rect[LightingButton], brmp.PixelFormat));
 
       lblLightingButtonRegion[LightingButton].Visible = true;
       lblLightingButtonRegion[LightingButton].BmpNormal = unbmp;

@@ -13,7 +13,7 @@ namespace App
     {
         public byte lightBtn;
         public byte lightBtnColor;
-        public byte effectID;
+        public int effectID;
         public string effectname = "";
         public string effectKind = "";
         public LightingBtnKey() { }

@@ -365,11 +365,15 @@ namespace App.Popup
                             currMode.Save();
                         }
                         // m_BtnTabIndex was set in the switch above, with 0 for breathing and 1
-                        // for cycle, so this clears the name shown on that tab.
-                        Main_Control.hid.m_MainUI.pnlEffect.m_SwitchName[Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[lightData.chageupdate.m_BtnTabIndex]] = string.Empty;
-                        Main_Control.hid.m_MainUI.pnlEffect.m_BtnName.Text = string.Empty;
-                        Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
-                        Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
+                        // for cycle, so this clears the name shown on that tab. The Effect tab
+                        // exists only once it has been opened; it reads the files when built.
+                        if (Main_Control.hid.m_MainUI.pnlEffect != null)
+                        {
+                            Main_Control.hid.m_MainUI.pnlEffect.m_SwitchName[Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[lightData.chageupdate.m_BtnTabIndex]] = string.Empty;
+                            Main_Control.hid.m_MainUI.pnlEffect.m_BtnName.Text = string.Empty;
+                            Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
+                            Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
+                        }
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
                         // Ddelete is true only while the delete and the refreshes above run.

@@ -240,8 +240,7 @@ namespace App.Struct
 
         /// <summary>
         /// Writes one LightButton_i element per key. btnColorCheck and btnEffectCheck must be at
-        /// least as long as the key array. EffectID is taken from lightData.effItem, so every
-        /// element gets the same ID.
+        /// least as long as the key array.
         /// </summary>
         public void SaveLightingBtnInfo(LightingBtnKey[] lightingbtnKey,bool [] btnColorCheck ,bool[] btnEffectCheck, string caption, XmlNode node, XmlDocument doc)
         {
@@ -260,7 +259,7 @@ namespace App.Struct
 
                 btnNode.SetAttribute("EffectName", lightingbtnKey[i].effectname);
                 btnNode.SetAttribute("EffectKind", lightingbtnKey[i].effectKind);
-                btnNode.SetAttribute("EffectID", this.lightData.effItem.iID.ToString());
+                btnNode.SetAttribute("EffectID", lightingbtnKey[i].effectID.ToString());
             }
         }
 
@@ -331,6 +330,8 @@ namespace App.Struct
                     }
                     else if (btnKey[i] is DpiKey)
                     {
+                        DpiKey key = (DpiKey)btnKey[i];
+                        PublicObj.SetDataNode(btnNode, "Stage", key.Stage.ToString(), rootXml);
                     }
                     else if (btnKey[i] is SniperKey)
                     {
@@ -345,7 +346,7 @@ namespace App.Struct
         /// Order matters here. If the file exists it replaces rootXml. Verify(true) then resets
         /// every field to its default, so a section missing from the file leaves its defaults in
         /// place. Verify(false) at the end brings out-of-range values back into range. If the file
-        /// does not exist, rootXml keeps its previous content.
+        /// does not exist, rootXml starts again empty, as a new profile.
         /// </summary>
         public void LoadMode()
         {
@@ -354,6 +355,11 @@ namespace App.Struct
                 if (File.Exists(fullFilePathName))
                 {
                     rootXml.Load(fullFilePathName);
+                }
+                else
+                {
+                    rootXml.RemoveAll();
+                    Init();
                 }
             }
 
@@ -456,7 +462,7 @@ namespace App.Struct
 
                 lightingbtnKey[i].effectname = btnNode.GetAttribute("EffectName");
                 lightingbtnKey[i].effectKind = btnNode.GetAttribute("EffectKind");
-                lightingbtnKey[i].effectID = (byte)PublicObj.GetXmlChildNodeAttributeInt(btnNode, "EffectID");
+                lightingbtnKey[i].effectID = PublicObj.GetXmlChildNodeAttributeInt(btnNode, "EffectID");
             }
         }
 
@@ -528,6 +534,8 @@ namespace App.Struct
                         }
                         else if (btnKeys[i] is DpiKey)
                         {
+                            DpiKey key9 = (DpiKey)btnKeys[i];
+                            key9.Stage = PublicObj.GetXmlChildNodeValueInt(btnNode, "Stage");
                         }
                         else if (btnKeys[i] is SniperKey)
                         {
@@ -650,6 +658,19 @@ namespace App.Struct
         public void VerifyEffect()
         {
             bool bNeedSave = false;
+
+            // A lighting button keeps its effect by name: a renamed file is found again by its ID.
+            foreach (LightingBtnKey key in lightData.mouselightingkeys)
+            {
+                EffectItem keyItem = new EffectItem();
+                keyItem.name = key.effectname;
+                keyItem.iID = key.effectID;
+                if (Enum.TryParse(key.effectKind, out keyItem.kind) && VerifyEffectItem(ref keyItem) && keyItem.name != "")
+                {
+                    key.effectname = keyItem.name;
+                    bNeedSave = true;
+                }
+            }
 
             // Passed by ref because VerifyEffectItem may replace the whole object, and lightData
             // must see the replacement.
@@ -819,6 +840,7 @@ namespace App.Struct
                 for (int i = 0; i < lightData.mouselightingkeys.Length; i++)
                 {
                     lightData.mouselightingkeys[i] = new LightingDefaultKey();
+                    lightData.btnColor[i] = lightData.mouselightingkeys[i].lightBtnColor;
 
                     lightData.btnColorCheck[i] = true;
                     lightData.btnEffectCheck[i] = false;
