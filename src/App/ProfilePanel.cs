@@ -66,7 +66,6 @@ namespace App
 			m_extensionMenu.Click += new EventHandler(MenuExtension_Click);
 			
 			App.Struct.ProfileData profileData = Main_Control.g_Setting.profileData;
-			m_profileManage = new ProfileManage(profileData);
 			XmlDocument xmlSkin = Main_Control.g_Setting.xmlSkinSet;
 			string LangDir = Main_Control.g_Setting.CurrentLangFolder;
 
@@ -79,8 +78,7 @@ namespace App
 					LangDir + "Skins\\mouse icon\\FuncIcon\\");
 			}
 
-			// From here on the panel works on the manager passed in by the caller, replacing the
-			// one built from the profile data above.
+			// The panel works on the manager passed in by the caller.
 			this.m_profileManage = profileManage;
 			// A non-empty firmware profile name wins over the last current profile, so the panel
 			// opens on the profile stored in the device.
@@ -346,7 +344,7 @@ namespace App
 						}
 						// The ID is taken from modeDoc after any rename, so it refers to whichever
 						// local file the key now points at.
-						keyEff.effectID = (byte)modeDoc.GetCreateID();
+						keyEff.effectID = modeDoc.GetCreateID();
 					}
 				}
 			}
@@ -761,28 +759,30 @@ namespace App
 							m_BtnProfNameEdit.txtEdit.Text);
 
 						// 新名稱取代FW內定的名字
-						if (Main_Control.g_Setting.profileData.FwProfileSwitchName.Contains(OldText))
+						string[] FWSwitchName = Main_Control.g_Setting.profileData.FwProfileSwitchName;
+						if (FWSwitchName.Contains(OldText))
 						{
 							for (int index = 0; index < 5; index++)
 							{
-								if (Main_Control.g_Setting.profileData.FwProfileSwitchName[index] == OldText)
+								if (FWSwitchName[index] == OldText)
 								{
-									Main_Control.g_Setting.profileData.FwProfileSwitchName[index] = NewText;
-									Main_Control.g_Setting.profileData.SetFWUsedName(Main_Control.g_Setting.profileData.FwProfileSwitchName);
+									FWSwitchName[index] = NewText;
+									Main_Control.g_Setting.profileData.SetFWUsedName(FWSwitchName);
 									// 切換FW的所有Profile名稱
 									Main_Control.hid.SetEditProfileName(NewText);
 								}
 							}
 						}
 						// 修改RAM的Profile名稱參照
-						if (Main_Control.g_Setting.profileData.CURfwProfileSwitchName.Contains(OldText))
+						string[] CurProItem = Main_Control.g_Setting.profileData.CURfwProfileSwitchName;
+						if (CurProItem.Contains(OldText))
 						{
 							for (int index = 0; index < 5; index++)
 							{
-								if (Main_Control.g_Setting.profileData.CURfwProfileSwitchName[index] == OldText)
+								if (CurProItem[index] == OldText)
 								{
-									Main_Control.g_Setting.profileData.CURfwProfileSwitchName[index] = NewText;
-									Main_Control.g_Setting.profileData.SetCURFWUsedName(Main_Control.g_Setting.profileData.CURfwProfileSwitchName);
+									CurProItem[index] = NewText;
+									Main_Control.g_Setting.profileData.SetCURFWUsedName(CurProItem);
 								}
 							}
 						}
@@ -801,6 +801,8 @@ namespace App
 						ProfileData.Save();
 
 						SwitchProfile(NewText, true);
+						// The links are kept by profile name.
+						Main_Control.hid.GetLinkList();
 					}
 				}
 			}
@@ -812,7 +814,7 @@ namespace App
 		/// </summary>
 		private void ProfileSelect_Update(Point pt)
 		{
-			this.ddmMenuSelect.Width = this.m_menuBtn.Width + this.m_BtnProfSel.Width;
+			this.ddmMenuSelect.Width = this.m_BtnProf.Width + this.m_BtnProfSel.Width;
 			Rectangle rc = new Rectangle(pt.X, pt.Y, 0, 0);
 			rc = this.RectangleToScreen(rc);
 			this.ddmMenuSelect.Left = rc.Left;
@@ -912,7 +914,7 @@ namespace App
 			this.ddmMenuSelect.Visible = false;
 			this.ddmMenuProfSel.Visible = false;
 
-			if (this.m_menuBtn == this.m_BtnProf)
+			if (this.m_menuBtn == this.m_BtnProfSel)
 			{
 				int index = this.ddmMenuSelect.SelectedItemIndex;
 				string name = this.ddmMenuSelect.SelectedItemCaption;
@@ -1036,7 +1038,7 @@ namespace App
 					Visible = true;
 				if (Visible)
 				{
-					m_menuBtn = this.m_BtnProf;
+					m_menuBtn = this.m_BtnProfSel;
 					Point pt = new Point(this.m_BtnProf.Left, this.m_BtnProf.Top + this.m_BtnProf.Height);
 					ProfileSelect_Update(pt);
 				}
@@ -1106,6 +1108,7 @@ namespace App
 								Main_Control.g_Setting.profileData.SetCURFWUsedName(CurProItem);
 							}
 							SwitchProfile(nameStr, true);
+							Main_Control.hid.GetLinkList();
 						}
 					}
 					else

@@ -44,14 +44,14 @@ namespace App.Struct
                 iFileIdx = base.DelFile(name);
                 bool bIncreseIndex = true;
                 // Walks forward, then backward, from the neighbour index until it finds a name
-                // that does not contain the used profile's name.
+                // other than the used profile's, or the used profile is the only one left.
                 while (true)
                 {
                     String strName = GetNameByIndex(iFileIdx);
                     bool bHasMaker = false;
                     string usedName = m_usedMouseManage.MouseProfileName;
-                    bHasMaker = strName.Contains(usedName);
-                    if (!bHasMaker)
+                    bHasMaker = strName == usedName;
+                    if (!bHasMaker || fileList.Count == 1)
                     {
                         for (int i = 0; i < usedName.Length; i++)
                         {
