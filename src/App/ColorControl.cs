@@ -54,8 +54,8 @@ namespace App
 
         /// <summary>
         /// Lays out marker iIndex evenly along the width and writes the derived position back into
-        /// the data. Example: totalcount 3 gives steps of 100/2 = 50, so index 1 sits at 50. The
-        /// integer division means 4 points give 33, 66 and then 100 for the last one.
+        /// the data. Example: totalcount 3 gives steps of 100/2 = 50, so index 1 sits at 50, and
+        /// 4 points give 0, 33, 67 and 100.
         /// </summary>
         public void SetControlData(int iIndex, EffectData.ControlData controlData, int totalcount)
 		{
@@ -65,7 +65,7 @@ namespace App
 
 			float fPosition = (this.Width - control.Width)/100.0f;
 			int position=System.Convert.ToInt32(control.Left / fPosition);
-			control.Left = System.Convert.ToInt32(fPosition * ((100 / (totalcount - 1)) * iIndex));
+			control.Left = System.Convert.ToInt32(fPosition * ((100f / (totalcount - 1)) * iIndex));
 			m_effectData.controlList[iIndex].iPosition = System.Convert.ToInt32((control.Left / fPosition));
 
 			// The last point is pinned to 100 so the gradient always reaches the right edge,
@@ -124,8 +124,7 @@ namespace App
 		}
 		/// <summary>
 		/// The end points and the 3-point minimum are protected; returns -1 when nothing was
-		/// removed, otherwise the index to select next. The selection itself is left unchanged
-		/// here.
+		/// removed, otherwise the index it selects next.
 		/// </summary>
 		public int Del()
 		{
@@ -145,6 +144,7 @@ namespace App
 			iDel++;
 			if(iDel >= m_controlList.Count)
 				iDel = m_controlList.Count - 1;
+			SetSel(iDel);
 			return iDel;
 		}
 		private void SetSel(int iSel)

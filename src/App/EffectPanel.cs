@@ -178,6 +178,8 @@ namespace App
 			m_ColorControl = new ColorControl(m_pnlEffBreathing, m_controlRect);
 			m_ColorControl.callbackSel = new ColorControl.CallbackSel(OnSelControlColor);
 			m_ColorControl.callbackChange = new ColorControl.CallbackChange(OnSaveEffData);
+			// Under Mono, SwitchTab in the constructor paints the panel before any file is loaded.
+			m_ColorControl.InitControlData(m_effData);
 
 			string sBtnInfo;
 			int i;
@@ -444,6 +446,9 @@ namespace App
 				m_btnHex.txtEdit.Text = hexValue;
 			}
 			m_pnlEffBreathing.Invalidate(m_colorRect);
+			// Mono's Refresh repaints only direct children, so the strip and its points are
+			// invalidated here.
+			m_ColorControl.Invalidate(true);
 		}
 
 		void OnRestrictTextChanged(Object sender, EventArgs e)

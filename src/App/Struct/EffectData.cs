@@ -81,6 +81,7 @@ namespace App.Struct
                 effDocument.kind = EffectModeKind.EffectModeBreathing;
                 effDocument.SetData(this);
                 effDocument.Save();
+                m_fileManage.GetFiles();
             }
 
             //part2. Cycle Effect Folder Check
@@ -93,6 +94,7 @@ namespace App.Struct
                 effDocument.kind = EffectModeKind.EffectModeCycle;
                 effDocument.SetData(this);
                 effDocument.Save();
+                m_fileManage.GetFiles();
             }
         }
 
