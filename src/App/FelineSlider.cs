@@ -260,6 +260,12 @@ namespace App
                         }
                     }
                 }
+                else
+                {
+                    // Any move without the left button held ends the drag, so the next press
+                    // records a new grab offset.
+                    this.isFirst = true;
+                }
 
                 // The tooltip shows the value belonging to the handle under the cursor, also on
                 // plain hover without a button held.
@@ -409,13 +415,11 @@ namespace App
                 lblSliderLower.Left = lblSlider.Left;
                 lblSliderUpper.Left = lblSlider.Left;
 
-                // Label position uses the unclamped value divided by the step, minus one step,
-                // unlike the handle, which uses the clamped value.
-                lblSliderValue.Left = lblSliderValueInitLeft + Convert.ToInt32(((value / this.SliderStepValue) - 1) * stepWidth);
+                lblSliderValue.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
 
                 lblSliderValue.Text = Convert.ToString(this.sliderValue);
 
-                lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((value / this.SliderStepValue) - 1) * stepWidth);
+                lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
                 lblSliderValueLower.Text = Convert.ToString(this.sliderValue);
             }
         }
@@ -452,7 +456,7 @@ namespace App
                 lblSlider.Left = Convert.ToInt32(fW);
                 lblSliderUpper.Left = lblSlider.Left;
 
-                lblSliderValue.Left = lblSliderValueInitLeft + Convert.ToInt32(((value / this.SliderStepValue) - 1) * stepWidth);
+                lblSliderValue.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
 
                 lblSliderValue.Text = Convert.ToString(this.sliderValue);
             }
@@ -486,7 +490,7 @@ namespace App
 
                 fW = fW / (this.MaxSliderValue - this.MinSliderValue);
                 lblSliderLower.Left = Convert.ToInt32(fW);
-                lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((value / this.SliderStepValue) - 1) * stepWidth);
+                lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValueLower - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
                 lblSliderValueLower.Text = Convert.ToString(this.sliderValueLower);
             }
         }

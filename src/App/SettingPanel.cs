@@ -153,7 +153,9 @@ namespace App
             m_SdLiftOff.init(info, false);
 
 
+            info.clickCallback = lblSettingLiftOn_Click;
             m_LiftOnChange.InitBtn(info, "BTN_LIFTOFF_CHANGE");
+            info.clickCallback = null;
 
             // Stays disabled until lift-on is switched on, either in PutAllSetting or in
             // lblSettingLiftOn_Click.
@@ -1015,12 +1017,12 @@ namespace App
                 if (fl == flb)
                 {
                     App.Struct.SettingsData tmp = modeData.settingsData;
-                    // This changes the current stage but does not save it here.
                     tmp.CurrentDPIStage = (MouseDPIStageTypes)(iIndex);
                     ChnageCurDPIStage(iIndex);
                     UpdateDpiComponents(iIndex);
                     TxtSettingStageNumber(iIndex);
                     sldSettingSensitivitySlider.Refresh();
+                    modeData.Save();
 
                     return;
                 }

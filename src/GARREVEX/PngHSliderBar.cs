@@ -360,7 +360,7 @@ namespace GARREVEX
 
                 this.lblSlider.Left = Convert.ToInt32(sliderLeft);
 
-                this.lblSliderValue.Left = this.lblSliderValueInitLeft + Convert.ToInt32((value / sliderStepValue - 1) * stepWidth);
+                this.lblSliderValue.Left = this.lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.minSliderValue) / sliderStepValue) * stepWidth);
                 lblSliderValue.Text = Convert.ToString(sliderValue);
 
                 this.Invalidate();//PaintEvnet
