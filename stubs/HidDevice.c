@@ -189,9 +189,12 @@ static uint8_t cksum(const uint8_t *b, int n)
 }
 
 /* ---- the user's hand ---- */
-static void callback(uint8_t code, uint8_t a, uint8_t x, uint8_t y)
+static uint8_t report[8];
+
+/* Runs the managed callback on a short-lived thread: the runtime attaches the thread that enters
+   managed code, and one that stays blocked on the FIFO would then keep the runtime from shutting down. */
+static void *report_main(void *arg)
 {
-    uint8_t r[8] = { 0x03, code, a, x, y };
     HID_READ_CB cb;
     int i, id = 1;
 
@@ -204,7 +207,18 @@ static void callback(uint8_t code, uint8_t a, uint8_t x, uint8_t y)
         }
     pthread_mutex_unlock(&mtx);
     if (cb)
-        cb(id, r, sizeof r);
+        cb(id, report, sizeof report);
+    return arg;
+}
+
+static void callback(uint8_t code, uint8_t a, uint8_t x, uint8_t y)
+{
+    pthread_t t;
+    uint8_t r[8] = { 0x03, code, a, x, y };
+
+    memcpy(report, r, sizeof r);
+    if (pthread_create(&t, NULL, report_main, NULL) == 0)
+        pthread_join(t, NULL);
 }
 
 static void *fifo_main(void *arg)

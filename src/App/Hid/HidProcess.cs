@@ -221,10 +221,22 @@ namespace App.Hid
                     if (!usb.ReadProfileData(slot))
                     {
                         m_fwData[slot] = (byte[])pd.FWData.Clone();
-                        m_fwModeData[slot] = ToModeData(pd);
                     }
                 }
             }
+            // The profile files are read on the UI thread, which also saves them.
+            BeginInvoke(new MethodInvoker(delegate
+            {
+                ProfileDATA block = new ProfileDATA();
+                for (int slot = 0; slot < CommDefine.PROFILE_NUM; slot++)
+                {
+                    if (m_fwData[slot] != null)
+                    {
+                        block.SetData(m_fwData[slot]);
+                        m_fwModeData[slot] = ToModeData(block);
+                    }
+                }
+            }));
         }
 
         /// <summary>
