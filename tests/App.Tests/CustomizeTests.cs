@@ -7,6 +7,7 @@ using App.Popup;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -31,26 +32,9 @@ namespace App.Tests
             this.app = app;
         }
 
-        private static T F<T>(object o, string name)
-        {
-            return AppFixture.Field<T>(o, name);
-        }
-
-        private static void Call(object o, string method, params object[] args)
-        {
-            o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
-        }
-
         private CustomizePanel Panel()
         {
             return app.Ui(() => F<CustomizePanel>(app.Hid.m_MainUI, "pnlCustomize"));
-        }
-
-        private T Wait<T>() where T : Form
-        {
-            T dlg = null;
-            AppFixture.WaitFor(() => (dlg = app.Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault())) != null);
-            return dlg;
         }
 
         /// <summary>Clicks the panel's button (0-based), as the user does, and returns the dialog it opens.</summary>
@@ -59,7 +43,7 @@ namespace App.Tests
             CustomizePanel pnl = Panel();
             app.Hid.BeginInvoke(new Action(() =>
                 Call(pnl, "lblCustomizeButton_Click", F<FelineLabel[]>(pnl, "lblCustomizeButton")[button], EventArgs.Empty)));
-            return Wait<KeyAssign>();
+            return app.Dialog<KeyAssign>();
         }
 
         /// <summary>Clicks a dialog button; with a menu item caption, then picks that item.</summary>
@@ -196,7 +180,7 @@ namespace App.Tests
                 dlg = Open(9);
                 Click(dlg, "m_BtnAssign", "Profile switch");
                 app.Hid.BeginInvoke(new Action(() => Call(dlg, "Btn_MouseClick", F<BitmapBtn>(dlg, "m_BtnSave"), null)));
-                ProfEnable notice = Wait<ProfEnable>();
+                ProfEnable notice = app.Dialog<ProfEnable>();
                 app.Ui(() => Call(notice, "Btn_MouseClick", F<BitmapBtn>(notice, "m_BtnCancel"), null));
                 AppFixture.WaitFor(() => app.Ui(() => dlg.IsDisposed));
                 Assert.IsType<DefaultKey>(Saved()[9]);
@@ -234,7 +218,7 @@ namespace App.Tests
             Click(dlg, "m_BtnAssign", "Mouse function");
             Click(dlg, "m_BtnMouse", "Right click");
             Click(dlg, "m_BtnSave");
-            WarningLeftClick warning = Wait<WarningLeftClick>();
+            WarningLeftClick warning = app.Dialog<WarningLeftClick>();
             app.Ui(() => warning.Close());
             AppFixture.WaitFor(() => app.Ui(() => dlg.IsDisposed));
 

@@ -9,6 +9,7 @@ using App.Popup;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -22,11 +23,6 @@ namespace App.Tests
             this.app = app;
         }
 
-        private static ZalleRa G
-        {
-            get { return Main_Control.g_Setting; }
-        }
-
         private ProfilePanel Panel
         {
             get { return AppFixture.Field<ProfilePanel>(app.Hid.m_MainUI, "pnlProfile"); }
@@ -35,53 +31,6 @@ namespace App.Tests
         private BitmapBtn Btn(string name)
         {
             return AppFixture.Field<BitmapBtn>(Panel, name);
-        }
-
-        private static string ProfileFile(string name)
-        {
-            return G.profileData.ProfilePath + name + ".xml";
-        }
-
-        /// <summary>A click as the user makes it: MouseDown, then MouseUp (the handler).</summary>
-        private static void Click(Control c)
-        {
-            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0);
-            Call(c, "OnMouseDown", e);
-            Call(c, "OnMouseUp", e);
-        }
-
-        private static void Call(object o, string method, params object[] args)
-        {
-            MethodInfo m = null;
-            for (Type t = o.GetType(); m == null; t = t.BaseType)
-                m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null,
-                    args.Select(a => a.GetType()).ToArray(), null);
-            m.Invoke(o, args);
-        }
-
-        private static void Pick(DropDownMenu menu, string caption)
-        {
-            ListBox list = AppFixture.Field<ListBox>(menu, "Menu");
-            list.SelectedIndex = list.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(caption);
-            Call(list, "OnClick", EventArgs.Empty);
-        }
-
-        /// <summary>Clicks a control that opens a modal dialog and returns the dialog once it shows.</summary>
-        private T ClickToDialog<T>(Control c) where T : Form
-        {
-            app.Hid.BeginInvoke(new MethodInvoker(delegate { Click(c); }));
-            T dlg = null;
-            AppFixture.WaitFor(() => (dlg = app.Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible))) != null);
-            return dlg;
-        }
-
-        private void ClickSave(Form dlg)
-        {
-            Type t = dlg.GetType();
-            while (t.GetField("m_BtnSave", BindingFlags.Instance | BindingFlags.NonPublic) == null)
-                t = t.BaseType;
-            Control save = (Control)t.GetField("m_BtnSave", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
-            app.Hid.BeginInvoke(new MethodInvoker(delegate { Click(save); }));
         }
 
         /// <summary>The progress dialog that follows shows until the write has ended; its outcome.</summary>
@@ -95,7 +44,7 @@ namespace App.Tests
         /// <summary>Save on the profile panel, then Save in SaveDeviceDlg.</summary>
         private int SaveToDevice()
         {
-            ClickSave(ClickToDialog<SaveDeviceDlg>(Btn("m_BtnProfSave")));
+            app.ClickSave(app.ClickToDialog<SaveDeviceDlg>(Btn("m_BtnProfSave")));
             return WaitForWrite();
         }
 
@@ -264,8 +213,8 @@ namespace App.Tests
         public void WithProfileSwitchingEachSlotOnTheMouseHoldsItsProfile()
         {
             UseProfiles("Profile1");
-            ProfOne note = ClickToDialog<ProfOne>(Btn("m_BtnProfEnable"));
-            ClickSave(note);
+            ProfOne note = app.ClickToDialog<ProfOne>(Btn("m_BtnProfEnable"));
+            app.ClickSave(note);
             AppFixture.WaitFor(() => app.Ui(() => !note.Visible));
             Assert.False(G.profileData.enableProfileSwitch);
 
@@ -322,7 +271,7 @@ namespace App.Tests
                 G.currentModeData.Save();
             });
             int from = File.ReadAllLines(AppFixture.MouseLog).Length;
-            ClickSave(ClickToDialog<WarnPopDlg>(AppFixture.Field<Control>(app.Hid.m_MainUI, "m_CloseBtn")));
+            app.ClickSave(app.ClickToDialog<WarnPopDlg>(AppFixture.Field<Control>(app.Hid.m_MainUI, "m_CloseBtn")));
             Assert.Equal(100, WaitForWrite());
             AppFixture.WaitFor(() => app.Hid.m_MainUI == null);
             Assert.Contains(Log(from), l => l.StartsWith("05 00 00 ") && l.Substring(12, 2) == "03");

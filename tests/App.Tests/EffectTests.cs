@@ -11,6 +11,7 @@ using App.Popup;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -24,25 +25,9 @@ namespace App.Tests
             this.app = app;
         }
 
-        private static void Raise(Control c, string method, EventArgs e)
-        {
-            c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
-                .Invoke(c, new object[] { e });
-        }
-
-        private static void Click(Control c)
-        {
-            Raise(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
-        }
-
         private static void Move(Control c, MouseButtons button, int x, int y)
         {
             Raise(c, "OnMouseMove", new MouseEventArgs(button, 0, x, y, 0));
-        }
-
-        private static T F<T>(object o, string name)
-        {
-            return AppFixture.Field<T>(o, name);
         }
 
         /// <summary>Opens the Effects tab with a click, on the given kind, and adds a fresh effect.</summary>
@@ -51,10 +36,10 @@ namespace App.Tests
             return app.Ui(() =>
             {
                 Main_Control ui = app.Hid.m_MainUI;
-                Click(ui.m_EffectBtn);
+                Press(ui.m_EffectBtn);
                 EffectPanel pnl = ui.pnlEffect;
-                Click(cycle ? pnl.m_btnCycle : pnl.m_btnBreathing);
-                Click(F<BitmapBtn>(pnl, "m_btnAdd"));
+                Press(cycle ? pnl.m_btnCycle : pnl.m_btnBreathing);
+                Press(F<BitmapBtn>(pnl, "m_btnAdd"));
                 Raise(F<BitmapEdit>(pnl, "m_BtnSelNameEdit").txtEdit, "OnKeyPress", new KeyPressEventArgs('\r'));
                 return pnl;
             });
@@ -62,7 +47,7 @@ namespace App.Tests
 
         private void Close()
         {
-            app.Ui(() => Click(F<BitmapBtn>(app.Hid.m_MainUI, "m_CustomizeBtn")));
+            app.Ui(() => Press(F<BitmapBtn>(app.Hid.m_MainUI, "m_CustomizeBtn")));
         }
 
         private static string PathOf(EffectPanel pnl, string name)
@@ -121,7 +106,7 @@ namespace App.Tests
                 });
                 app.Ui(() =>
                 {
-                    Click(pnl.m_BtnName);
+                    Press(pnl.m_BtnName);
                     BitmapEdit edit = F<BitmapEdit>(pnl, "m_BtnSelNameEdit");
                     edit.txtEdit.Text = "Calm";
                     Raise(edit.txtEdit, "OnKeyPress", new KeyPressEventArgs('\r'));
@@ -136,7 +121,7 @@ namespace App.Tests
 
                 app.Ui(() =>
                 {
-                    Click(F<BitmapBtn>(pnl, "m_BtnExt"));
+                    Press(F<BitmapBtn>(pnl, "m_BtnExt"));
                     ListBox menu = F<ListBox>(F<DropDownMenu>(F<ExtensionMenu>(pnl, "m_extensionMenu"), "ddmMenuSelect"), "Menu");
                     menu.SelectedItem = menu.Items.Cast<ListItem>().First(i => i.value == (int)ExtensionMenu.MenuIndex.CopyMenu);
                     Raise(menu, "OnClick", EventArgs.Empty);
@@ -144,16 +129,15 @@ namespace App.Tests
                 Assert.Equal("Calm(1)", app.Ui(() => pnl.m_BtnName.Text));
                 Assert.NotEqual(id.ToString(), Saved(pnl).GetAttribute("ID"));
 
-                app.Hid.BeginInvoke(new Action(() => Click(F<BitmapBtn>(pnl, "m_BtnDel"))));
-                WarnPopDlg dlg = null;
-                AppFixture.WaitFor(() => (dlg = app.Ui(() => Application.OpenForms.OfType<WarnPopDlg>().FirstOrDefault())) != null);
-                app.Ui(() => Click((BitmapBtn)typeof(ProfEnable).GetField("m_BtnSave", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg)));
+                app.Hid.BeginInvoke(new Action(() => Press(F<BitmapBtn>(pnl, "m_BtnDel"))));
+                WarnPopDlg dlg = app.Dialog<WarnPopDlg>();
+                app.Ui(() => Press((BitmapBtn)typeof(ProfEnable).GetField("m_BtnSave", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg)));
                 AppFixture.WaitFor(() => !File.Exists(PathOf(pnl, "Calm(1)")));
                 Assert.NotEqual("Calm(1)", app.Ui(() => pnl.m_BtnName.Text));
 
                 app.Ui(() =>
                 {
-                    Click(F<BitmapBtn>(pnl, "m_BtnSelName"));
+                    Press(F<BitmapBtn>(pnl, "m_BtnSelName"));
                     ListBox list = F<ListBox>(F<DropDownMenu>(pnl, "ddmMenuSelect"), "Menu");
                     list.SelectedItem = "Calm";
                     Raise(list, "OnClick", EventArgs.Empty);
@@ -183,7 +167,7 @@ namespace App.Tests
 
                 BitmapBtn swatch = app.Ui(() => F<BitmapBtn[]>(pnl, "m_BtnColor")[12]);
                 Color swatchColour = app.Ui(() => swatch.BmpNormal.GetPixel(swatch.Width / 2, swatch.Height / 2));
-                app.Ui(() => Click(swatch));
+                app.Ui(() => Press(swatch));
                 Assert.Equal(new int[] { swatchColour.R, swatchColour.G, swatchColour.B, 100, 50 }, Points(pnl)[1]);
 
                 // The screen picker samples the screen under the cursor: a pixel of the hue field.
@@ -191,7 +175,7 @@ namespace App.Tests
                 app.Ui(() => Cursor.Position = tool.PointToScreen(new Point(130, 30)));
                 Thread.Sleep(500);
                 Color hue = app.Ui(() => ((Bitmap)tool.BackgroundImage).GetPixel(130, 30));
-                app.Ui(() => Click(tool));
+                app.Ui(() => Press(tool));
                 Assert.NotEqual(swatchColour.ToArgb(), hue.ToArgb());
                 Assert.Equal(new int[] { hue.R, hue.G, hue.B }, Points(pnl)[1].Take(3));
 
@@ -234,7 +218,7 @@ namespace App.Tests
                 app.Ui(() =>
                 {
                     Raise(markers[0], "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                    Click(F<BitmapBtn>(pnl, "m_btnCtlAdd"));
+                    Press(F<BitmapBtn>(pnl, "m_btnCtlAdd"));
                 });
                 Assert.Equal(new[] { 0, 33, 67, 100 }, Points(pnl).Select(p => p[4]));
 
@@ -252,7 +236,7 @@ namespace App.Tests
                 app.Ui(() =>
                 {
                     Raise(markers[1], "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                    Click(F<BitmapBtn>(pnl, "m_btnCtlSub"));
+                    Press(F<BitmapBtn>(pnl, "m_btnCtlSub"));
                 });
                 Assert.Equal(new[] { 0, 50, 100 }, Points(pnl).Select(p => p[4]));
                 Assert.Equal(new[] { false, false, true }, app.Ui(() => markers.Select(m => m.IsSelected).ToArray()));
@@ -261,7 +245,7 @@ namespace App.Tests
                 app.Ui(() =>
                 {
                     Raise(markers[1], "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                    Click(F<BitmapBtn>(pnl, "m_btnCtlSub"));
+                    Press(F<BitmapBtn>(pnl, "m_btnCtlSub"));
                 });
                 Assert.Equal(3, Points(pnl).Count);
             }
@@ -279,7 +263,7 @@ namespace App.Tests
             {
                 app.Ui(() =>
                 {
-                    Click(F<BitmapBtn>(pnl, "m_btnRight"));
+                    Press(F<BitmapBtn>(pnl, "m_btnRight"));
                     F<BitmapEdit>(pnl, "m_btnNotes").txtEdit.Text = "slow fade";
                     F<BitmapEdit>(pnl, "m_btnDuration").txtEdit.Text = "300";
                 });
@@ -290,8 +274,8 @@ namespace App.Tests
 
                 app.Ui(() =>
                 {
-                    Click(pnl.m_btnBreathing);
-                    Click(pnl.m_btnCycle);
+                    Press(pnl.m_btnBreathing);
+                    Press(pnl.m_btnCycle);
                 });
                 Assert.True(app.Ui(() => F<BitmapBtn>(pnl, "m_btnRight").IsSelected));
                 Assert.False(app.Ui(() => F<BitmapBtn>(pnl, "m_btnLeft").IsSelected));

@@ -8,6 +8,7 @@ using App.Popup;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -39,30 +40,10 @@ namespace App.Tests
             return i < 0 ? AppFixture.Field<FelineLabel>(Panel, field) : AppFixture.Field<FelineLabel[]>(Panel, field)[i];
         }
 
-        private static void Raise(Control c, string name, EventArgs e)
-        {
-            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
-        }
-
-        private static void Click(Control c)
-        {
-            Raise(c, "OnClick", EventArgs.Empty);
-        }
-
-        private static void Press(Control c)
-        {
-            Raise(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
-        }
-
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
-        }
-
         /// <summary>Clicks a mouse button of the picture: the plain label, or its colour region once coloured.</summary>
         private void ClickButton(int j)
         {
-            Click(Label("lblLightingButton", j).Visible ? Label("lblLightingButton", j) : Label("lblLightingButtonRegion", j));
+            OnClick(Label("lblLightingButton", j).Visible ? Label("lblLightingButton", j) : Label("lblLightingButtonRegion", j));
         }
 
         private static XmlElement Saved(string path)
@@ -92,9 +73,8 @@ namespace App.Tests
         private LightDlg OpenDlg(int j, out IAsyncResult shown)
         {
             FelineLabel btn = Label("lblLightingEffectButton", j);
-            shown = app.Hid.BeginInvoke((Action)(() => Click(btn)));
-            AppFixture.WaitFor(() => app.Ui(() => Application.OpenForms.OfType<LightDlg>().Any()));
-            return app.Ui(() => Application.OpenForms.OfType<LightDlg>().First());
+            shown = app.Hid.BeginInvoke((Action)(() => OnClick(btn)));
+            return app.Dialog<LightDlg>();
         }
 
         private static void PickEffect(LightDlg dlg, EffectData.EffectModeKind kind, string name)
@@ -114,7 +94,7 @@ namespace App.Tests
             int c = 0, other = 0;
             app.Ui(() =>
             {
-                Click(Label("lblLightingBackgroundLighting"));
+                OnClick(Label("lblLightingBackgroundLighting"));
                 other = Ld.m_iSelColor;
                 while (c == other || c == Ld.btnColor[2])
                     c++;
@@ -123,9 +103,9 @@ namespace App.Tests
             app.Ui(() =>
             {
                 // Picking another swatch and coming back leaves the chosen one highlighted.
-                Click(Label("lblLightingColorRect", c));
-                Click(Label("lblLightingColorRect", other));
-                Click(Label("lblLightingColorRect", c));
+                OnClick(Label("lblLightingColorRect", c));
+                OnClick(Label("lblLightingColorRect", other));
+                OnClick(Label("lblLightingColorRect", c));
                 ClickButton(2);
             });
 
@@ -144,9 +124,9 @@ namespace App.Tests
             string colour0 = Saved("LightButtons/LightButton_0").GetAttribute("Color");
             app.Ui(() =>
             {
-                Click(Label("lblLightingBackgroundLighting"));
+                OnClick(Label("lblLightingBackgroundLighting"));
                 c = (Ld.m_iSelColor + 7) % 24;
-                Click(Label("lblLightingColorRect", c));
+                OnClick(Label("lblLightingColorRect", c));
             });
             int mark = LogMark();
             app.Ui(() =>
@@ -173,7 +153,7 @@ namespace App.Tests
             int mark = 0;
             app.Ui(() =>
             {
-                Click(Label("lblLightingBackgroundLighting"));
+                OnClick(Label("lblLightingBackgroundLighting"));
                 mark = LogMark();
                 PngHSliderBar slider = AppFixture.Field<PngHSliderBar>(Panel, "m_SdBrightness");
                 Control thumb = slider.ControlBar;
@@ -195,12 +175,12 @@ namespace App.Tests
             app.Ui(() =>
             {
                 if (Ld.enableDisLight)
-                    Click(Label("lblDisableLighting1"));
-                Click(Label("lblLightingBackgroundLighting"));
+                    OnClick(Label("lblDisableLighting1"));
+                OnClick(Label("lblLightingBackgroundLighting"));
             });
             int j = Array.IndexOf(Ld.btnColorCheck, true);
             int mark = LogMark();
-            app.Ui(() => Click(Label("lblDisableLighting1")));
+            app.Ui(() => OnClick(Label("lblDisableLighting1")));
 
             Assert.Equal("True", Saved("Lighting/LightDisable").InnerText);
             Assert.Contains("0C C7 0B " + BtnCode[j] + " 00 00 00", LogSince(mark));
@@ -233,7 +213,7 @@ namespace App.Tests
                     Ld.btnEffectCheck[k] = false;
                     Ld.mouselightingkeys[k].effectname = "";
                 }
-                Click(Label("lblLightingLightingEffect"));
+                OnClick(Label("lblLightingLightingEffect"));
             });
             int mark = LogMark();
 
@@ -267,10 +247,10 @@ namespace App.Tests
             int c = 0;
             app.Ui(() =>
             {
-                Click(Label("lblLightingBackgroundLighting"));
+                OnClick(Label("lblLightingBackgroundLighting"));
                 while (c == Ld.btnColor[4] || c == Ld.m_iSelColor)
                     c++;
-                Click(Label("lblLightingColorRect", c));
+                OnClick(Label("lblLightingColorRect", c));
                 ClickButton(4);
             });
             Assert.Equal(c.ToString(), Saved("LightButtons/LightButton_4").GetAttribute("Color"));

@@ -10,6 +10,7 @@ using App.Popup;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -23,11 +24,6 @@ namespace App.Tests
             this.app = app;
         }
 
-        private static ZalleRa G
-        {
-            get { return Main_Control.g_Setting; }
-        }
-
         private ProfilePanel Panel
         {
             get { return AppFixture.Field<ProfilePanel>(app.Hid.m_MainUI, "pnlProfile"); }
@@ -36,45 +32,6 @@ namespace App.Tests
         private BitmapBtn Btn(string name)
         {
             return AppFixture.Field<BitmapBtn>(Panel, name);
-        }
-
-        private static string ProfileFile(string name)
-        {
-            return G.profileData.ProfilePath + name + ".xml";
-        }
-
-        /// <summary>A click as the user makes it: MouseDown (Main_Control's ClickAutoEvent), then MouseUp (the handler).</summary>
-        private static void Click(Control c)
-        {
-            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0);
-            Call(c, "OnMouseDown", e);
-            Call(c, "OnMouseUp", e);
-        }
-
-        private static void Call(object o, string method, params object[] args)
-        {
-            MethodInfo m = null;
-            for (Type t = o.GetType(); m == null; t = t.BaseType)
-                m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null,
-                    args.Select(a => a.GetType()).ToArray(), null);
-            m.Invoke(o, args);
-        }
-
-        /// <summary>Picks a row of a drop-down list as a click on it does.</summary>
-        private static void Pick(DropDownMenu menu, string caption)
-        {
-            ListBox list = AppFixture.Field<ListBox>(menu, "Menu");
-            list.SelectedIndex = list.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(caption);
-            Call(list, "OnClick", EventArgs.Empty);
-        }
-
-        /// <summary>Clicks a control that opens a modal dialog and returns the dialog once it shows.</summary>
-        private T ClickToDialog<T>(Control c) where T : Form
-        {
-            app.Hid.BeginInvoke(new MethodInvoker(delegate { Click(c); }));
-            T dlg = null;
-            AppFixture.WaitFor(() => (dlg = app.Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible))) != null);
-            return dlg;
         }
 
         /// <summary>Types a path into the open file dialog and presses its Save/Open button.</summary>
@@ -206,7 +163,7 @@ namespace App.Tests
                 SwitchTo("Pd");
             });
 
-            WarnPopDlg dlg = ClickToDialog<WarnPopDlg>(Btn("m_BtnProfDel"));
+            WarnPopDlg dlg = app.ClickToDialog<WarnPopDlg>(Btn("m_BtnProfDel"));
             app.Ui(() => Click((Control)typeof(ProfEnable).GetField("m_BtnSave", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg)));
 
             AppFixture.WaitFor(() => G.currentModeData.Name == "Pd(1)");
@@ -321,7 +278,7 @@ namespace App.Tests
             File.Copy("/bin/sleep", prog);
             Process.Start("chmod", "+x " + prog).WaitForExit();
 
-            SelProgramDlg dlg = ClickToDialog<SelProgramDlg>(Btn("m_BtnProfLink"));
+            SelProgramDlg dlg = app.ClickToDialog<SelProgramDlg>(Btn("m_BtnProfLink"));
             app.Ui(() =>
             {
                 dlg.LinkProgram = prog;

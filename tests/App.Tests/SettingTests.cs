@@ -6,6 +6,7 @@ using System.Xml;
 using App.Struct;
 using GARREVEX;
 using Xunit;
+using static App.Tests.Drive;
 
 namespace App.Tests
 {
@@ -44,29 +45,18 @@ namespace App.Tests
             return AppFixture.Field<T>(panel, name);
         }
 
-        /// <summary>Raises a control's own On* method, as a user's click, key or move does.</summary>
-        private static void On(Control c, string method, EventArgs e)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
-        }
-
-        private static void Click(Control c)
-        {
-            On(c, "OnClick", EventArgs.Empty);
-        }
-
         /// <summary>Drags a slider handle by dx: a hover, the press that takes hold, the move.</summary>
         private static void Drag(Control handle, int grabX, int dx)
         {
-            On(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, grabX, 5, 0));
-            On(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, grabX, 5, 0));
-            On(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, grabX + dx, 5, 0));
+            Raise(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, grabX, 5, 0));
+            Raise(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, grabX, 5, 0));
+            Raise(handle, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, grabX + dx, 5, 0));
         }
 
         private static void Type(TextBox box, string text)
         {
             box.Text = text;
-            On(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+            Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
         }
 
         private string Saved(string node)
@@ -80,7 +70,7 @@ namespace App.Tests
         private void SetXY(bool on)
         {
             if (mode.settingsData.enableXY != on)
-                Click(F<FelineLabel>("lblSettingEnableXYSensitivity"));
+                OnClick(F<FelineLabel>("lblSettingEnableXYSensitivity"));
         }
 
         [Fact]
@@ -89,13 +79,13 @@ namespace App.Tests
             app.Ui(() =>
             {
                 SetXY(false);
-                Click(F<FelineLabel[]>("lblSettingStage")[4]);
+                OnClick(F<FelineLabel[]>("lblSettingStage")[4]);
                 Assert.Equal("4", Saved("CurDPIStage"));
 
                 // Three stages: the current stage 5 falls back to stage 3.
                 DropDownMenu ddm = F<DropDownMenu>("ddmSettingNumberOfStage");
                 ddm.SelectedItemIndex = 2;
-                Click(AppFixture.Field<ListBox>(ddm, "Menu"));
+                OnClick(AppFixture.Field<ListBox>(ddm, "Menu"));
                 Assert.Equal("2", Saved("AllowDPIStage"));
                 Assert.Equal("2", Saved("CurDPIStage"));
 
@@ -138,7 +128,7 @@ namespace App.Tests
             {
                 SetXY(true);
                 Assert.Equal("True", Saved("enableXY"));
-                Click(F<FelineLabel[]>("lblSettingStage")[0]);
+                OnClick(F<FelineLabel[]>("lblSettingStage")[0]);
                 Type(F<TextBox[]>("txtSettingStageX")[0], "800");
                 Type(F<TextBox[]>("txtSettingStageY")[0], "1600");
                 Assert.Equal("800", Saved("DPIX_0"));
@@ -158,10 +148,10 @@ namespace App.Tests
         {
             app.Ui(() =>
             {
-                Click(F<FelineLabel>("lblSetting125Hz"));
+                OnClick(F<FelineLabel>("lblSetting125Hz"));
                 Assert.Equal(((byte)SettingsData.POLLING_RATE.RATE_125HZ).ToString(), Saved("PollingRate"));
                 Assert.False(F<FelineLabel>("lblSetting1000Hz").IsSelected);
-                Click(F<FelineLabel>("lblSetting1000Hz"));
+                OnClick(F<FelineLabel>("lblSetting1000Hz"));
                 Assert.Equal(((byte)SettingsData.POLLING_RATE.RATE_1000HZ).ToString(), Saved("PollingRate"));
                 Assert.True(F<FelineLabel>("lblSetting1000Hz").IsSelected);
             });
@@ -179,11 +169,11 @@ namespace App.Tests
                 FelineLabel liftOn = F<FelineLabel>("lblSettingLiftOn");
                 BitmapBtn change = F<BitmapBtn>("m_LiftOnChange");
                 if (mode.settingsData.enablelifton)
-                    Click(liftOn);
-                Click(liftOn);
+                    OnClick(liftOn);
+                OnClick(liftOn);
                 Assert.Equal("True", Saved("enablelifton"));
                 Assert.False(change.IsDisabled);
-                On(change, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Raise(change, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
                 Assert.Equal("False", Saved("enablelifton"));
                 Assert.True(change.IsDisabled);
             });
@@ -197,16 +187,16 @@ namespace App.Tests
             app.Ui(() =>
             {
                 if (mode.settingsData.enablePointerPrecision)
-                    Click(F<FelineLabel>("lblSettingPointerPrecision"));
+                    OnClick(F<FelineLabel>("lblSettingPointerPrecision"));
                 Drag(F<PngHSliderBar>("m_SdPointerPrecision").ControlBar, 2, 1000);
-                Click(F<FelineLabel>("lblSettingPointerPrecision"));
+                OnClick(F<FelineLabel>("lblSettingPointerPrecision"));
             });
             SystemParametersInfo(0x70, 0, ref speed, 0);
             SystemParametersInfo(0x3, 0, accel, 0);
             Assert.Equal(20, speed);
             Assert.Equal(new[] { 6, 10, 1 }, accel);
 
-            app.Ui(() => Click(F<FelineLabel>("lblSettingPointerPrecision")));
+            app.Ui(() => OnClick(F<FelineLabel>("lblSettingPointerPrecision")));
             SystemParametersInfo(0x3, 0, accel, 0);
             Assert.Equal(new[] { 0, 0, 0 }, accel);
         }
@@ -234,13 +224,13 @@ namespace App.Tests
             app.Ui(() =>
             {
                 if (mode.settingsData.enablePerpage)
-                    Click(F<FelineLabel>("lblSettingPerPage"));
+                    OnClick(F<FelineLabel>("lblSettingPerPage"));
                 Drag(F<PngHSliderBar>("m_SdScrollSpeed").ControlBar, 2, 1000);
             });
             SystemParametersInfo(0x68, 0, ref lines, 0);
             Assert.Equal(8, lines);
 
-            app.Ui(() => Click(F<FelineLabel>("lblSettingPerPage")));
+            app.Ui(() => OnClick(F<FelineLabel>("lblSettingPerPage")));
             SystemParametersInfo(0x68, 0, ref lines, 0);
             Assert.Equal(-1, lines);
         }
