@@ -1157,8 +1157,9 @@ namespace App
 				this.m_BtnProfEnable.IsSelected = !this.m_BtnProfEnable.IsSelected;
 				profileData.enableProfileSwitch = this.m_BtnProfEnable.IsSelected;
 				VisibleProfileSwitch(profileData.enableProfileSwitch);
-				// After the toggle the panel returns to the firmware profile.
-				SwitchProfile(Main_Control.g_Setting.profileData.FwProfileName, true);
+				// After the toggle the panel returns to the firmware profile, or, before anything was
+				// written to the device, stays on the current one (as at start).
+				SwitchProfile(profileData.FwProfileName.Length > 0 ? profileData.FwProfileName : profileData.CurProfileName, true);
 			}
 			else
 			{

@@ -229,7 +229,11 @@ namespace App.Tests
                     mode.settingsData.pollingRate = (SettingsData.POLLING_RATE)i;
                     mode.Save();
                 }
+                // Nothing written to the mouse yet: turning switching on stays on the current profile.
+                string current = G.profileData.CurProfileName;
+                G.profileData.FwProfileName = "";
                 Click(Btn("m_BtnProfEnable"));
+                Assert.Equal(current, G.profileData.CurProfileName);
                 Click(Btn("m_BtnNumbProfSel"));
                 Pick(AppFixture.Field<DropDownMenu>(Panel, "ddmMenuProfSel"), "3");
                 for (int i = 0; i < names.Length; i++)
