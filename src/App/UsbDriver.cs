@@ -125,9 +125,8 @@ namespace App
                 case FEATURE_REPORT.LAUNCH_AP:
                     {
                         byte fwBtn = byBuffer[3];
-                        // The firmware button index is always mapped with profile 0. Firmware
-                        // indices 10 to 49 fall through to UI button 0.
-                        int uiBtn = FWTOUIBTN(fwBtn, 0);
+                        // Firmware indices come in blocks of ten per profile slot.
+                        int uiBtn = FWTOUIBTN(fwBtn, fwBtn / 10);
                         ModeData modeData = Main_Control.g_Setting.currentModeData;
                         BtnKey btnKey = modeData.mousenormalkeys[uiBtn];
                         string keyName = btnKey.GetName();
@@ -154,6 +153,14 @@ namespace App
                             }
                             catch (Exception)
                             {
+                                // Debian's Mono does not pass a URL on to the desktop: its opener does.
+                                try
+                                {
+                                    Process.Start("xdg-open", launchKey.webPath);
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
                         }
                         else if (keyName == "TEXT")
