@@ -384,7 +384,8 @@ private void ShowFileNameMenu(Point pt, FileManage fileManage)
 // 編集終了（メニュー選択、メニュー起動、最小化、閉じる).
 private void ClickAutoEvent(System.Object sender, System.EventArgs e)
 {
-	if (ddmMenuSelect.Visible) {
+	// A press on an arrow leaves the list to that arrow's click, which toggles it.
+	if (ddmMenuSelect.Visible && sender != m_BtnSelName && sender != m_BtnSelTxtName) {
 		ddmMenuSelect.Visible = false;
 		this.m_menuBtn = null;
 	}
@@ -629,7 +630,7 @@ private void TextBtn_MouseClick(Object sender, MouseEventArgs e)
 		m_BtnTxtEdit.txtEdit.Text = "";
 	} else if (m_BtnSelTxtName == sender) {
 		bool bShow = ddmMenuSelect.Visible;
-		if (m_menuBtn == sender)
+		if (m_menuBtn == m_BtnTxtName)
 		{
 			bShow = !bShow;
 		}
@@ -719,7 +720,7 @@ private void Btn_MouseClick(Object sender, MouseEventArgs e)
 	else if (m_BtnSelName == sender)
 	{
 		bool bShow = ddmMenuSelect.Visible;
-		if (m_menuBtn == sender)
+		if (m_menuBtn == m_BtnName)
 		{
 			bShow = !bShow;
 		}
@@ -1093,7 +1094,7 @@ public void EditStep(int iIndex)
     // outside them.
     int iVisCount = m_macroList.ClientSize.Height / m_macroList.ItemHeight;
     // 走査範囲外の場合は、逆スクロール（上へ）
-    if (m_macroList.TopIndex > m_macroList.SelectedIndex || m_macroList.TopIndex + iVisCount < m_macroList.SelectedIndex)
+    if (m_macroList.TopIndex > m_macroList.SelectedIndex || m_macroList.TopIndex + iVisCount <= m_macroList.SelectedIndex)
     {
         m_macroList.TopIndex = m_macroList.SelectedIndex;
     }
@@ -1201,6 +1202,8 @@ private void EndEditKeyCode()
 		callbackEventChanged();
 	}
 
+	// The partner row changed in place; under Mono the panel's refresh does not reach the list.
+	m_macroList.Refresh();
 	// マクロ再描画.
 	Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
 }
@@ -1408,10 +1411,10 @@ private void ProcessEventInsert(MacroStep macroStep)
 		// IsRecordBefore works only for the first captured step; later steps follow it.
 		IsRecordBefore = false;
 	}
+	// The delay since the previous event goes before this step.
+	iPushSel = ProcessDelayEvent(iPushSel);
 	// 任意の位置に挿入.
 	this.m_macroList.Items.Insert(iPushSel, macroStep);
-	// The delay for this step goes right after the step just inserted.
-	iPushSel ++;
 	// The limit is checked after each insert, so recording stops as soon as the count reaches
 	// MaxEventNum.
 	if (IsFullEvent() == true)
@@ -1425,22 +1428,12 @@ private void ProcessEventInsert(MacroStep macroStep)
 		return;
 	}
 
-
-	// 処理
-	iPushSel = ProcessDelayEvent(iPushSel);
-	if (iPushSel >= this.m_macroList.Items.Count)
-	{
-		this.m_macroList.SelectedIndex = this.m_macroList.Items.Count - 1;
-	}
-	else
-	{
-		this.m_macroList.SelectedIndex = iPushSel;
-	}
+	this.m_macroList.SelectedIndex = iPushSel;
 }
 
 /// <summary>
 /// Inserts a delay step at iPushSel from the time since the last event. The return value is the
-/// index to select: the delay, or the key step itself under NoDelay.
+/// index for the key step, after the delay.
 /// </summary>
 private int ProcessDelayEvent(int iPushSel)
 {
@@ -1465,14 +1458,10 @@ private int ProcessDelayEvent(int iPushSel)
 			delayStep.wDelay = defaultDelayTime;
 		}
 		this.m_macroList.Items.Insert(iPushSel, delayStep);
+		iPushSel++;
 		// The stopwatch restarts so the next delay measures only the gap since this event.
 		this.stopWatch.Reset();
 		this.stopWatch.Start();
-	}
-	else
-	{
-		// No delay was inserted, so the selection falls back to the key step itself.
-		iPushSel--;
 	}
 
 	return iPushSel;
@@ -1702,6 +1691,8 @@ public MacroEditRec(Control parent, MacroRecord.CallbackEventFull callbackEventF
 	m_macroRecord = new MacroRecord(m_listKeyCodeEdit);
 	// One event fills the list, which makes the full callback act as "key captured".
 	m_macroRecord.MaxEventNum = 1;
+	// The one key it records takes no delay.
+	m_macroRecord.RecordDelayType = MacroRecord.RecordDelayTypes.NoDelay;
 	m_macroRecord.callbackEventFull = EndEditKeyCode;
 
 	IsAutoVis = true;
