@@ -1396,7 +1396,8 @@ private void ProcessEventInsert(MacroStep macroStep)
 				// 遅延の場合は、更に一つ進める.(遅延が消えるから)
 				if (IsRecordBefore)
 				{
-					iPushSel--;
+					// Before row 0 there is no step to go back to: the new step goes at the top.
+					iPushSel = Math.Max(iPushSel - 1, 0);
 				}
 				else
 				{

@@ -412,6 +412,14 @@ namespace App.Tests
                 Assert.Equal(7, app.Ui(() => list.Items.Count));
                 Assert.Equal(new[] { "65v", "d25", "65^", "67v", "67^", "66v", "66^" }, Steps(pnl));
                 Assert.False(app.Ui(() => F<BitmapBtn>(pnl, "m_BtnRecord").IsDisabled));
+
+                // A keystroke before row 0 of a recording that starts with its delay goes to the top.
+                Record(pnl, 1, 3, 0, new[] { KEY, 0x41, 0 }, new[] { KEY, 0x41, 0x80 });
+                open(0, 2);
+                typeKey(0x43);
+                app.Ui(() => Click(F<BitmapBtn>(tool, "m_BtnSave")));
+                Assert.Equal("67v", Steps(pnl)[0]);
+                Assert.Equal(6, Steps(pnl).Count);
             }
             finally
             {
