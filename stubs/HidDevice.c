@@ -1,6 +1,6 @@
 /*
  * Stand-in for the mouse maker's HidDevice.dll (loaded as libHidDevice.so): an emulated mouse kept in
- * process memory, speaking the feature-report protocol of App.UsbDriver (/work/shared/device.md §2-5).
+ * process memory, speaking the feature-report protocol of App.UsbDriver.
  *
  * - HidDevice_Open(hwnd, devMsg, 0) posts devMsg (wParam 1, lParam -> DEVICE_STATE, bOpen 1) for each
  *   captured interface (IDs 1..n in capture order) to hwnd as the _SWF_PostMessageAtom X ClientMessage
@@ -49,7 +49,7 @@ static const uint8_t version = 0x01;
 static pthread_t fifo_thread;
 static int fifo_started;
 
-/* ---- posting over X (device.md §8) ---- */
+/* ---- posting over X, as Mono's X11 driver takes a posted message ---- */
 static __thread Display *mine;
 static XErrorHandler olderr;
 static pthread_once_t once = PTHREAD_ONCE_INIT;

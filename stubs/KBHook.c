@@ -4,7 +4,7 @@
  *  - installhook / installmousehook remember the window to post to and start (once) a thread that
  *    watches every key and button event on the X display ($DISPLAY) with the RECORD extension.
  *  - Each captured event is posted to that window as the _SWF_PostMessageAtom ClientMessage Mono's
- *    X11 driver turns into a WndProc call (device.md §6, §8):
+ *    X11 driver turns into a WndProc call, as GARREVEX.DLL.KBHook's callers read it:
  *      keys  -> 0x040A, wParam = Windows VK code, lParam 0 down / 0x80 up (0x01 / 0x81 extended keys);
  *      mouse -> 0x1401, wParam 0x201/0x202 left, 0x204/0x205 right, 0x207/0x208 middle,
  *               0x20A wheel (lParam +120 up / -120 down), 0x20B/0x20C X buttons (lParam 1 back, 2 forward).

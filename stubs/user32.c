@@ -3,7 +3,7 @@
  * Plain C, cdecl, BOOL = int. Covers only what the program imports:
  *  - SendMessage: WM_SETREDRAW only, returns 0.
  *  - FindWindow / PostMessage: find a Mono form by title and post it a window message as the
- *    _SWF_PostMessageAtom ClientMessage Mono's X11 driver turns into a WndProc call (device.md §8).
+ *    _SWF_PostMessageAtom ClientMessage Mono's X11 driver turns into a WndProc call.
  *    Strings are char* (UTF-8); only 32 bits of wParam/lParam travel.
  *  - SystemParametersInfo (mouse, mouse speed, wheel lines), Set/GetDoubleClickTime, SwapMouseButton,
  *    GetSystemMetrics(SM_SWAPBUTTON): kept in process memory; the button swap is also applied to the

@@ -732,31 +732,49 @@ namespace App
             }
             else if (sender == m_LinkBtn)
             {
+                string strLink = "";
                 try
                 {
                     System.Xml.XmlDocument xmlString = g_Setting.xmlString;
                     System.Xml.XmlNode xmlNode = xmlString.SelectSingleNode("root/MAIN");
                     System.Xml.XmlNode xmlNodeTemp = xmlNode.SelectSingleNode("LINK");
-                    string strLink = xmlNodeTemp.InnerText;
+                    strLink = xmlNodeTemp.InnerText;
                     System.Diagnostics.Process.Start(strLink);
                 }
                 catch
                 {
+                    // Debian's Mono does not pass a file or URL on to the desktop: its opener does.
+                    try
+                    {
+                        System.Diagnostics.Process.Start("xdg-open", strLink);
+                    }
+                    catch
+                    {
+                    }
 
                 }
             }
             else if (sender == m_HelpBtn)
             {
+                string strHelp = "";
                 try
                 {
                     System.Xml.XmlDocument xmlString = g_Setting.xmlString;
                     System.Xml.XmlNode xmlNode = xmlString.SelectSingleNode("root/MAIN");
                     System.Xml.XmlNode xmlNodeTemp = xmlNode.SelectSingleNode("HELP");
-                    string strHelp = xmlNodeTemp.InnerText;
+                    strHelp = xmlNodeTemp.InnerText;
                     System.Diagnostics.Process.Start(strHelp);
                 }
                 catch
                 {
+                    // Debian's Mono does not pass a file or URL on to the desktop: its opener does.
+                    try
+                    {
+                        System.Diagnostics.Process.Start("xdg-open", strHelp);
+                    }
+                    catch
+                    {
+                    }
                     return;
                 }
             }

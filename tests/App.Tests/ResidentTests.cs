@@ -89,26 +89,44 @@ namespace App.Tests
             PressBound(key, () => File.Exists(ran));
         }
 
-        [Fact]
-        public void LaunchButtonOpensTheWebsite()
+        /// <summary>Runs press with the desktop's opener replaced by one that notes what it was asked
+        /// to open; press is handed the wait for what.</summary>
+        private static void Opens(string what, Action<Func<bool>> press)
         {
-            // The desktop's opener is replaced by one that notes what it was asked to open.
             string dir = TempDir();
             string opened = Path.Combine(dir, "opened");
             Script(dir, "xdg-open", "echo \"$1\" > " + opened);
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
-            LaunchKey key = new LaunchKey();
-            key.func = (byte)LaunchKey.FuncTypes.LaunchWebsite;
-            key.webPath = "http://example.com/page";
             try
             {
-                PressBound(key, () => File.Exists(opened) && File.ReadAllText(opened) == key.webPath + "\n");
+                press(() => File.Exists(opened) && File.ReadAllText(opened) == what + "\n");
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
+        }
+
+        [Fact]
+        public void LaunchButtonOpensTheWebsite()
+        {
+            LaunchKey key = new LaunchKey();
+            key.func = (byte)LaunchKey.FuncTypes.LaunchWebsite;
+            key.webPath = "http://example.com/page";
+            Opens(key.webPath, done => PressBound(key, done));
+        }
+
+        [Fact]
+        public void LinkAndHelpButtonsOpenTheirPageThroughTheDesktopOpener()
+        {
+            Main_Control ui = app.Hid.m_MainUI;
+            foreach (string button in new[] { "m_LinkBtn", "m_HelpBtn" })
+                Opens("README.md", done =>
+                {
+                    app.Ui(() => Click(AppFixture.Field<Control>(ui, button)));
+                    AppFixture.WaitFor(done);
+                });
         }
 
         [Fact]
