@@ -88,6 +88,7 @@ namespace App.Tests
             LightingBtnKey[] keys = mode.lightData.mouselightingkeys;
             string[] was = { keys[0].effectname, keys[0].effectKind };
             int wasID = keys[0].effectID;
+            LightingData.LightKind wasKind = mode.lightData.lightKind;
             try
             {
                 EffectPanel pnl = OpenNew(true);
@@ -95,14 +96,21 @@ namespace App.Tests
                 string added = app.Ui(() => pnl.m_BtnName.Text);
                 Assert.True(File.Exists(PathOf(pnl, added)));
 
-                // A lighting button uses the new effect; the rename must carry it along.
+                // A lighting button uses the new effect; the rename must carry it along, and keep the
+                // effect lighting that the Lighting tab shows, whose last button names no effect.
                 int id = int.Parse(Saved(pnl).GetAttribute("ID"));
                 app.Ui(() =>
                 {
                     keys[0].effectname = added;
                     keys[0].effectKind = "EffectModeCycle";
                     keys[0].effectID = id;
+                    keys[6].effectname = "";
+                    keys[6].effectKind = "EffectModeBreathing";
+                    mode.lightData.btnEffectCheck[6] = false;
+                    mode.lightData.enableDisLight = false;
+                    mode.lightData.lightKind = LightingData.LightKind.EffectLighting;
                     mode.Save();
+                    Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
                 });
                 app.Ui(() =>
                 {
@@ -118,6 +126,7 @@ namespace App.Tests
                 XmlDocument profile = new XmlDocument();
                 profile.LoadXml(File.ReadAllText(mode.FullFilePathName));
                 Assert.Equal("Calm", ((XmlElement)profile.SelectSingleNode("//LightButton_0")).GetAttribute("EffectName"));
+                Assert.Equal("1", profile.SelectSingleNode("//LightKind").InnerText);
 
                 app.Ui(() =>
                 {
@@ -151,6 +160,7 @@ namespace App.Tests
                     keys[0].effectname = was[0];
                     keys[0].effectKind = was[1];
                     keys[0].effectID = wasID;
+                    mode.lightData.lightKind = wasKind;
                     mode.Save();
                 });
                 Close();

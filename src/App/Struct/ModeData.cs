@@ -703,7 +703,8 @@ namespace App.Struct
         {
             bool bChange = false;
 
-            if (effectItem == null)
+            // An item that names no effect has nothing to verify.
+            if (effectItem == null || string.IsNullOrEmpty(effectItem.name))
             {
                 return bChange;
             }
