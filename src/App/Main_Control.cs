@@ -580,6 +580,8 @@ namespace App
                         hid.m_fwModeData[i].Save();
                         fwDataPath = hid.m_fwModeData[i].SaveFwFullFilePathName;
                         Checkeyes = true;
+                        // A profile found in a slot is on the mouse.
+                        fwData = curProfile;
                     }
                 }
                 if (Checkeyes == false)

@@ -103,6 +103,18 @@ namespace App.Tests
             return "h11" + kind;
         }
 
+        /// <summary>Gives the switch slots these profiles, one a slot (on the UI thread, switching on).</summary>
+        private void FillSlots(string[] names)
+        {
+            Click(Btn("m_BtnNumbProfSel"));
+            Pick(AppFixture.Field<DropDownMenu>(Panel, "ddmMenuProfSel"), names.Length.ToString());
+            for (int i = 0; i < names.Length; i++)
+            {
+                Click(Panel.m_BtnSwitchProfSel[i]);
+                Pick(Panel.ddmMenuSelect, names[i]);
+            }
+        }
+
         [Fact]
         public void SavedProfileIsOnTheMouseAndReadsBackWithTheSameSettings()
         {
@@ -234,13 +246,7 @@ namespace App.Tests
                 G.profileData.FwProfileName = "";
                 Click(Btn("m_BtnProfEnable"));
                 Assert.Equal(current, G.profileData.CurProfileName);
-                Click(Btn("m_BtnNumbProfSel"));
-                Pick(AppFixture.Field<DropDownMenu>(Panel, "ddmMenuProfSel"), "3");
-                for (int i = 0; i < names.Length; i++)
-                {
-                    Click(Panel.m_BtnSwitchProfSel[i]);
-                    Pick(Panel.ddmMenuSelect, names[i]);
-                }
+                FillSlots(names);
             });
             int from = File.ReadAllLines(AppFixture.MouseLog).Length;
 
@@ -281,6 +287,28 @@ namespace App.Tests
             Assert.Contains(Log(from), l => l.StartsWith("05 00 00 ") && l.Substring(12, 2) == "03");
             Assert.Equal(SettingsData.POLLING_RATE.RATE_125HZ, app.Hid.m_fwModeData[0].settingsData.pollingRate);
             app.Ui(() => app.Hid.OnOpenUI(true));
+
+            // With profile switching on, the profile of slot 2 is on the mouse unchanged too.
+            UseProfiles("Profile1", "Fast");
+            app.Ui(() =>
+            {
+                Click(Btn("m_BtnProfEnable"));
+                FillSlots(new[] { "Profile1", "Fast" });
+            });
+            Assert.Equal(100, SaveToDevice());
+            app.Ui(() =>
+            {
+                Click(Btn("m_BtnProfSel"));
+                Pick(Panel.ddmMenuSelect, "Fast");
+            });
+            close = AppFixture.Field<Control>(app.Hid.m_MainUI, "m_CloseBtn");
+            app.Hid.BeginInvoke(new MethodInvoker(delegate { Click(close); }));
+            AppFixture.WaitFor(() => app.Hid.m_MainUI == null);
+            app.Ui(() =>
+            {
+                app.Hid.OnOpenUI(true);
+                Click(Btn("m_BtnProfEnable"));
+            });
         }
 
         [Fact]
