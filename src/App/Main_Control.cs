@@ -102,7 +102,7 @@ namespace App
 
         /// <summary>
         /// Each panel's handler is removed before the form is disposed, so DataEvent no longer
-        /// reaches disposed panels. A fresh delegate removes the old one because delegates compare
+        /// reaches disposed panels; the record-status handler and the memory timer go too. A fresh delegate removes the old one because delegates compare
         /// equal by target and method.
         /// </summary>
         public virtual void Close()
@@ -138,6 +138,8 @@ namespace App
             }
 
             g_Setting.DataEvent -= new EventHandler(this.OnRefreshSetting);
+            KBHook.RecordStatusChange -= new EventHandler(this.ChangeRecordStatus);
+            Garbage.Dispose();
             this.Hide();
             base.Dispose();
         }

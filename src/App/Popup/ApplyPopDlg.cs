@@ -167,6 +167,7 @@ namespace App.Popup
             if (Main_Control.hid.ProgressWriteFW < 0)
             {
                 this.DialogResult = DialogResult.Cancel;
+                m_checkTimer.Stop();
                 Close();
             }
             else
@@ -219,6 +220,7 @@ namespace App.Popup
         {
             if (sender == m_CloseBtn)
             {
+                m_checkTimer.Stop();
                 Close();
             }
         }

@@ -365,7 +365,7 @@ namespace App.Popup
 
 		private void InitMenu()
 		{
-			Font menuFont = new Font("this.Font.Name" , 9F , FontStyle.Regular);
+			Font menuFont = new Font(this.Font.Name , 9F , FontStyle.Regular);
 			// 所有提供選擇的功能表
 			ddmMenuSelect = new DropDownMenu(new Rectangle(0 , 0 , m_BtnAssign.Width , 100) , 
 				Color.FromArgb(42 , 42 , 42) , Color.FromArgb(0 , 0 , 0) , menuFont , 19 , 10);
@@ -861,6 +861,7 @@ namespace App.Popup
 				launch.launchPath = dlg.FileName;
 				PutAllSettingToControl();
 			}
+			dlg.Dispose();
 		} 
 				
 		//功能按鈕點到之後顯示可以選擇的功能

@@ -180,6 +180,7 @@ namespace App.Popup
                 m_BtnSelProgram.Text = opf.FileName;
                 PutAllSettingToControl();
             }
+            opf.Dispose();
         }
 
         //------------------------------------------
