@@ -117,6 +117,12 @@ namespace App.Tests
             Assert.Equal("Profile2", G.currentModeData.Name);
             Assert.True(app.Ui(() => AppFixture.Field<BitmapEdit>(Panel, "m_BtnProfNameEdit").Visible));
             app.Ui(() => Call(Panel, "EndEdit"));
+
+            // A name taken in other letter case is taken, as Windows keeps one file for both.
+            UseProfiles("Profile1", "profile3");
+            app.Ui(() => Click(Btn("m_BtnProfAdd")));
+            Assert.Equal("Profile3(1)", G.currentModeData.Name);
+            app.Ui(() => Call(Panel, "EndEdit"));
         }
 
         [Fact]

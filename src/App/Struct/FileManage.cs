@@ -69,7 +69,7 @@ namespace App.Struct
             // The candidate name is the default name plus count+1, for example "Profile3" when two
             // files exist; a clash falls back to a "(n)" suffix.
             String strNewFile = String.Format("{0}{1}", defaultName, idx + 1);
-            if (!fileList.Contains(strNewFile))
+            if (!IsContains(strNewFile))
             {
                 fileList.Insert(idx, strNewFile);
                 // FilePath is concatenated directly, so it must end with a directory separator.
