@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Linq;
 using System.Windows.Forms;
 using GARREVEX;
 using App.Struct;
@@ -127,7 +128,12 @@ namespace App {
                 Profiles[index] = newName;
                 string oldDir = m_profileData.ProfilePath + oldName;
                 string newDir = m_profileData.ProfilePath + newName;
-
+                // An unchanged or case-only name is the same folder to the disk, so it moves
+                // through a temporary name.
+                if (string.Compare(oldName, newName, true) == 0) {
+                    Directory.Move(oldDir, oldDir + "~");
+                    oldDir += "~";
+                }
                 Directory.Move(oldDir, newDir);
 
             } else {
@@ -143,13 +149,12 @@ namespace App {
         /// </summary>
         public string GetNewName(string name) {
             string newName = name;
-            // Profiles.Contains compares exactly, so names differing only in case count as
-            // different.
-            if (Profiles.Contains(name)) {
+            // Names differing only in case count as taken, as the disk keeps one folder for both.
+            if (Profiles.Cast<string>().Any(p => string.Compare(p, name, true) == 0)) {
                 int i = 1;
                 do {
                     newName = string.Format("{0}({1})", name, i++);
-                } while (Profiles.Contains(newName));
+                } while (Profiles.Cast<string>().Any(p => string.Compare(p, newName, true) == 0));
             }
             return newName;
         }
