@@ -48,10 +48,11 @@ namespace App.Struct
             {
                 index = base.DelFile(name);
                 // Searches for a profile not held by any slot, first upward from the deleted
-                // index, then downward once it runs past the end, to take over the deleted
-                // profile's slots.
+                // index, then downward from below it once it runs past the end, to take over the
+                // deleted profile's slots.
                 bool findDown = true;
-                while (true)
+                int start = index;
+                while (index >= 0)
                 {
                     string tmpName = GetNameByIndex(index);
                     bool inUse = false;
@@ -68,13 +69,21 @@ namespace App.Struct
                             }
                         }
                         // Slots that held the deleted name are moved to the first free neighbour;
-                        // the loop ends only when such a profile is found.
+                        // when every profile is held, the deleted one's neighbour is returned.
                         break;
                     }
                     if (findDown) index++;
                     else index--;
-                    if (index >= fileList.Count) findDown = false;
-                    else if (index < 0) findDown = true;
+                    if (index >= fileList.Count)
+                    {
+                        findDown = false;
+                        index = start - 1;
+                    }
+                    if (index < 0)
+                    {
+                        index = start;
+                        break;
+                    }
                 }
             }
             return index;
@@ -83,12 +92,14 @@ namespace App.Struct
         {
             newName = base.RenameFile(oldName, newName);
             string[] uName = m_usedModeManage.UsedModeName;
-            // Only the first slot holding oldName is updated.
-            int iUsed = System.Array.IndexOf(uName, oldName);
-            if (iUsed != -1)
+            // Every slot holding oldName takes the new name.
+            for (int iUsed = 0; iUsed < uName.Length; iUsed++)
             {
-                uName[iUsed] = newName;
-                m_usedModeManage.SetUsedModeName(uName);
+                if (uName[iUsed] == oldName)
+                {
+                    uName[iUsed] = newName;
+                    m_usedModeManage.SetUsedModeName(uName);
+                }
             }
 
             return newName;
