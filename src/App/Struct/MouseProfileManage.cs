@@ -44,8 +44,9 @@ namespace App.Struct
                 iFileIdx = base.DelFile(name);
                 bool bIncreseIndex = true;
                 // Walks forward, then backward, from the neighbour index until it finds a name
-                // other than the used profile's, or the used profile is the only one left.
-                while (true)
+                // other than the used profile's, or the used profile is the only one left. A name
+                // not found gives -1 and no walk.
+                while (iFileIdx >= 0)
                 {
                     String strName = GetNameByIndex(iFileIdx);
                     bool bHasMaker = false;
@@ -57,7 +58,7 @@ namespace App.Struct
                         {
                             if (usedName == name)
                             {
-                                usedName = strName;
+                                m_usedMouseManage.MouseProfileData.FullFilePathName = FilePath + strName + FileExtension;
                             }
                         }
                         break;
