@@ -83,9 +83,11 @@ namespace App {
             //保存文件
             if (sfd.ShowDialog() == DialogResult.OK) {
                 m_profileData.ExportSave(sfd.FileName);
+                sfd.Dispose();
                 return true;
             }
             // A cancelled dialog writes nothing and returns false.
+            sfd.Dispose();
             return false;
 
         }
@@ -111,6 +113,7 @@ namespace App {
                 Directory.CreateDirectory(desPath);
                 m_profileData.Import(ofd.FileName, desPath);
             }
+            ofd.Dispose();
             return name;
         }
 

@@ -126,6 +126,7 @@ namespace App.Struct
                 File.Copy(openFileDialog1.FileName, strFullPathNm);
                 fileList.Insert(fileList.Count, strNewName);
             }
+            openFileDialog1.Dispose();
             return strNewName;
         }           
 
@@ -148,9 +149,11 @@ namespace App.Struct
                 // empty when the dialog is cancelled.
                 File.Copy(strFullPathNm, saveFileDialog1.FileName, true);
                 strNewName = saveFileDialog1.FileName;
+                saveFileDialog1.Dispose();
                 return strNewName;
             }
 
+            saveFileDialog1.Dispose();
             return "";
         }
 
