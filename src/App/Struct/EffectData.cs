@@ -263,7 +263,7 @@ namespace App.Struct
                 XmlElement modeadd = GetEffRoot();
                 if (modeadd != null)
                 {
-                    RemoveChild(modeadd);
+                    GetRoot().RemoveChild(modeadd);
                 }
             }
             XmlElement eff_root = GetEffRoot();
@@ -317,7 +317,7 @@ namespace App.Struct
         public void Save()
         {
             string tmpfilename = Path.GetFileNameWithoutExtension(FullFilePathName);
-            if (tmpfilename.Length > 0)
+            if (String.IsNullOrEmpty(tmpfilename) == false)
             {
                 Save(FullFilePathName);
             }

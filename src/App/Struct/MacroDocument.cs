@@ -206,13 +206,18 @@ namespace App.Struct {
         public void Save() {
             string name = System.IO.Path.GetFileNameWithoutExtension(fullFilePathName);
             // Nothing is written while no file name has been set.
-            if (name.Length > 0) {
+            if (!string.IsNullOrEmpty(name)) {
                 Save(FullFilePathName);
             }
         }
 
         public void CopyFromListBox(ListBox lb) {
             XmlElement root = GetMacroRoot();
+            // A missing macro is created first so the list box steps have somewhere to go.
+            if (lb != null && root == null) {
+                Create();
+                root = GetMacroRoot();
+            }
             if (lb != null && root != null) {
                 // Removes all existing actions one by one before writing the list, so the result
                 // mirrors the list box exactly.
@@ -232,7 +237,7 @@ namespace App.Struct {
                     root.AppendChild(action);
                 }
             } else {
-                // A null list box or missing macro resets the macro to empty instead.
+                // A null list box resets the macro to empty instead.
                 Create();
             }
         }

@@ -59,7 +59,7 @@ namespace App.Struct
             {
                 docRoot = GetMacroRoot();
                 if (docRoot != null)
-                    RemoveChild(docRoot);
+                    GetRoot().RemoveChild(docRoot);
             }
 
             // After the removal above this lookup normally returns null, so the new-root branch
@@ -181,9 +181,9 @@ namespace App.Struct
         public void Save()
         {
             // Saving is skipped when the path has no file-name part, so an unset or folder-only
-            // path never writes. A null path makes the length check throw.
+            // path never writes.
             String tmp = Path.GetFileNameWithoutExtension(fullFilePathName);
-            if (tmp.Length > 0)
+            if (string.IsNullOrEmpty(tmp) != true)
                 Save(FullFilePathName);
         }
 
