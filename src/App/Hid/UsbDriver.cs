@@ -309,10 +309,10 @@ namespace App.Hid
             {
                 if ((state.Usage == Usage) && (state.UsagePage == UsagePage))
                 {
-										// The pointer returned here is dereferenced without a zero
-										// check, unlike in WndProc, so every listed interface is
-										// expected to answer.
+										// An interface that gives no caps is skipped, as in WndProc.
 										ptr =  HidDevice.HidDevice_GETCAPS(state.ID, 0);
+                    if (ptr == IntPtr.Zero)
+                        continue;
                     caps = (HidDevice.HIDP_CAPS)Marshal.PtrToStructure(ptr, typeof(HidDevice.HIDP_CAPS));
                     if (caps.FeatureReportByteLength == FeatureReportByteLength)
                     {
@@ -978,10 +978,10 @@ namespace App.Hid
         --------------- */
         public bool GetKeyBoardBaseSetting(ref Byte byMode, out Byte PollingRate, out Byte byBrightness)
         {
-            // Because the offset is added in Byte arithmetic, byMode is 0 after this line only
-            // when the caller passed 255. That is the case in which the current mode is copied
-            // back from byte 5 of the reply, without the offset removed.
-            byMode = (Byte)(byMode + byModeOffset); // modeID+1
+            // Because the offset is added in Byte arithmetic, byModeID is 0 only when the caller
+            // passed 255. That is the case in which the current mode is copied back from byte 5
+            // of the reply, one-based there as in GetCurrentMode.
+            Byte byModeID = (Byte)(byMode + byModeOffset); // modeID+1
             PollingRate = 0;
             byBrightness = 0;
             bool bRet = false;
@@ -994,7 +994,7 @@ namespace App.Hid
                 TxBuff[1] = 0xaa;
                 TxBuff[2] = 0x55;
                 TxBuff[3] = 0x84;
-                TxBuff[4] = byMode;				 //setting mode id
+                TxBuff[4] = byModeID;				 //setting mode id
                 TxBuff[5] = PollingRate;          //Polling Rate
                 bRet = bRet || !HidDevice.HidDevice_SetFeature(hidID, TxBuff, 65, 0);
                 Thread.Sleep(CMD_DELAY*2);
@@ -1019,9 +1019,9 @@ namespace App.Hid
             }
             if (!bRet)
             {
-                if (byMode == 0)
+                if (byModeID == 0)
                 {
-                    byMode = TxBuff[5];
+                    byMode = (Byte)(TxBuff[5] - byModeOffset);
                 }
                 // In this reply, polling rate is at byte 6 and brightness at byte 9.
                 PollingRate = TxBuff[6];
@@ -1106,6 +1106,7 @@ namespace App.Hid
             // example, 200 bytes go as 4 packets: 64, 64, 64 and 8. Length 0 sends nothing.
             int times = (iLen / onceLen) + ((iLen % onceLen) > 0 ? 1 : 0); //packet data write page count
             int index = 0;				//array index
+            int j = 0;
             for (int i = 0; i < times; i++)
             {
                 // Clearing pads a short final packet with zeros.
@@ -1128,7 +1129,11 @@ namespace App.Hid
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
                     // On busy the same chunk is sent again: i steps back and index does not
-                    // advance. There is no retry limit on this path.
+                    // advance, up to m_iRetry busy replies in a row.
+                    if (++j >= m_iRetry)
+                    {
+                        return true;
+                    }
                     i--;
                     continue;
                 }
@@ -1142,6 +1147,7 @@ namespace App.Hid
                 // index counts chunks already acknowledged and drives the source offset, so it
                 // advances only after a non-busy reply.
                 index++;
+                j = 0;
             }
 
             return (bRet);
@@ -1203,21 +1209,23 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
+                    return true;
                 }
                 else
                 {
-                    // j advances only on a reply that is neither busy nor invalid, so busy replies
-                    // keep the loop going without counting toward m_iRetry. An invalid reply ends
-                    // the loop because it is not busy.
                     j++;
                 }
             } while ((KeyValue == FW_RESPOND.FW_BUSY) && (j < m_iRetry));
+            if (j >= m_iRetry)
+            {
+                bRet = true;
+            }
 
-            // The data length is read little-endian from bytes 5 and 6 of the last reply, whatever
-            // its status was.
+            // The data length is read little-endian from bytes 5 and 6 of the last reply.
             iLen = TxBuff[5] + (TxBuff[6] << 8);
             return (bRet);
 
@@ -1341,6 +1349,7 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
@@ -1391,9 +1400,11 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
+                    return true;
                 }
                 else
                 {
@@ -1505,6 +1516,7 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
@@ -2254,6 +2266,7 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
@@ -2309,6 +2322,7 @@ namespace App.Hid
                 KeyValue = (FW_RESPOND)TxBuff[4];
                 if (KeyValue == FW_RESPOND.FW_BUSY)
                 {
+                    j++;
                 }
                 else if (KeyValue == FW_RESPOND.FW_INVALID)
                 {
