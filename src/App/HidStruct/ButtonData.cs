@@ -182,12 +182,13 @@ namespace App.HidStruct
                     this.macro.LoopTimes = 1;
                     byte[] cMaroTemp = this.macro.GetMacroContent();
                     // The buffer is cleared first so no bytes from an older, longer macro remain
-                    // after the new end marker.
+                    // after the new macro.
                     System.Array.Clear(cMaroTemp, 0, cMaroTemp.Length);
                     int idx = 0;
 
-                    // Sequence is press, delay, key press, delay, key release, delay, release,
-                    // then the end byte; each event is followed by a one-unit delay.
+                    // Sequence is press, delay, key press, delay, key release, delay, release; a
+                    // one-unit delay goes between events, and MacroLength marks the end, as for
+                    // every macro.
                     cMaroTemp[idx++] = (byte)112;
                     idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
 
@@ -199,8 +200,8 @@ namespace App.HidStruct
 
                     cMaroTemp[idx++] = (byte)240;
 
-                    // Length counts every byte written, including delays and the end byte, and
-                    // must fit in one byte.
+                    // Length counts every byte written, delays included, and must fit in one
+                    // byte.
                     this.macro.MacroLength = (byte)idx;
 
                     this.macro.SetMacroContent(cMaroTemp);
