@@ -166,15 +166,21 @@ namespace App
                         else if (keyName == "TEXT")
                         {
                             // The cross-thread check is switched off around the paste so
-                            // this.Handle can be used from the callback thread. If OutputText or
-                            // DoPaste throws, the check stays off for the whole process.
+                            // this.Handle can be used from the callback thread, and switched on
+                            // again even if OutputText or DoPaste throws.
                             Control.CheckForIllegalCrossThreadCalls = false;
-                            TextKey textKey = (TextKey)btnKey;
-                            TextDocument textDoc = new TextDocument();
-                            textDoc.FullFilePathName = Main_Control.g_Setting.m_TextManage.FilePath + textKey.textName + Main_Control.g_Setting.m_TextManage.FileExtension;
-                            string text = textDoc.OutputText();
-                            KeyEventSimulation.DoPaste(this.Handle, text);
-                            Control.CheckForIllegalCrossThreadCalls = true;
+                            try
+                            {
+                                TextKey textKey = (TextKey)btnKey;
+                                TextDocument textDoc = new TextDocument();
+                                textDoc.FullFilePathName = Main_Control.g_Setting.m_TextManage.FilePath + textKey.textName + Main_Control.g_Setting.m_TextManage.FileExtension;
+                                string text = textDoc.OutputText();
+                                KeyEventSimulation.DoPaste(this.Handle, text);
+                            }
+                            finally
+                            {
+                                Control.CheckForIllegalCrossThreadCalls = true;
+                            }
                         }
                     }
                     break;
@@ -277,12 +283,16 @@ namespace App
         private uint GetDeviceID(uint Usage, uint UsagePage)
         {
             // Returns 0 when no listed device matches, so commands sent before plugging in go to
-            // ID 0.
+            // ID 0. Reports and commands ask from other threads, so the list is locked here and
+            // where WndProc adds or removes an entry.
             uint dwDeviceID = 0;
-            foreach (HidDevice.DEVICE_STATE itDevState in this.m_devList)
+            lock (this.m_devList)
             {
-                if (itDevState.Usage == Usage && itDevState.UsagePage == UsagePage)
-                { dwDeviceID = itDevState.ID; break; }
+                foreach (HidDevice.DEVICE_STATE itDevState in this.m_devList)
+                {
+                    if (itDevState.Usage == Usage && itDevState.UsagePage == UsagePage)
+                    { dwDeviceID = itDevState.ID; break; }
+                }
             }
             return dwDeviceID;
         }
@@ -1082,7 +1092,8 @@ namespace App
                             }
                         }
 
-                        m_devList.Add(stDeviceState);
+                        lock (m_devList)
+                            m_devList.Add(stDeviceState);
                         // The driver counts as open once four interfaces are listed, matching the
                         // four usages captured in OpenUsbDriver. The handler is called with no
                         // null check, so a notice with no subscriber throws.
@@ -1105,7 +1116,8 @@ namespace App
                             {
                                 // Removing inside foreach is safe only because the loop breaks
                                 // right after.
-                                this.m_devList.RemoveAt(index);
+                                lock (this.m_devList)
+                                    this.m_devList.RemoveAt(index);
                                 break;
                             }
                             index++;
