@@ -1037,8 +1037,10 @@ private void EndEditDelay()
 
 		// Assumes a selection exists, since EditStep set it before showing the editor.
 		MacroStep macroStep = (MacroStep)(m_macroList.Items[m_macroList.SelectedIndex]);
-		// MaxLength 5 and digits-only input keep this within Int32; an empty box would throw.
-		macroStep.wDelay = Convert.ToInt32(m_eventEdit.Text);
+		// MaxLength 5 and digits-only input keep this within Int32; an empty box keeps the delay.
+		if (m_eventEdit.Text != string.Empty) {
+			macroStep.wDelay = Convert.ToInt32(m_eventEdit.Text);
+		}
 		
 		// マクロ再描画.
 		Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
@@ -2186,7 +2188,11 @@ private class InsertTool
             return;
         }
         // 増減する秒.
-        int addDelay = Convert.ToInt32(m_BtnDuration.txtEdit.Text);
+        int addDelay;
+        if (!int.TryParse(m_BtnDuration.txtEdit.Text, out addDelay))
+        {// 空欄
+            return;
+        }
         // 対象となるキーストロークインデックス.
         int iKeyIndex = listBox.Items.Count - 1;
         // 選択しているキーストロークがある場合はそれを採用.

@@ -326,6 +326,13 @@ namespace App.Tests
                 }));
                 app.Ui(() => Enter(F<TextBox>(rec, "m_eventEdit"), "50"));
                 Assert.Equal("d50", Steps(pnl)[hidden]);
+                // An emptied delay box keeps the delay.
+                app.Ui(() =>
+                {
+                    Click(edit);
+                    Enter(F<TextBox>(rec, "m_eventEdit"), "");
+                });
+                Assert.Equal("d50", Steps(pnl)[hidden]);
 
                 // A down gets a new key by recording one: A up becomes the same key.
                 MacroPanel.MacroRecord keyRec = app.Ui(() => F<MacroPanel.MacroRecord>(F<MacroPanel.MacroEditRec>(rec, "m_editRec"), "m_macroRecord"));
@@ -393,6 +400,15 @@ namespace App.Tests
                 open(2, 2);
                 typeKey(0x43);
                 app.Ui(() => Click(F<BitmapBtn>(tool, "m_BtnSave")));
+                Assert.Equal(new[] { "65v", "65^", "67v", "67^", "66v", "66^" }, Steps(pnl));
+
+                // With the Duration box emptied no delay is added.
+                open(0, 1);
+                app.Ui(() =>
+                {
+                    F<BitmapEdit>(tool, "m_BtnDuration").txtEdit.Text = "";
+                    Click(F<BitmapBtn>(tool, "m_BtnSave"));
+                });
                 Assert.Equal(new[] { "65v", "65^", "67v", "67^", "66v", "66^" }, Steps(pnl));
 
                 // A delay of 25 after A down.
