@@ -1175,10 +1175,9 @@ private void EndEditKeyCode()
 			}
 			else
 			{
-				// curIndex + 1 must exist here; with a key-down as the last item this index is out
-				// of range.
-				MacroStep bindMacroStep = (MacroStep)m_macroList.Items[curIndex + 1];
-				if (bindMacroStep.map == 0)
+				// A key-down that is the last item has no next step; the key-up goes at the end.
+				MacroStep bindMacroStep = curIndex + 1 < m_macroList.Items.Count ? (MacroStep)m_macroList.Items[curIndex + 1] : null;
+				if (bindMacroStep != null && bindMacroStep.map == 0)
 				{// 次が遅延ならば、遅延の後に追加
 					// A delay right after the key-down belongs to it, so the new key-up goes after
 					// that delay.

@@ -354,6 +354,18 @@ namespace App.Tests
                 });
                 Assert.Equal(new[] { "d3", "90v", "d3", "90^", "d3", "67v", "d3", "67^", "d3" }, Steps(pnl).Take(9));
                 Assert.Equal(16, Steps(pnl).Count);
+
+                // A wheel step last in the list becomes a key: its key up goes after it.
+                Record(pnl, 2, 2, 0, new[] { KEY, 0x41, 0 }, new[] { KEY, 0x41, 0x80 }, new[] { MOUSE, 0x20A, -120 });
+                h = app.Ui(() =>
+                {
+                    list.SelectedIndex = 2;
+                    Click(edit);
+                    return keyRec.Handle;
+                });
+                Post(h, KEY, 0x5A, 0);
+                AppFixture.WaitFor(() => app.Ui(() => ((MacroStep)list.Items[2]).map) == 0x5A);
+                Assert.Equal(new[] { "65v", "65^", "90v", "90^" }, Steps(pnl));
             }
             finally
             {
