@@ -2112,9 +2112,9 @@ private class InsertTool
 			bool bIsRecord = !m_BtnRecord.IsSelected;
 			m_BtnRecord.IsSelected = bIsRecord;
 			// Only KeystrokeBefore places the first captured key before the selection; the flag
-			// must be set before recording starts.
+			// is set when recording starts and cleared when it stops.
 			if (CurInsertType == InsertType.KeystrokeBefore) {
-				m_macroRecord.IsRecordBefore = true;
+				m_macroRecord.IsRecordBefore = bIsRecord;
 			}
 			m_macroRecord.IsRecord = bIsRecord;
 			RefreshBtnStatus();

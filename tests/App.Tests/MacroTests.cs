@@ -436,6 +436,8 @@ namespace App.Tests
                 open(4, 3);
                 typeKey(0x44);
                 Assert.Equal(9, app.Ui(() => list.Items.Count));
+                Assert.Equal(new[] { "67^", "68v", "68^" }, app.Ui(() => list.Items.Cast<MacroStep>().Skip(4).Take(3)
+                    .Select(s => s.map + (s.IsKeyUp ? "^" : "v")).ToArray()));
                 app.Ui(() => Click(F<BitmapBtn>(tool, "m_BtnCancel")));
                 Assert.Equal(7, app.Ui(() => list.Items.Count));
                 Assert.Equal(new[] { "65v", "d25", "65^", "67v", "67^", "66v", "66^" }, Steps(pnl));
