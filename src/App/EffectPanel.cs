@@ -930,7 +930,7 @@ namespace App
 
 				// Both tabs share one panel, so switching tabs only swaps its background image and
 				// shows or hides the direction buttons.
-				this.m_pnlEffBreathing.BackgroundImage = bEqCycle?m_bmpBreathing:m_bmpCycle;
+				this.m_pnlEffBreathing.BackgroundImage = bEqCycle?m_bmpCycle:m_bmpBreathing;
 				
 				DrawingControl.ResumeDrawing(this);
 				String strDefName = "";

@@ -271,6 +271,7 @@ namespace App.Tests
             EffectPanel pnl = OpenNew(true);
             try
             {
+                Assert.Same(app.Ui(() => F<Bitmap>(pnl, "m_bmpCycle")), app.Ui(() => F<Control>(pnl, "m_pnlEffBreathing").BackgroundImage));
                 app.Ui(() =>
                 {
                     Press(F<BitmapBtn>(pnl, "m_btnRight"));
