@@ -42,10 +42,9 @@ namespace App
 				oLightData.chageupdate.Eedit ||
 				oLightData.chageupdate.Ddelete)
 			{
-				SwitchTab(m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]);
-				// m_SwitchName is set after SwitchTab, so the remembered name takes effect on the
-				// next switch to this tab.
+				// m_SwitchName is set before SwitchTab, so the tab opens on the remembered name.
 				m_SwitchName[m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]] = oLightData.effItem.name;
+				SwitchTab(m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]);
 			}
 			else
 			{
@@ -263,7 +262,7 @@ namespace App
 		
 		void SetMenu()
 		{
-			Font font = new Font("this.Font.Name", 9, FontStyle.Regular);
+			Font font = new Font(this.Font.Name, 9, FontStyle.Regular);
 			ddmMenuSelect = new DropDownMenu(
 					new Rectangle(m_BtnName.Left + 2, m_BtnName.Top + m_BtnName.Height + 2, m_BtnName.Width + m_BtnSelName.Width - 4, 100),
 					Color.FromArgb(42, 42, 42), Color.FromArgb(255, 0, 0), font, 19, 10);			
@@ -974,8 +973,8 @@ namespace App
 			EffectData.ControlData color = m_effData.controlList[m_ColorControl.CurSel];
 			Graphics g = e.Graphics;		
 			Color tempColor = Color.FromArgb(color.r, color.g, color.b);
-			SolidBrush brush = new SolidBrush(tempColor);
-			g.FillRectangle(brush, m_colorRect);
+			using (SolidBrush brush = new SolidBrush(tempColor))
+				g.FillRectangle(brush, m_colorRect);
 		}
 		#endregion
 
