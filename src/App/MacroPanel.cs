@@ -324,7 +324,7 @@ private void MenuExtension_Click(Object sender, EventArgs e)
 
 private void InitMenu()
 {
-	Font font = new Font("this.Font.Name", 9, FontStyle.Regular);
+	Font font = new Font(this.Font.Name, 9, FontStyle.Regular);
 	ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnName.Left + 2, m_BtnName.Top + m_BtnName.Height + 2, m_BtnName.Width + m_BtnSelName.Width, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), font, 19, 10);
 
 	ddmMenuSelect.Click += MenuSelect_Click;
@@ -1750,7 +1750,7 @@ public class EditListBox : ListBox
 		this.BackColor = Color.White;
 		this.BorderStyle = BorderStyle.None;
 		this.DrawMode = DrawMode.OwnerDrawFixed;
-		this.Font = new Font("this.Font.Name", 9);
+		this.Font = new Font(this.Font.Name, 9);
 		this.ForeColor = Color.White;
 		this.Margin = new Padding(0);
 		this.ItemHeight = 22;
@@ -1803,7 +1803,7 @@ public MacroListBox(Control AParent, Rectangle AArea)
 	this.BackColor = Color.FromArgb(42, 42, 42);
 	this.BorderStyle = BorderStyle.None;
 	this.DrawMode = DrawMode.OwnerDrawFixed;
-	this.Font = new Font("this.Font.Name", 9);
+	this.Font = new Font(this.Font.Name, 9);
 	this.ForeColor = Color.White;
 	this.Margin = new Padding(0);
 	this.Left = AArea.Left;
@@ -1850,7 +1850,7 @@ private void listBox_DrawItem(Object sender, DrawItemEventArgs e)
 		if (macroStep.map != 0)
 		{
 			string strKey = GARREVEX.DLL.KBHook.GetKeyName(macroStep.map);
-			e.Graphics.DrawString(strKey, new Font("this.Font.Name", 10), Brushes.White, e.Bounds.X + 40, e.Bounds.Y, StringFormat.GenericDefault);
+			e.Graphics.DrawString(strKey, new Font(this.Font.Name, 10), Brushes.White, e.Bounds.X + 40, e.Bounds.Y, StringFormat.GenericDefault);
             if (macroStep.IsKeyUp)
             {
                 Rectangle imgRect = new Rectangle(e.Bounds.X + 15, e.Bounds.Y + 3, this.BmpKeyUp.Width, this.BmpKeyUp.Height);
@@ -1867,7 +1867,7 @@ private void listBox_DrawItem(Object sender, DrawItemEventArgs e)
 			// wDelay is in baseDelayTime units shown as seconds: 150 × 10 ms gives "1.5" plus
 			// StrDelay.
 			string strKey = string.Format("{0}{1}", Convert.ToDouble(macroStep.wDelay * baseDelayTime) / 1000, StrDelay);
-			e.Graphics.DrawString(strKey, new Font("this.Font.Name", 10), Brushes.White, e.Bounds.X + 40, e.Bounds.Y, StringFormat.GenericDefault);
+			e.Graphics.DrawString(strKey, new Font(this.Font.Name, 10), Brushes.White, e.Bounds.X + 40, e.Bounds.Y, StringFormat.GenericDefault);
 
             // The clock icon uses the key-up bitmap's size, so both icons must have the same size.
             Rectangle imgRect = new Rectangle(e.Bounds.X + 15, e.Bounds.Y + 3, this.BmpKeyUp.Width, this.BmpKeyUp.Height);
@@ -1989,7 +1989,7 @@ private class InsertTool
 
 	private void SetMenu()
 	{
-		Font font = new Font("this.Font.Name", 9, FontStyle.Regular);
+		Font font = new Font(Control.DefaultFont.Name, 9, FontStyle.Regular);
 		ddmMenuSelect = new DropDownMenu(new Rectangle(m_BtnSelInsert.Left + 2, m_BtnSelInsert.Top + m_BtnSelInsert.Height + 2, m_BtnSelInsert.Width- 4, 100), Color.FromArgb(42, 42, 42), Color.FromArgb(255, 0, 0), font, 19, 10);
 		ddmMenuSelect.Click += this.MenuSelect_Click;
 		Main_Control.ClickAutoEvent += new System.EventHandler(this.ClickAutoEvent);
