@@ -362,6 +362,7 @@ namespace GARREVEX
 
                 this.lblSliderValue.Left = this.lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.minSliderValue) / sliderStepValue) * stepWidth);
                 lblSliderValue.Text = Convert.ToString(sliderValue);
+                this.OldStep = (this.sliderValue - this.minSliderValue) / sliderStepValue;
 
                 this.Invalidate();//PaintEvnet
             }
@@ -381,11 +382,12 @@ namespace GARREVEX
         {
             Graphics g = e.Graphics;
             {
-                // Draws the pressed image from the panel's left edge up to the thumb over the
-                // normal background, so the part already passed shows as filled. The source and
-                // destination rectangles are the same, so nothing is scaled.
+                // Draws the pressed image, if init was given one, from the panel's left edge up to
+                // the thumb over the normal background, so the part already passed shows as filled.
+                // The source and destination rectangles are the same, so nothing is scaled.
                 Rectangle src = new Rectangle(0, 0, this.lblSlider.Left, this.Height);
-                g.DrawImage(this.bmpMouseDown, src, src, GraphicsUnit.Pixel);
+                if (this.bmpMouseDown != null)
+                    g.DrawImage(this.bmpMouseDown, src, src, GraphicsUnit.Pixel);
             }
         }
 

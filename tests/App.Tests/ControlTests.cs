@@ -70,5 +70,29 @@ namespace App.Tests
             Assert.Equal("", node.GetXmlChildNodeValueStr("Missing"));
             Assert.Equal(0, node.GetXmlChildNodeValueInt("Missing"));
         }
+
+        [Fact]
+        public void LabelNamingAMissingImageIsStillBuilt()
+        {
+            FelineLabel label = new FelineLabel(Section("<Text>a</Text><Font><Size>9</Size></Font>"
+                + "<Picture><Normal><File>missing.png</File><Width>5</Width><Height>5</Height></Normal></Picture>"), new Feline());
+            Assert.Null(label.Image);
+        }
+
+        [Fact]
+        public void SliderWithoutAPressedImagePaints()
+        {
+            ButtonInfo info = new ButtonInfo(new Bitmap(200, 20), null, null, null, null, null);
+            info.xmlNode = Section("<SLIDER>s,0,0,200,20</SLIDER>");
+            info.btnStr = "SLIDER";
+            info.parent = new Panel();
+            PngHSliderBar slider = new PngHSliderBar();
+            slider.init(info, true);
+            slider.MaxSliderValue = 100;
+            slider.Value = 50;
+            using (Bitmap bmp = new Bitmap(200, 20))
+            using (Graphics g = Graphics.FromImage(bmp))
+                Drive.Raise(slider, "OnPaint", new PaintEventArgs(g, slider.ClientRectangle));
+        }
     }
 }
