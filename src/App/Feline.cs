@@ -5,6 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using System.Drawing;
+using System.Globalization;
 
 namespace App
 {
@@ -124,11 +125,12 @@ namespace App
 		{
 			string str    = xe.GetAttribute(attributeName);
 			// Keeps at most six characters before parsing, so "1.234567" becomes "1.2345" and
-			// parses to 1.2345.
-			if (str.Length > 5)
+			// parses to 1.2345, where that cuts decimals alone and no whole digit or exponent. The
+			// text is read with a period as the decimal mark, whatever the culture.
+			if (str.Length > 5 && str.IndexOf('.', 0, 6) >= 0 && str.IndexOfAny(new char[] { 'e', 'E' }) < 0)
 				str       = str.Substring(0, 6);
 			float val     = 0f;
-			float.TryParse(str, out val);
+			float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val);
 			return val;
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -27,10 +28,11 @@ namespace App
         {
             String val = xe.GetAttribute(attributeName);
             // Values are cut to six characters before parsing, for example "1.234567" becomes
-            // "1.2345".
-            if (val.Length > 5)
+            // "1.2345", where that cuts decimals alone and no whole digit or exponent. The text is
+            // read with a period as the decimal mark, whatever the culture.
+            if (val.Length > 5 && val.IndexOf('.', 0, 6) >= 0 && val.IndexOfAny(new char[] { 'e', 'E' }) < 0)
                 val = val.Substring(0, 6);
-            Single.TryParse(val, out Single fData);
+            Single.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Single fData);
             return fData;
         }
         public static bool GetXmlChildNodeValueBool(XmlElement xe, String attributeName)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -87,12 +88,13 @@ namespace GARREVEX
         {
             string str = xe.GetAttribute(attributeName);
             // Keeps only the first 6 characters before parsing, e.g. "0.123456789" becomes
-            // "0.1234" and parses to 0.1234.
-            if (str.Length > 5)
+            // "0.1234" and parses to 0.1234, where that cuts decimals alone and no whole digit or
+            // exponent. The text is read with a period as the decimal mark, whatever the culture.
+            if (str.Length > 5 && str.IndexOf('.', 0, 6) >= 0 && str.IndexOfAny(new char[] { 'e', 'E' }) < 0)
                 str = str.Substring(0, 6);
 
             float value;
-            float.TryParse(str, out value);
+            float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
             return value;
         }
 

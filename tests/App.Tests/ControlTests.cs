@@ -1,5 +1,7 @@
 using System.Drawing;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using GARREVEX;
@@ -69,6 +71,28 @@ namespace App.Tests
             Assert.Equal("Profile1", node.GetXmlChildNodeValueStr("Name"));
             Assert.Equal("", node.GetXmlChildNodeValueStr("Missing"));
             Assert.Equal(0, node.GetXmlChildNodeValueInt("Missing"));
+        }
+
+        [Fact]
+        public void FloatAttributesKeepTheirWholeDigitsAndReadAPeriodUnderACommaCulture()
+        {
+            XmlElement xe = new XmlDocument().CreateElement("P");
+            xe.SetAttribute("Big", "1234567");
+            xe.SetAttribute("Exp", "1.5E+10");
+            xe.SetAttribute("Dot", "1.5");
+            Assert.Equal(1234567f, PublicObj.GetXmlChildNodeAttributeSingle(xe, "Big"));
+            Assert.Equal(1.5e10f, PublicObj.GetXmlChildNodeAttributeSingle(xe, "Exp"));
+
+            CultureInfo was = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5f, new Feline().GetXmlChildNodeAttributeSingle(xe, "Dot"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = was;
+            }
         }
 
         [Fact]
