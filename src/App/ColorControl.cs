@@ -38,6 +38,7 @@ namespace App
 			foreach(Control conn in m_controlList)
 			{
 				this.Controls.Remove(conn);
+				conn.Dispose();
 			}
 
             m_controlList.Clear();
@@ -135,13 +136,13 @@ namespace App
 
 			int iDel = m_iSel;
 			this.Controls.Remove(m_controlList[iDel]);
+			m_controlList[iDel].Dispose();
 			m_controlList.RemoveAt(iDel);
 			if(m_effectData.controlList != null)
 			{
 				m_effectData.controlList.RemoveAt(iDel);
 			}
 
-			iDel++;
 			if(iDel >= m_controlList.Count)
 				iDel = m_controlList.Count - 1;
 			SetSel(iDel);
@@ -273,6 +274,7 @@ namespace App
 
 			Rectangle shapeRectangle = this.ClientRectangle;
 			e.Graphics.FillRectangle(brush_dark, shapeRectangle);
+			brush_dark.Dispose();
 
 			List<EffectData.ControlData> controlList = m_effectData.controlList;
 			int count = controlList.Count;
@@ -302,6 +304,7 @@ namespace App
 		    colorb.Colors =  colors;
 		    br.InterpolationColors =  colorb;
 		    e.Graphics.FillRectangle(br, shapeRectangle);
+		    br.Dispose();
 
 			// Masks the gradient above a curve through the points' brightness, so a brighter point
 			// shows a taller band of colour.
@@ -334,6 +337,7 @@ namespace App
 			}
 
 			e.Graphics.FillPolygon(brush_blue, points);
+			brush_blue.Dispose();
 
 			for(int i=0; i<m_effectData.controlList.Count; i++)
 			{
@@ -348,6 +352,7 @@ namespace App
 				Point left = new Point(iLeft, control.Bottom);
 				Point right = new Point(iLeft, (control.Bottom + this.Height - m_iMaxHeight));
 				e.Graphics.DrawLine(shape_pen, left, right);
+				shape_pen.Dispose();
 			}
 
 			int iY = this.Height - m_iMaxHeight;
@@ -373,6 +378,7 @@ namespace App
 				Point pt2 = new Point(i * iTotal + planStep - iTotal/2, iY);
 				g.DrawLine(pen_dark, pt1, pt2);
 			}
+			pen_dark.Dispose();
 		}
 		private EffectData m_effectData;
 		private List<ControlPanel> m_controlList = new List<ControlPanel>();
@@ -422,11 +428,13 @@ namespace App
 
 				Rectangle bounds = this.ClientRectangle;
 				e.Graphics.FillRectangle(abrush, bounds);
+				abrush.Dispose();
 
 				bounds = new Rectangle(bounds.Left+1, bounds.Top+1, bounds.Width-2, bounds.Height-2);
 				abrush = new SolidBrush(color);
 
 				e.Graphics.FillRectangle(abrush, bounds);
+				abrush.Dispose();
 
 				if(callbackPaint != null)
 				{

@@ -72,7 +72,7 @@ namespace App
 
         public const int FontSize = 9;
 
-        public const string FontName = "this.Font.Name"; 
+        public static readonly string FontName = Control.DefaultFont.Name;
 
         //End KEYBOARD******************************************************************************
 

@@ -46,7 +46,7 @@ namespace App
                 lblSliderValueInitLeft = lblSlider.Left - control.Left - 10; // 置中
                 lblSliderValue.Left = lblSliderValueInitLeft;
                        
-                lblSliderValue.Font = new Font(familyName: "this.Font.Name", emSize: afeline.GetXmlChildNodeValueInt(cnode, "Font/Size"), style: (FontStyle)afeline.GetXmlChildNodeValueInt(cnode, "Font/Style"));
+                lblSliderValue.Font = new Font(familyName: this.Font.Name, emSize: afeline.GetXmlChildNodeValueInt(cnode, "Font/Size"), style: (FontStyle)afeline.GetXmlChildNodeValueInt(cnode, "Font/Style"));
                 lblSliderValue.BackColor = lblSlider.BackColor;
                 lblSliderValue.ForeColor = lblSlider.ForeColorNormal;
                 lblSliderValue.AutoSize = true;
@@ -112,7 +112,7 @@ namespace App
                 lblSliderValueLower.Top = this.SliderValueTop - control.Top + lblSlider.Height + 13;
                 lblSliderValueLower.Left = lblSliderValueInitLeft;
                    
-                lblSliderValueLower.Font = new Font(familyName: "this.Font.Name", emSize: afeline.GetXmlChildNodeValueInt(cnode, "Font/Size"), style:(FontStyle) afeline.GetXmlChildNodeValueInt(cnode, "Font/Style"));
+                lblSliderValueLower.Font = new Font(familyName: this.Font.Name, emSize: afeline.GetXmlChildNodeValueInt(cnode, "Font/Size"), style:(FontStyle) afeline.GetXmlChildNodeValueInt(cnode, "Font/Style"));
                 lblSliderValueLower.BackColor = lblSlider.BackColor;
                 lblSliderValueLower.ForeColor = lblSlider.ForeColorNormal;
                 lblSliderValueLower.AutoSize = true;
@@ -281,14 +281,14 @@ namespace App
         }
 
         /// <summary>
-        /// Draws bmpMouseDown from the left edge to just past the indicator handle as a filled
-        /// track; bmpMouseDown must be set before the first paint.
+        /// Draws bmpMouseDown from the left edge to just past the indicator handle (the upper one
+        /// in double mode) as a filled track; bmpMouseDown must be set before the first paint.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
 
-            Rectangle r = new Rectangle(0, 10, lblSlider.Left + 8, this.Height - 23);
+            Rectangle r = new Rectangle(0, 10, (doubleSlider ? lblSliderUpper.Left : lblSlider.Left) + 8, this.Height - 23);
 
             g.DrawImage(this.bmpMouseDown, r);  
         }
@@ -421,6 +421,7 @@ namespace App
 
                 lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
                 lblSliderValueLower.Text = Convert.ToString(this.sliderValue);
+                this.OldStep = (this.sliderValue - this.MinSliderValue) / this.SliderStepValue;
             }
         }
 
@@ -459,6 +460,7 @@ namespace App
                 lblSliderValue.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValue - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
 
                 lblSliderValue.Text = Convert.ToString(this.sliderValue);
+                this.OldStep = (this.sliderValue - this.MinSliderValue) / this.SliderStepValue;
             }
         }
 
@@ -492,6 +494,7 @@ namespace App
                 lblSliderLower.Left = Convert.ToInt32(fW);
                 lblSliderValueLower.Left = lblSliderValueInitLeft + Convert.ToInt32(((this.sliderValueLower - this.MinSliderValue) / this.SliderStepValue) * stepWidth);
                 lblSliderValueLower.Text = Convert.ToString(this.sliderValueLower);
+                this.OldStep = (this.sliderValueLower - this.MinSliderValue) / this.SliderStepValue;
             }
         }
 

@@ -450,6 +450,8 @@ namespace GARREVEX
             this.textLabel.Bounds = this.ClientRectangle;
             if (btnInfo.clickCallback != null)
             {
+                // A callback from an earlier InitBtn is taken off first, so a click runs it once.
+                this.MouseUp -= this.clickCallback;
                 this.clickCallback = btnInfo.clickCallback;
                 // The callback is tied to MouseUp, not Click, so disabling removes it (see
                 // IsDisabled) instead of relying on the OnClick guard.

@@ -190,10 +190,10 @@ namespace GARREVEX
             Directory.CreateDirectory(targetDir);
 
             foreach (string dir in Directory.GetDirectories(sourceDir, "*", SearchOption.AllDirectories))
-                Directory.CreateDirectory(dir.Replace(sourceDir, targetDir));
+                Directory.CreateDirectory(targetDir + dir.Substring(sourceDir.Length));
 
             foreach (string file in Directory.GetFiles(sourceDir, "*.*", SearchOption.AllDirectories))
-                File.Copy(file, file.Replace(sourceDir, targetDir), true);
+                File.Copy(file, targetDir + file.Substring(sourceDir.Length), true);
         }
     }
 }

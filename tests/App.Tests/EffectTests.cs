@@ -249,7 +249,7 @@ namespace App.Tests
                     Press(F<BitmapBtn>(pnl, "m_btnCtlSub"));
                 });
                 Assert.Equal(new[] { 0, 50, 100 }, Points(pnl).Select(p => p[4]));
-                Assert.Equal(new[] { false, false, true }, app.Ui(() => markers.Select(m => m.IsSelected).ToArray()));
+                Assert.Equal(new[] { false, true, false }, app.Ui(() => markers.Select(m => m.IsSelected).ToArray()));
 
                 // Three points is the minimum.
                 app.Ui(() =>
