@@ -336,10 +336,13 @@ namespace App
 									m_EffManage.FileExtension;
 								modeDoc.SetData(newData);
 								modeDoc.Save();
+								m_EffManage.GetFiles();
 							}
 							else
 							{
 								keyEff.effectname = newEffDic[newKey];
+								modeDoc.FullFilePathName = m_EffManage.FilePath + keyEff.effectname +
+									m_EffManage.FileExtension;
 							}
 						}
 						// The ID is taken from modeDoc after any rename, so it refers to whichever
@@ -444,6 +447,8 @@ namespace App
 						else
 						{
 							macroKey.macroName = macroDic[newKey];   // 取代巨集檔名
+							macroDoc.FullFilePathName = macroManage.FilePath + macroKey.macroName +
+								macroManage.FileExtension;
 						}
 					}
 					macroKey.iID = macroDoc.GetCreateID();
@@ -478,6 +483,8 @@ namespace App
 						else
 						{
 							textKey.textName = macroDic[newKey];   // 取代巨集檔名
+							textdoc.FullFilePathName = textManage.FilePath + textKey.textName +
+								textManage.FileExtension;
 						}
 					}
 					textKey.iID = textdoc.GetCreateID();

@@ -223,10 +223,15 @@ namespace App.Tests
                 ModeData mode = G.currentModeData;
                 mode.mousenormalkeys[5] = new MacroKey { macroName = "H10Macro" };
                 mode.mousenormalkeys[6] = new TextKey { textName = "H10Text" };
+                mode.mousenormalkeys[7] = new MacroKey { macroName = "H10Macro" };
+                mode.mousenormalkeys[8] = new TextKey { textName = "H10Text" };
                 mode.lightData.lightKind = LightingData.LightKind.EffectLighting;
-                mode.lightData.btnEffectCheck[1] = true;
-                mode.lightData.mouselightingkeys[1].effectKind = "EffectModeBreathing";
-                mode.lightData.mouselightingkeys[1].effectname = "H10Bre";
+                for (int i = 1; i < 3; i++)
+                {
+                    mode.lightData.btnEffectCheck[i] = true;
+                    mode.lightData.mouselightingkeys[i].effectKind = "EffectModeBreathing";
+                    mode.lightData.mouselightingkeys[i].effectname = "H10Bre";
+                }
                 mode.Save();
             });
             ExtensionMenu ext = app.Ui(() => AppFixture.Field<ExtensionMenu>(Panel, "m_extensionMenu"));
@@ -272,6 +277,52 @@ namespace App.Tests
             Assert.Null(imported.SelectSingleNode("Mode/EffectModeBreathings"));
             Assert.Equal("H10Macro", ((MacroKey)G.currentModeData.mousenormalkeys[5]).macroName);
             Assert.Contains("H10Macro", G.m_MacroManage.fileList.Cast<string>());
+
+            // Imported again where the libraries' copies have changed: every key that used one
+            // moves to the single renamed copy, by name and by ID.
+            app.Ui(() =>
+            {
+                TextDocument text = new TextDocument();
+                text.FullFilePathName = textFile;
+                text.InputText("changed");
+                text.Save();
+                EffDocument effDoc = new EffDocument();
+                effDoc.FullFilePathName = effFile;
+                EffectData eff = effDoc.LoadData();
+                eff.duration = 3;
+                effDoc.SetData(eff);
+                effDoc.Save();
+                MacroDocument macro = new MacroDocument();
+                macro.FullFilePathName = macroFile;
+                macro.CopyFormArrayList(new ArrayList { new MacroStep { map = 5, wDelay = 30 } });
+                macro.Save();
+            });
+            app.Hid.BeginInvoke(new MethodInvoker(delegate
+            {
+                Click(Btn("m_BtnProfExt"));
+                Pick(AppFixture.Field<DropDownMenu>(ext, "ddmMenuSelect"), "Import");
+            }));
+            ChooseFile(exported);
+
+            AppFixture.WaitFor(() => G.currentModeData.Name == "Share(2)");
+            MacroDocument macroCopy = new MacroDocument();
+            macroCopy.FullFilePathName = G.m_MacroManage.FilePath + "H10Macro(1)" + G.m_MacroManage.FileExtension;
+            TextDocument textCopy = new TextDocument();
+            textCopy.FullFilePathName = G.m_TextManage.FilePath + "H10Text(1)" + G.m_TextManage.FileExtension;
+            EffDocument effCopy = new EffDocument();
+            effCopy.FullFilePathName = G.m_BreathingManage.FilePath + "H10Bre(1)" + G.m_BreathingManage.FileExtension;
+            foreach (int i in new[] { 5, 7 })
+            {
+                Assert.Equal("H10Macro(1)", ((MacroKey)G.currentModeData.mousenormalkeys[i]).macroName);
+                Assert.Equal(macroCopy.GetCreateID(), ((MacroKey)G.currentModeData.mousenormalkeys[i]).iID);
+                Assert.Equal("H10Text(1)", ((TextKey)G.currentModeData.mousenormalkeys[i + 1]).textName);
+                Assert.Equal(textCopy.GetCreateID(), ((TextKey)G.currentModeData.mousenormalkeys[i + 1]).iID);
+            }
+            for (int i = 1; i < 3; i++)
+            {
+                Assert.Equal("H10Bre(1)", G.currentModeData.lightData.mouselightingkeys[i].effectname);
+                Assert.Equal(effCopy.GetCreateID(), G.currentModeData.lightData.mouselightingkeys[i].effectID);
+            }
         }
 
         [Fact]
