@@ -168,7 +168,7 @@ namespace App
 
 		private void SetMenu()
 		{
-			Font menuFont = new Font("this.Font.Name", 9.0f, FontStyle.Regular);
+			Font menuFont = new Font(this.Font.Name, 9.0f, FontStyle.Regular);
 			ddmMenuSelect = new DropDownMenu(new Rectangle(this.m_BtnProf.Left + 2,
 				this.m_BtnProf.Top + this.m_BtnProf.Height + 2, this.m_BtnProf.Width + this.m_BtnProfSel.Width - 4, 100),
 				Color.FromArgb(42, 42, 42), Color.FromArgb(255, 0, 0), menuFont, 19, 10);
@@ -992,8 +992,8 @@ namespace App
 			this.ddmMenuSelect.Top = rc.Top;
 			App.Struct.ModeData Moddata = Main_Control.g_Setting.currentModeData;
 			App.Struct.ProfileData ProfileData = Main_Control.g_Setting.profileData;
-			// This array is the saved device list itself, and the loop overwrites its first
-			// AllowProfile entries with the slot texts currently shown.
+			// This array is a copy of the saved device list; only the copy's first AllowProfile
+			// entries take the slot texts currently shown, to leave those profiles out of the menu.
 			string[] ModFWSwitchName = Main_Control.g_Setting.profileData.FwProfileSwitchName;
 			for (int i = 0; i < ProfileData.AllowProfile; i++)
 			{

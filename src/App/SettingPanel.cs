@@ -638,7 +638,7 @@ namespace App
                                 feline.GetXmlChildNodeValueInt(childNode, "ForeColor/Normal/Red"),
                                 feline.GetXmlChildNodeValueInt(childNode, "ForeColor/Normal/Green"),
                                 feline.GetXmlChildNodeValueInt(childNode, "ForeColor/Normal/Blue")),
-                            new Font("this.Font.Name",
+                            new Font(this.Font.Name,
                                 feline.GetXmlChildNodeValueInt(childNode, "Font/Size"),
                                 (FontStyle)feline.GetXmlChildNodeValueInt(childNode, "Font/Style")),
                             feline.GetXmlChildNodeValueInt(childNode, "ItemHeight"),
@@ -662,7 +662,7 @@ namespace App
                     int align = feline.GetXmlChildNodeValueInt(childNode, "TextAlign");
                     // The XML value is cast straight to HorizontalAlignment, where 0 means Left.
                     tb.TextAlign = (HorizontalAlignment)(align == 0 ? 0 : align);
-                    tb.Font = new Font("this.Font.Name",
+                    tb.Font = new Font(this.Font.Name,
                         feline.GetXmlChildNodeValueInt(childNode, "Font/Size"),
                         (FontStyle)feline.GetXmlChildNodeValueInt(childNode, "Font/Style"));
                     tb.Left = feline.GetXmlChildNodeValueInt(childNode, "Left");
