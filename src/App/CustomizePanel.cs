@@ -28,6 +28,8 @@ namespace App
         /// The mode data is picked up once, when the panel is built, and kept from then on.
         /// </summary>
         private ModeData modeData = Main_Control.g_Setting.currentModeData;
+        // The factory layout: a button at its default has the function it has there.
+        private ModeData defaultMode = new ModeData();
         private MouseKey key = new MouseKey();
         public Feline feline = new Feline();
         FelineLabel SwapMouseOSButton;
@@ -88,8 +90,8 @@ namespace App
         }
 
         /// <summary>
-        /// Counts buttons whose MouseKey is named "CLICK", and returns the first such index in
-        /// KeyIndex, or -1 if there is none.
+        /// Counts buttons whose MouseKey (the factory layout's, for a button at its default) is
+        /// named "CLICK", and returns the first such index in KeyIndex, or -1 if there is none.
         /// </summary>
         public int LeftClickKeyCount(out int KeyIndex)
         {
@@ -100,12 +102,14 @@ namespace App
 
             for (int i = 0; i < CommDefine.MOUSE_NORMAL_NUM; i++)
             {
+                BtnKey curKey = modeData.mousenormalkeys[i] is DefaultKey ? defaultMode.mousenormalkeys[i]
+                    : modeData.mousenormalkeys[i];
                 // The count stays 0 until btnKey is set, which first happens when a button is
                 // opened in the assign dialog.
                 if (btnKey != null)
-                    if (modeData.mousenormalkeys[i] is MouseKey)
+                    if (curKey is MouseKey)
                     {
-                        defMouseVal = modeData.mousenormalkeys[i].GetName();
+                        defMouseVal = curKey.GetName();
                         if (defMouseVal == "CLICK")
                         {
                             count += 1;

@@ -227,6 +227,14 @@ namespace App.Tests
             Save(dlg);
             Assert.Equal((byte)MouseKey.FuncTypes.LeftClick, Saved()[0].func);
             Assert.Empty(app.Ui(() => Application.OpenForms.OfType<WarningLeftClick>().ToList()));
+
+            // At its default the primary button still clicks, so there is no warning either.
+            dlg = Open(0);
+            Click(dlg, "m_BtnAssign", "Default");
+            Click(dlg, "m_BtnSave");
+            AppFixture.WaitFor(() => app.Ui(() => dlg.IsDisposed || Application.OpenForms.OfType<WarningLeftClick>().Any()));
+            Assert.Empty(app.Ui(() => Application.OpenForms.OfType<WarningLeftClick>().ToList()));
+            Assert.IsType<DefaultKey>(Saved()[0]);
         }
 
         [Fact]
