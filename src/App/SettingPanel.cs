@@ -820,14 +820,14 @@ namespace App
                 Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
                 for (Int32 i = 0; i < 5; i++)
                 {
-                    // Empty boxes are filled with the minimum before Convert.ToInt32 runs, because
-                    // converting an empty string throws.
-                    if (txtSettingStageX[i].Text == string.Empty)
+                    // Empty or non-numeric (pasted) boxes are filled with the minimum before
+                    // Convert.ToInt32 runs, because converting such a string throws.
+                    if (!Int32.TryParse(txtSettingStageX[i].Text, out _))
                     {
                         txtSettingStageX[i].Text = m_iMinNum.ToString();
                     }
 
-                    if (txtSettingStageY[i].Text == string.Empty)
+                    if (!Int32.TryParse(txtSettingStageY[i].Text, out _))
                     {
                         txtSettingStageY[i].Text = m_iMinNum.ToString();
                     }
@@ -1077,12 +1077,12 @@ namespace App
                 Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
                 for (Int32 i = 0; i < 5; i++)
                 {
-                    if (txtSettingStageX[i].Text == string.Empty)
+                    if (!Int32.TryParse(txtSettingStageX[i].Text, out _))
                     {
                         txtSettingStageX[i].Text = m_iMinNum.ToString();
                     }
 
-                    if (txtSettingStageY[i].Text == string.Empty)
+                    if (!Int32.TryParse(txtSettingStageY[i].Text, out _))
                     {
                         txtSettingStageY[i].Text = m_iMinNum.ToString();
                     }

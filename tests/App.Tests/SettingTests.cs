@@ -94,6 +94,10 @@ namespace App.Tests
                 Type(x[2], "2000");
                 Type(x[0], "50");
                 Type(y[1], "9000");
+                // Pasted text that is no number counts as an empty box.
+                Raise(x[3], "OnKeyPress", new KeyPressEventArgs((char)22));
+                Type(x[3], "abc");
+                Assert.Equal("100", Saved("DPIX_3"));
                 Assert.Equal("2000", Saved("DPIX_2"));
                 Assert.Equal("2000", Saved("DPIY_2"));
                 Assert.Equal("100", Saved("DPIX_0"));
