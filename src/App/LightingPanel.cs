@@ -681,6 +681,7 @@ namespace App
               {
                 if (effect_Doc.kind == Struct.EffectData.EffectModeKind.EffectModeCycle)
                 {
+                  lightdlg.Dispose();
                   return;
                 }
               }
@@ -1125,6 +1126,10 @@ namespace App
     #region EffectListBox
     public class EffectListBox : ListBox
     {
+      // The item brushes are made once and shared, as every item draw uses them.
+      private static readonly Brush itemBrush = new SolidBrush(Color.FromArgb(142, 142, 142));
+      private static readonly Brush selBrush = new SolidBrush(Color.FromArgb(0xff, 0, 0));
+
       public EffectListBox(Control AParent, Rectangle AArea)
       {
         BackColor = Color.FromArgb(42, 42, 42);
@@ -1149,13 +1154,13 @@ namespace App
         {
           if (e.Index < 0)
           { return; }
-          Brush sbrush = new SolidBrush(Color.FromArgb(142, 142, 142));
+          Brush sbrush = itemBrush;
           if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
           {
             // The Selected bit is stripped so the default selection highlight is not drawn. A red
             // bar with white text is painted instead.
             e = new DrawItemEventArgs(e.Graphics, e.Font, e.Bounds, e.Index, e.State ^ DrawItemState.Selected, e.ForeColor, Color.Black);
-            e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(0xff, 0, 0)), new Rectangle(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height));
+            e.Graphics.FillRectangle(selBrush, new Rectangle(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height));
             sbrush = Brushes.White;
           }
           else
@@ -1166,13 +1171,13 @@ namespace App
           App.Struct.EffectItem item = ((App.Struct.EffectItem)Items[e.Index]);
           if (item != null)
           {
-            e.Graphics.DrawString(item.name, new Font(Font.Name, 9), sbrush, e.Bounds.X + 5, e.Bounds.Y, StringFormat.GenericDefault);
+            e.Graphics.DrawString(item.name, Font, sbrush, e.Bounds.X + 5, e.Bounds.Y, StringFormat.GenericDefault);
             XmlDocument xmlString = Main_Control.g_Setting.xmlString;
             XmlNode rootNode = xmlString.SelectSingleNode("root/LIGHT_MODE");
             string effmod = GetEffectModeName(item.kind);
             // The mode name label is looked up in the string table by the effect's kind.
             XmlNode node = rootNode.SelectSingleNode(effmod);
-            e.Graphics.DrawString(node.InnerText, new Font(Font.Name, 9), sbrush, e.Bounds.X + 192, e.Bounds.Y, StringFormat.GenericDefault);
+            e.Graphics.DrawString(node.InnerText, Font, sbrush, e.Bounds.X + 192, e.Bounds.Y, StringFormat.GenericDefault);
           }
         }
       }
