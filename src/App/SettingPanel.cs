@@ -1226,9 +1226,20 @@ namespace App
         }
 
         /// <summary>
-        /// Loads the slider's upper and lower values from the stage's text boxes. Convert.ToInt16
-        /// throws on empty or non-numeric text, and the clamped range of 100 to 8200 fits in Int16.
-        /// Indexes outside 0 to 4 do nothing.
+        /// A stage box's value as a commit takes it: empty or non-numeric text is the minimum, and
+        /// the value is held within the range of 100 to 8200, which fits in Int16.
+        /// </summary>
+        Int16 StageBoxValue(TextBox tb)
+        {
+            Int32 iValue;
+            if (!Int32.TryParse(tb.Text, out iValue))
+                iValue = m_iMinNum;
+            return (Int16)Math.Min(Math.Max(iValue, m_iMinNum), m_iMaxNum);
+        }
+
+        /// <summary>
+        /// Loads the slider's upper and lower values from the stage's text boxes, text not yet
+        /// committed included. Indexes outside 0 to 4 do nothing.
         /// </summary>
         void TxtSettingStageNumber(Int32 index)
         {
@@ -1236,24 +1247,24 @@ namespace App
                {
                        case 0:
                
-                 sldSettingSensitivitySlider.ValueUpper = Convert.ToInt16(txtSettingStageX[0].Text);
-                 sldSettingSensitivitySlider.ValueLower = Convert.ToInt16(txtSettingStageY[0].Text);
+                 sldSettingSensitivitySlider.ValueUpper = StageBoxValue(txtSettingStageX[0]);
+                 sldSettingSensitivitySlider.ValueLower = StageBoxValue(txtSettingStageY[0]);
                    break;
                 case 1:
-                   sldSettingSensitivitySlider.ValueUpper = Convert.ToInt16(txtSettingStageX[1].Text);
-                  sldSettingSensitivitySlider.ValueLower = Convert.ToInt16(txtSettingStageY[1].Text);
+                   sldSettingSensitivitySlider.ValueUpper = StageBoxValue(txtSettingStageX[1]);
+                  sldSettingSensitivitySlider.ValueLower = StageBoxValue(txtSettingStageY[1]);
                        break;
                   case 2:
-                  sldSettingSensitivitySlider.ValueUpper = Convert.ToInt16(txtSettingStageX[2].Text);
-                  sldSettingSensitivitySlider.ValueLower = Convert.ToInt16(txtSettingStageY[2].Text);
+                  sldSettingSensitivitySlider.ValueUpper = StageBoxValue(txtSettingStageX[2]);
+                  sldSettingSensitivitySlider.ValueLower = StageBoxValue(txtSettingStageY[2]);
                        break;
                    case 3:
-                  sldSettingSensitivitySlider.ValueUpper = Convert.ToInt16(txtSettingStageX[3].Text);
-                  sldSettingSensitivitySlider.ValueLower = Convert.ToInt16(txtSettingStageY[3].Text);
+                  sldSettingSensitivitySlider.ValueUpper = StageBoxValue(txtSettingStageX[3]);
+                  sldSettingSensitivitySlider.ValueLower = StageBoxValue(txtSettingStageY[3]);
                        break;
                   case 4:
-                  sldSettingSensitivitySlider.ValueUpper = Convert.ToInt16(txtSettingStageX[4].Text);
-                  sldSettingSensitivitySlider.ValueLower = Convert.ToInt16(txtSettingStageY[4].Text);
+                  sldSettingSensitivitySlider.ValueUpper = StageBoxValue(txtSettingStageX[4]);
+                  sldSettingSensitivitySlider.ValueLower = StageBoxValue(txtSettingStageY[4]);
                        break;
                      }
 

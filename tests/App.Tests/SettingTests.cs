@@ -98,6 +98,12 @@ namespace App.Tests
                 Raise(x[3], "OnKeyPress", new KeyPressEventArgs((char)22));
                 Type(x[3], "abc");
                 Assert.Equal("100", Saved("DPIX_3"));
+                // Left in the current stage's box when X and Y are set apart, it reads as the minimum.
+                x[2].Text = "abc";
+                SetXY(true);
+                Assert.Equal(100, F<FelineSlider>("sldSettingSensitivitySlider").ValueUpper);
+                SetXY(false);
+                Type(x[2], "2000");
                 Assert.Equal("2000", Saved("DPIX_2"));
                 Assert.Equal("2000", Saved("DPIY_2"));
                 Assert.Equal("100", Saved("DPIX_0"));
