@@ -201,6 +201,7 @@ namespace App.Tests
             string macroFile = G.m_MacroManage.FilePath + "H10Macro" + G.m_MacroManage.FileExtension;
             string textFile = G.m_TextManage.FilePath + "H10Text" + G.m_TextManage.FileExtension;
             string effFile = G.m_BreathingManage.FilePath + "H10Bre" + G.m_BreathingManage.FileExtension;
+            string effFile1 = G.m_BreathingManage.FilePath + "H10Bre(1)" + G.m_BreathingManage.FileExtension;
             string exported = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Share.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(exported));
             app.Ui(() =>
@@ -219,6 +220,10 @@ namespace App.Tests
                 effDoc.FullFilePathName = effFile;
                 effDoc.SetData(eff);
                 effDoc.Save();
+                eff.duration = 5;
+                effDoc.FullFilePathName = effFile1;
+                effDoc.SetData(eff);
+                effDoc.Save();
 
                 ModeData mode = G.currentModeData;
                 mode.mousenormalkeys[5] = new MacroKey { macroName = "H10Macro" };
@@ -226,11 +231,11 @@ namespace App.Tests
                 mode.mousenormalkeys[7] = new MacroKey { macroName = "H10Macro" };
                 mode.mousenormalkeys[8] = new TextKey { textName = "H10Text" };
                 mode.lightData.lightKind = LightingData.LightKind.EffectLighting;
-                for (int i = 1; i < 3; i++)
+                for (int i = 1; i < 4; i++)
                 {
                     mode.lightData.btnEffectCheck[i] = true;
                     mode.lightData.mouselightingkeys[i].effectKind = "EffectModeBreathing";
-                    mode.lightData.mouselightingkeys[i].effectname = "H10Bre";
+                    mode.lightData.mouselightingkeys[i].effectname = i < 3 ? "H10Bre" : "H10Bre(1)";
                 }
                 mode.Save();
             });
@@ -256,6 +261,7 @@ namespace App.Tests
                 File.Delete(macroFile);
                 File.Delete(textFile);
                 File.Delete(effFile);
+                File.Delete(effFile1);
                 G.m_MacroManage.GetFiles();
                 G.m_TextManage.GetFiles();
                 G.m_BreathingManage.GetFiles();
@@ -278,10 +284,12 @@ namespace App.Tests
             Assert.Equal("H10Macro", ((MacroKey)G.currentModeData.mousenormalkeys[5]).macroName);
             Assert.Contains("H10Macro", G.m_MacroManage.fileList.Cast<string>());
 
-            // Imported again where the libraries' copies have changed: every key that used one
-            // moves to the single renamed copy, by name and by ID.
+            // Imported again where the libraries' copies have changed, and H10Bre(1) is gone:
+            // every key that used one moves to the single renamed copy, by name and by ID.
             app.Ui(() =>
             {
+                File.Delete(effFile1);
+                G.m_BreathingManage.GetFiles();
                 TextDocument text = new TextDocument();
                 text.FullFilePathName = textFile;
                 text.InputText("changed");
@@ -323,6 +331,8 @@ namespace App.Tests
                 Assert.Equal("H10Bre(1)", G.currentModeData.lightData.mouselightingkeys[i].effectname);
                 Assert.Equal(effCopy.GetCreateID(), G.currentModeData.lightData.mouselightingkeys[i].effectID);
             }
+            Assert.Equal("7", Xml(effFile1).SelectSingleNode("EffectModeBreathing/BaseData/Duration").InnerText);
+            Assert.Equal("H10Bre(1)(1)", G.currentModeData.lightData.mouselightingkeys[3].effectname);
         }
 
         [Fact]
