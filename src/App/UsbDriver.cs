@@ -203,7 +203,7 @@ namespace App
             captureDev_HID = new HidDevice.CAPTURE_HID_DEVICE();
             // Room for ten usage entries, of which four are filled. DeviceNumber = 4 matches that
             // count.
-            captureDev_HID.UsageDevice = new HidDevice.USAGE_DEVICE[10];
+            captureDev_HID.UsageDevice = new HidDevice.USAGE_DEVICE[HidDevice.MAX_USAGE_DEVICE];
             int size = Marshal.SizeOf(typeof(HidDevice.CAPTURE_HID_DEVICE));
 
             captureDev_HID.ProductID = ProductID;//0x3101
@@ -242,7 +242,7 @@ namespace App
 
             // Device open/close notices arrive as window message 0x502 on this control's handle,
             // which WndProc handles. The same number must be used in both places.
-            int bRet = HidDevice.HidDevice_Open(this.Handle, 0x502, 0);
+            int bRet = HidDevice.HidDevice_Open(this.Handle, HidDevice.WM_DEVICEMSG, 0);
             if (bRet == 0)
                 return false;
             return true;
@@ -1070,14 +1070,14 @@ namespace App
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == 0x502)
+            if (m.Msg == HidDevice.WM_DEVICEMSG)
             {
-                if (m.WParam.ToInt32() == 1)        //USB Device[Plug-in or out]
+                if (m.WParam.ToInt32() == HidDevice.DEVICE_MSG)        //USB Device[Plug-in or out]
                 {
                     // DEVICE_STATE is read from native memory pointed to by LParam. The layout
                     // must match the native struct.
                     HidDevice.DEVICE_STATE stDeviceState = (HidDevice.DEVICE_STATE)Marshal.PtrToStructure(m.LParam, typeof(HidDevice.DEVICE_STATE));
-                    if (stDeviceState.bOpen == 1)
+                    if (stDeviceState.bOpen == HidDevice.MONITOROPEN)
                     {
                         Console.WriteLine("MONITOROPEN:dwDeviceID=" + Convert.ToString((int)stDeviceState.ID, 16) + ",usage:0x"
                             + Convert.ToString((int)stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString((int)stDeviceState.UsagePage, 16));
@@ -1104,7 +1104,7 @@ namespace App
                             this.deviceChangeHandler(this, null);
                         }
                     }
-                    else if (stDeviceState.bOpen == 0)
+                    else if (stDeviceState.bOpen == HidDevice.MONITORCLOSE)
                     {
                         Console.WriteLine("MONITORCLOSE:dwDeviceID=" + Convert.ToString((int)stDeviceState.ID, 16) + ",usage:0x"
                         + Convert.ToString((int)stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString((int)stDeviceState.UsagePage, 16));
