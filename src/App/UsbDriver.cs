@@ -425,7 +425,7 @@ namespace App
             // Success needs status 0xB0 and then the 0x55 0xAA marker before byte 4 is taken as
             // the version. If the marker is missing, the method still returns success with version
             // 0.
-            if (byReport[1] == 0xB0)
+            if (byReport[1] == (byte)COMMAND_RESULT.COMMAND_SUCCESS)
             {
                 if (byReport[2] == 0x55 && byReport[3] == 0xAA)
                     byFWVersion = byReport[4];
@@ -971,7 +971,7 @@ namespace App
         {
             byte btnID = Convert.ToByte(byBtn);
 
-            const uint dwSize = 0x805;
+            const uint dwSize = HidStruct.MacroDATA.SIZE;
 
             bool bRet = false;
             byte[] byReport = new byte[dwSize];
@@ -1009,7 +1009,7 @@ namespace App
         {
             byte btnID = Convert.ToByte(byBtn);
 
-            const uint dwSize = 0x805;
+            const uint dwSize = HidStruct.MacroDATA.SIZE;
 
             bool bRet = false;
             byte[] byReport = new byte[dwSize];
