@@ -226,7 +226,7 @@ namespace App
             captureDev_HID.UsageDevice[3].Usage = 6; //USB_USAGE_GD_KEYBOARD           
                                                         // 0x06
 
-            HidDevice.HidDevice_SetCaptureDevice(ref captureDev_HID, 0);
+            HidDevice.HidDevice_SetCaptureDevice(ref captureDev_HID, MyProductID);
 
             // Frees the old handle before a new one is allocated, so repeated calls don't leak
             // pinned delegates.
@@ -238,11 +238,11 @@ namespace App
             gch = GCHandle.Alloc(this.eventCallBack);
 
             //calls a "callback" function whenever a USB device sends data to the PC
-            HidDevice.HidDevice_SetReadCallBack(this.eventCallBack, 0);
+            HidDevice.HidDevice_SetReadCallBack(this.eventCallBack, MyProductID);
 
             // Device open/close notices arrive as window message 0x502 on this control's handle,
             // which WndProc handles. The same number must be used in both places.
-            int bRet = HidDevice.HidDevice_Open(this.Handle, HidDevice.WM_DEVICEMSG, 0);
+            int bRet = HidDevice.HidDevice_Open(this.Handle, HidDevice.WM_DEVICEMSG, MyProductID);
             if (bRet == 0)
                 return false;
             return true;
@@ -250,7 +250,7 @@ namespace App
 
         public void CloseUsbDriver()
         {
-            HidDevice.HidDevice_Close(0);
+            HidDevice.HidDevice_Close(MyProductID);
         }
 
         private byte GetChecksum(byte[] pbyReport, int nSz)
@@ -335,7 +335,7 @@ namespace App
 
             // Every command method returns true on failure: the result from the native call is
             // negated and ORed in, so false means all steps worked.
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, MyProductID));
 
             // The pause gives the device time before the next command. The length differs by
             // command: 5 ms for lighting, 500 ms before reading a profile or macro back.
@@ -362,7 +362,7 @@ namespace App
 
             // The send length is 264 here but 9 in ReloadEEPROM and GetFWVersion, although the
             // buffer is always 0x400 bytes.
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(120);
             return bRet;
@@ -384,7 +384,7 @@ namespace App
 
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(120);
             return bRet;
@@ -405,7 +405,7 @@ namespace App
             byReport[2] = 0x08; //GET_FW_VERSION=0x08
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, MyProductID));
 
             System.Threading.Thread.Sleep(120);
 
@@ -418,7 +418,7 @@ namespace App
             // to.
             dwDeviceID = GetDeviceID2();
 
-            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x9, 0));//then read feedback
+            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x9, MyProductID));//then read feedback
 
 
 
@@ -452,7 +452,7 @@ namespace App
 
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(120);
             return bRet;
@@ -480,7 +480,7 @@ namespace App
 
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(120);
             return bRet;
@@ -505,7 +505,7 @@ namespace App
 
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(120);
             return bRet;
@@ -529,7 +529,7 @@ namespace App
 
             uint dwDeviceID = GetDeviceID();
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
             System.Threading.Thread.Sleep(200);
             return bRet;
         }
@@ -551,7 +551,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, MyProductID));
 
             System.Threading.Thread.Sleep(500);
 
@@ -559,7 +559,7 @@ namespace App
             Array.Clear(byReport, 0, byReport.Length);
 
             byReport[0] = 0x05;
-            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x285, 0));
+            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x285, MyProductID));
 
             // The status byte is checked at offset 0, whereas GetFWVersion checks offset 1.
             if (byReport[0] == (byte)COMMAND_RESULT.COMMAND_SUCCESS)
@@ -588,7 +588,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(200);
 
@@ -613,7 +613,7 @@ namespace App
             byReport[3] = GetChecksum(byWriteBuff, (568 + 24 + 50 + 2));
 
             // 0x285 = 645 bytes, which is the 644 checksummed bytes plus the report ID byte.
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x285, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x285, MyProductID));
 
 
             System.Threading.Thread.Sleep(200);
@@ -639,7 +639,7 @@ namespace App
             byReport[3] = (byte)type;
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(10);
 
@@ -671,7 +671,7 @@ namespace App
             byReport[6] = (byte)number;
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(5);
 
@@ -699,7 +699,7 @@ namespace App
             byReport[7] = (byte)b;
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(5);
             return bRet;
@@ -756,7 +756,7 @@ namespace App
             byReport[6] = 1;
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
             System.Threading.Thread.Sleep(10);
             return bRet;
         }
@@ -803,7 +803,7 @@ namespace App
             byReport[3] = (byte)number;
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(10);
             return bRet;
@@ -853,7 +853,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(10);
             return bRet;
@@ -900,7 +900,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(10);
 
@@ -914,7 +914,7 @@ namespace App
             byReport[3] = 0;
             byReport[4] = Convert.ToByte((double)brightness * 2.4);
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(10);
             return bRet;
@@ -937,14 +937,14 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 0x9, MyProductID));
 
             System.Threading.Thread.Sleep(110);
 
             Array.Clear(byReport, 0, byReport.Length);
             byReport[0] = 0x0B;
             // 0x1e5 = 485 bytes read under report ID 0x0B.
-            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x1e5, 0));
+            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x1e5, MyProductID));
 
             if (byReport[0] == (byte)COMMAND_RESULT.COMMAND_SUCCESS)
             {
@@ -983,7 +983,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(500);
 
@@ -991,7 +991,7 @@ namespace App
             Array.Clear(byReport, 0, byReport.Length);
 
             byReport[0] = 0x04;
-            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, dwSize, 0));
+            bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, dwSize, MyProductID));
 
             if (byReport[0] == (byte)COMMAND_RESULT.COMMAND_SUCCESS)
             {
@@ -1021,7 +1021,7 @@ namespace App
 
 
             uint dwDeviceID = GetDeviceID();
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
             System.Threading.Thread.Sleep(500);
 
@@ -1041,7 +1041,7 @@ namespace App
             System.Array.Copy(byReport, 4, byWriteBuff, 0, byWriteBuff.Length);
             byReport[3] = GetChecksum(byWriteBuff, byWriteBuff.Length);
 
-            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, dwSize, 0));
+            bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, dwSize, MyProductID));
 
 
             System.Threading.Thread.Sleep(500);
