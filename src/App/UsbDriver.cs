@@ -693,7 +693,7 @@ namespace App
             byReport[3] = (byte)index;
             // Scales brightness by 2.4, so 0 to 100 gives 0 to 240. Convert.ToByte rounds, and it
             // throws above about 106 or below 0.
-            byReport[4] = Convert.ToByte((double)brightness * 2.4);
+            byReport[4] = Convert.ToByte(brightness * 2.4);
             byReport[5] = (byte)r;
             byReport[6] = (byte)g;
             byReport[7] = (byte)b;
@@ -846,7 +846,7 @@ namespace App
                     break;              //report color
             };
             byReport[3] = (byte)index;
-            byReport[4] = Convert.ToByte((double)brightness * 2.4);
+            byReport[4] = Convert.ToByte(brightness * 2.4);
             byReport[5] = (byte)r;
             byReport[6] = (byte)g;
             byReport[7] = (byte)b;
@@ -912,7 +912,7 @@ namespace App
             byReport[1] = 0xC7;
             byReport[2] = 0x0B;
             byReport[3] = 0;
-            byReport[4] = Convert.ToByte((double)brightness * 2.4);
+            byReport[4] = Convert.ToByte(brightness * 2.4);
 
             bRet |= (!HidDevice.HidDevice_SetFeature(dwDeviceID, byReport, 264, MyProductID));
 
@@ -1079,8 +1079,8 @@ namespace App
                     HidDevice.DEVICE_STATE stDeviceState = (HidDevice.DEVICE_STATE)Marshal.PtrToStructure(m.LParam, typeof(HidDevice.DEVICE_STATE));
                     if (stDeviceState.bOpen == HidDevice.MONITOROPEN)
                     {
-                        Console.WriteLine("MONITOROPEN:dwDeviceID=" + Convert.ToString((int)stDeviceState.ID, 16) + ",usage:0x"
-                            + Convert.ToString((int)stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString((int)stDeviceState.UsagePage, 16));
+                        Console.WriteLine("MONITOROPEN:dwDeviceID=" + Convert.ToString(stDeviceState.ID, 16) + ",usage:0x"
+                            + Convert.ToString(stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString(stDeviceState.UsagePage, 16));
 
                         // Only one entry is kept per usage/page pair; a second open notice for the
                         // same pair is dropped.
@@ -1106,8 +1106,8 @@ namespace App
                     }
                     else if (stDeviceState.bOpen == HidDevice.MONITORCLOSE)
                     {
-                        Console.WriteLine("MONITORCLOSE:dwDeviceID=" + Convert.ToString((int)stDeviceState.ID, 16) + ",usage:0x"
-                        + Convert.ToString((int)stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString((int)stDeviceState.UsagePage, 16));
+                        Console.WriteLine("MONITORCLOSE:dwDeviceID=" + Convert.ToString(stDeviceState.ID, 16) + ",usage:0x"
+                        + Convert.ToString(stDeviceState.Usage, 16) + ",uagePage:0x" + Convert.ToString(stDeviceState.UsagePage, 16));
 
                         int index = 0;
                         foreach (HidDevice.DEVICE_STATE itDevState in this.m_devList)
