@@ -204,7 +204,6 @@ namespace App
             // Room for ten usage entries, of which four are filled. DeviceNumber = 4 matches that
             // count.
             captureDev_HID.UsageDevice = new HidDevice.USAGE_DEVICE[HidDevice.MAX_USAGE_DEVICE];
-            int size = Marshal.SizeOf(typeof(HidDevice.CAPTURE_HID_DEVICE));
 
             captureDev_HID.ProductID = ProductID;//0x3101
             captureDev_HID.VendorID = VendorID;//0x28DA
@@ -969,8 +968,6 @@ namespace App
         //**************************************************************
         public bool ReadMacroData(byte byBtn)
         {
-            byte btnID = Convert.ToByte(byBtn);
-
             const uint dwSize = HidStruct.MacroDATA.SIZE;
 
             bool bRet = false;
@@ -978,7 +975,7 @@ namespace App
             byReport[0] = 0x0C;
             byReport[1] = 0xC4;
             byReport[2] = 0x0B;
-            byReport[3] = btnID;
+            byReport[3] = byBtn;
             byReport[4] = 0;
 
 
@@ -1007,8 +1004,6 @@ namespace App
         //**************************************************************
         public bool WriteMacroData(byte byBtn)
         {
-            byte btnID = Convert.ToByte(byBtn);
-
             const uint dwSize = HidStruct.MacroDATA.SIZE;
 
             bool bRet = false;
@@ -1016,7 +1011,7 @@ namespace App
             byReport[0] = 0x0C;
             byReport[1] = 0xC4;
             byReport[2] = 0x0B;
-            byReport[3] = btnID;
+            byReport[3] = byBtn;
             byReport[4] = 1;
 
 
@@ -1033,7 +1028,7 @@ namespace App
 
             byReport[0] = 0x04;
             byReport[1] = 0x00;
-            byReport[2] = btnID;
+            byReport[2] = byBtn;
 
             // The checksum spans dwSize - 5 = 2048 bytes from offset 4, so the last byte of the
             // 0x805 buffer is left out of the sum.
