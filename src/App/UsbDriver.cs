@@ -269,12 +269,12 @@ namespace App
         private uint GetDeviceID()
         {
             
-            // This is the interface that every feature command uses. GetDeviceID2 (the mouse
+            // This is the interface that every feature command uses. GetMouseDeviceID (the mouse
             // interface) is only used to read the firmware version reply.
             return GetDeviceID(75, 8);
         }
 
-        private uint GetDeviceID2()
+        private uint GetMouseDeviceID()
         {
             return GetDeviceID(2, 1);
         }
@@ -415,7 +415,7 @@ namespace App
             byReport[0] = 0x00;
             // The reply is read from the mouse-usage interface, not the one the request was sent
             // to.
-            dwDeviceID = GetDeviceID2();
+            dwDeviceID = GetMouseDeviceID();
 
             bRet |= (!HidDevice.HidDevice_GetFeature(dwDeviceID, byReport, 0x9, MyProductID));//then read feedback
 
