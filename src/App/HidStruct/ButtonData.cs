@@ -8,7 +8,7 @@ namespace App.HidStruct
         public byte FuncRedirection;
 
         /// <summary>
-        /// Choices offered in the button menu; GetDefaltFuncParameter maps each to a firmware
+        /// Choices offered in the button menu; GetDefaultFuncParameter maps each to a firmware
         /// function code and parameter bytes.
         /// </summary>
         public enum DEF_Func
@@ -74,7 +74,7 @@ namespace App.HidStruct
         /// </summary>
         public void SetDefaultFunc(DEF_Func def)
         {    
-            ButtonData defaultData = GetDefaltFuncParameter(def);
+            ButtonData defaultData = GetDefaultFuncParameter(def);
             this.Func = defaultData.Func;
             System.Array.Copy(defaultData.parameter, parameter, parameter.Length);
         }
@@ -83,7 +83,7 @@ namespace App.HidStruct
         /// Returns a new ButtonData with the code and first parameter byte for the choice; unlisted
         /// choices leave Func at WheelFunc and all parameters zero.
         /// </summary>
-        public ButtonData GetDefaltFuncParameter(DEF_Func def)
+        public ButtonData GetDefaultFuncParameter(DEF_Func def)
         {
             ButtonData defaultData = new ButtonData();
 
