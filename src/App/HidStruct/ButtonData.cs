@@ -180,31 +180,31 @@ namespace App.HidStruct
                 {
                     this.macro.ExecMethod = MacroDATA.ExecuteMethod.ONE_SHOT_BTN_PRESSED;
                     this.macro.LoopTimes = 1;
-                    byte[] cMaroTemp = this.macro.GetMacroContent();
+                    byte[] content = this.macro.GetMacroContent();
                     // The buffer is cleared first so no bytes from an older, longer macro remain
                     // after the new macro.
-                    System.Array.Clear(cMaroTemp, 0, cMaroTemp.Length);
+                    System.Array.Clear(content, 0, content.Length);
                     int idx = 0;
 
                     // Sequence is press, delay, key press, delay, key release, delay, release; a
                     // one-unit delay goes between events, and MacroLength marks the end, as for
                     // every macro.
-                    cMaroTemp[idx++] = (byte)112;
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)112;
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)6;    // C key
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)6;    // C key
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)134;
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)134;
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)240;
+                    content[idx++] = (byte)240;
 
                     // Length counts every byte written, delays included, and must fit in one
                     // byte.
                     this.macro.MacroLength = (byte)idx;
 
-                    this.macro.SetMacroContent(cMaroTemp);
+                    this.macro.SetMacroContent(content);
                 }
             }
             else if (def == DEF_Func.Paste)
@@ -214,24 +214,24 @@ namespace App.HidStruct
                 {
                     this.macro.ExecMethod = MacroDATA.ExecuteMethod.ONE_SHOT_BTN_PRESSED; 
                     this.macro.LoopTimes = 1;
-                    byte[] cMaroTemp = this.macro.GetMacroContent();
-                    System.Array.Clear(cMaroTemp, 0, cMaroTemp.Length);
+                    byte[] content = this.macro.GetMacroContent();
+                    System.Array.Clear(content, 0, content.Length);
                     int idx = 0;
 
-                    cMaroTemp[idx++] = (byte)112;
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)112;
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)25;    // V key
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)25;    // V key
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)153;
-                    idx = MacroDATA.AddDelay(cMaroTemp, idx, 1);
+                    content[idx++] = (byte)153;
+                    idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    cMaroTemp[idx++] = (byte)240;
+                    content[idx++] = (byte)240;
 
                     this.macro.MacroLength = (byte)idx;
 
-                    this.macro.SetMacroContent(cMaroTemp);
+                    this.macro.SetMacroContent(content);
                 }
             }
             else if (def == DEF_Func.LaunchProgram || def == DEF_Func.LaunchWebSite)
