@@ -189,16 +189,16 @@ namespace App.HidStruct
                     // Sequence is press, delay, key press, delay, key release, delay, release; a
                     // one-unit delay goes between events, and MacroLength marks the end, as for
                     // every macro.
-                    content[idx++] = (byte)112;
+                    content[idx++] = 112;
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)6;    // C key
+                    content[idx++] = 6;    // C key
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)134;
+                    content[idx++] = 134;
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)240;
+                    content[idx++] = 240;
 
                     // Length counts every byte written, delays included, and must fit in one
                     // byte.
@@ -218,16 +218,16 @@ namespace App.HidStruct
                     System.Array.Clear(content, 0, content.Length);
                     int idx = 0;
 
-                    content[idx++] = (byte)112;
+                    content[idx++] = 112;
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)25;    // V key
+                    content[idx++] = 25;    // V key
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)153;
+                    content[idx++] = 153;
                     idx = MacroDATA.AddDelay(content, idx, 1);
 
-                    content[idx++] = (byte)240;
+                    content[idx++] = 240;
 
                     this.macro.MacroLength = (byte)idx;
 
