@@ -76,8 +76,7 @@ namespace App.HidStruct
         {
             get
             {
-                var val = FWData[4] & 0x0f;
-                return (REPORT_RATE)val;
+                return (REPORT_RATE)(FWData[4] & 0x0f);
             }
             set
             {
@@ -121,8 +120,7 @@ namespace App.HidStruct
             {
                 // Bit 5 of byte 5 is the lift-off enable flag; bits 0 to 4 of the same byte hold
                 // the height.
-                var tmp = Convert.ToBoolean(FWData[5] & 0x20);
-                return tmp;
+                return Convert.ToBoolean(FWData[5] & 0x20);
             }
             set
             {
@@ -141,8 +139,7 @@ namespace App.HidStruct
         {
             get
             {
-                var temp = (byte)(FWData[5] & 0x1f);
-                return temp;
+                return (byte)(FWData[5] & 0x1f);
             }
             set
             {
@@ -158,8 +155,7 @@ namespace App.HidStruct
         {
             get
             {
-                var temp = (byte)(FWData[7] & 0x0f);
-                return temp;
+                return (byte)(FWData[7] & 0x0f);
             }
             set
             {
@@ -179,8 +175,7 @@ namespace App.HidStruct
         {
             get
             {
-                var temp = (byte)((FWData[7] & 0xf0) >> 4);
-                return temp;
+                return (byte)((FWData[7] & 0xf0) >> 4);
             }
             set
             {
@@ -234,8 +229,7 @@ namespace App.HidStruct
         {
             // Each button takes five bytes from 0x137: the function code then parameter bytes from
             // 0x138, so parameter must fit in four bytes.
-            var basePos = 0;
-            basePos = 5 * iBtn;
+            var basePos = 5 * iBtn;
             // Only buttons 0 to 7 have a redirection byte at 0x12f; higher buttons keep theirs
             // unchanged.
             if (iBtn <= 7) FWData[0x12f + iBtn] = data.FuncRedirection;
@@ -246,8 +240,7 @@ namespace App.HidStruct
         public ButtonData GetBtnData(int iBtn)
         {
             var data = new ButtonData();
-            var basePos = 0;
-            basePos = 5 * iBtn;
+            var basePos = 5 * iBtn;
             // As in the setter, only buttons 0 to 7 have a redirection byte.
             if (iBtn <= 7) data.FuncRedirection = FWData[0x12f + iBtn];
             data.Func = (ButtonData.FUNC_TABLE)(FWData[0x137 + basePos]);
@@ -430,8 +423,7 @@ namespace App.HidStruct
         public void SetBackgroundlight(int btn, Color color, int brightness, bool enableDisLight)
         {
             FWData[0x12] = Convert.ToByte(brightness * 2.4); // Brightness
-            var btn1 = btn;
-            switch (btn1)
+            switch (btn)
             {
                 case 0:
                     btn = 5;
