@@ -229,7 +229,7 @@ namespace App.HidStruct
         {
             // Each button takes five bytes from 0x137: the function code then parameter bytes from
             // 0x138, so parameter must fit in four bytes.
-            var basePos = 5 * iBtn;
+            var basePos = ButtonData.FW_SIZE * iBtn;
             // Only buttons 0 to 7 have a redirection byte at 0x12f; higher buttons keep theirs
             // unchanged.
             if (iBtn <= 7) FWData[0x12f + iBtn] = data.FuncRedirection;
@@ -240,7 +240,7 @@ namespace App.HidStruct
         public ButtonData GetBtnData(int iBtn)
         {
             var data = new ButtonData();
-            var basePos = 5 * iBtn;
+            var basePos = ButtonData.FW_SIZE * iBtn;
             // As in the setter, only buttons 0 to 7 have a redirection byte.
             if (iBtn <= 7) data.FuncRedirection = FWData[0x12f + iBtn];
             data.Func = (ButtonData.FUNC_TABLE)(FWData[0x137 + basePos]);
