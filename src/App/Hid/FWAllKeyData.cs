@@ -25,8 +25,7 @@ namespace App.Hid
         /// </summary>
         public int FindKeyLocation(byte byFWCode)
         {
-            int iIndex = Array.IndexOf(this.byKeyLocation, byFWCode);
-            return iIndex;
+            return Array.IndexOf(this.byKeyLocation, byFWCode);
         }
 
         public byte GetFunc(int iIndex)
