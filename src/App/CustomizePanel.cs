@@ -364,7 +364,7 @@ namespace App
                 modeData.Save();
                 Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_CUSTOMIZE));
             }
-            else if (cusData.chageupdate.Aadd || cusData.chageupdate.Eedit)
+            else if (cusData.chageupdate.Add || cusData.chageupdate.Eedit)
             {
                 btnKey = key.funcKey;
 
@@ -377,7 +377,7 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshMacro();
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
-                    cusData.chageupdate.Aadd = false;
+                    cusData.chageupdate.Add = false;
                     cusData.chageupdate.Eedit = false;
                 }
                 else if (btnKey is TextKey)
@@ -389,7 +389,7 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshText();
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshTxtBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
-                    cusData.chageupdate.Aadd = false;
+                    cusData.chageupdate.Add = false;
                     cusData.chageupdate.Eedit = false;
                 }
             }

@@ -38,7 +38,7 @@ namespace App
 			LightingData oLightData = currentModeData.lightData;
 			// After an add, edit or delete elsewhere, the panel reopens the tab and effect that
 			// were in use. Otherwise it starts on the first tab.
-			if ( oLightData.chageupdate.Aadd ||
+			if ( oLightData.chageupdate.Add ||
 				oLightData.chageupdate.Eedit ||
 				oLightData.chageupdate.Ddelete)
 			{

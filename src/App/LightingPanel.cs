@@ -734,7 +734,7 @@ namespace App
         ld.chageupdate.Eedit = false;
       }
 
-      else if (ld.chageupdate.Aadd == true)
+      else if (ld.chageupdate.Add == true)
       {
         ld.lightKind = Struct.LightingData.LightKind.EffectLighting;
         Main_Control.hid.m_MainUI.SwitchTab(Main_Control.hid.m_MainUI.m_EffectBtn);
@@ -743,7 +743,7 @@ namespace App
         Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
         Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
-        ld.chageupdate.Aadd = false;
+        ld.chageupdate.Add = false;
       }
       lightdlg.Dispose();
     }

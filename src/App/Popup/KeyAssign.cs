@@ -755,7 +755,7 @@ namespace App.Popup
 				Struct.CustomizeData cust = modeData.custData;
 				// Closes without DialogResult.OK and leaves only the flag set on the current
 				// mode's data; the assignment itself is not saved.
-				cust.chageupdate.Aadd = true;
+				cust.chageupdate.Add = true;
 				Close();
 			}
 			else if (m_BtnMacro_Delete == sender)
@@ -805,7 +805,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Aadd = true;
+				cust.chageupdate.Add = true;
 				Close();
 			}
 			else if (m_BtnText_Delete == sender)

@@ -293,7 +293,7 @@ namespace App.Popup
                 LightingData lightData = currMode.lightData;
                 // Add only raises a flag on the current mode's light data and closes. The dialog
                 // result stays Cancel, so the flag is what tells the caller.
-                lightData.chageupdate.Aadd = true;
+                lightData.chageupdate.Add = true;
 
                 this.Close();
             }

@@ -9,7 +9,7 @@ namespace App.Struct
     [Serializable]
     public class ChangeUpdate
     {
-        public bool Aadd;
+        public bool Add;
         public bool Eedit;
         public bool Ddelete;
         public int m_BtnTabIndex;
