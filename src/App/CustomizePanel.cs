@@ -364,7 +364,7 @@ namespace App
                 modeData.Save();
                 Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_CUSTOMIZE));
             }
-            else if (cusData.chageupdate.Add || cusData.chageupdate.Eedit)
+            else if (cusData.chageupdate.Add || cusData.chageupdate.Edit)
             {
                 btnKey = key.funcKey;
 
@@ -378,7 +378,7 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
                     cusData.chageupdate.Add = false;
-                    cusData.chageupdate.Eedit = false;
+                    cusData.chageupdate.Edit = false;
                 }
                 else if (btnKey is TextKey)
                 {
@@ -390,7 +390,7 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshTxtBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
                     cusData.chageupdate.Add = false;
-                    cusData.chageupdate.Eedit = false;
+                    cusData.chageupdate.Edit = false;
                 }
             }
             // Runs after OK and after cancel alike.

@@ -39,7 +39,7 @@ namespace App
 			// After an add, edit or delete elsewhere, the panel reopens the tab and effect that
 			// were in use. Otherwise it starts on the first tab.
 			if ( oLightData.chageupdate.Add ||
-				oLightData.chageupdate.Eedit ||
+				oLightData.chageupdate.Edit ||
 				oLightData.chageupdate.Ddelete)
 			{
 				// m_SwitchName is set before SwitchTab, so the tab opens on the remembered name.

@@ -716,7 +716,7 @@ namespace App
 
       // The dialog sets these flags when the user asks to edit or add an effect. The main window
       // then jumps to the effect tab, and the flag is cleared afterwards so the jump happens once.
-      if (ld.chageupdate.Eedit == true)
+      if (ld.chageupdate.Edit == true)
       { 
 
         ld.lightKind = Struct.LightingData.LightKind.EffectLighting;
@@ -731,7 +731,7 @@ namespace App
         Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
         Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
-        ld.chageupdate.Eedit = false;
+        ld.chageupdate.Edit = false;
       }
 
       else if (ld.chageupdate.Add == true)

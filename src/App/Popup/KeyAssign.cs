@@ -797,7 +797,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Eedit = true;
+				cust.chageupdate.Edit = true;
 				Close();
 			}
 			//文字編輯區
@@ -843,7 +843,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Eedit = true;
+				cust.chageupdate.Edit = true;
 				Close();
 			}
 		}

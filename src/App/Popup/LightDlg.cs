@@ -386,7 +386,7 @@ namespace App.Popup
                 ModeData currMode = Main_Control.g_Setting.currentModeData;
                 LightingData lightData = currMode.lightData;
                 // Edit, like Add, is signalled through a flag, not the dialog result.
-                lightData.chageupdate.Eedit = true;
+                lightData.chageupdate.Edit = true;
                 this.Close();
             }
         }

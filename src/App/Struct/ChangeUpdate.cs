@@ -10,7 +10,7 @@ namespace App.Struct
     public class ChangeUpdate
     {
         public bool Add;
-        public bool Eedit;
+        public bool Edit;
         public bool Ddelete;
         public int m_BtnTabIndex;
     }
