@@ -40,7 +40,7 @@ namespace App
 			// were in use. Otherwise it starts on the first tab.
 			if ( oLightData.chageupdate.Add ||
 				oLightData.chageupdate.Edit ||
-				oLightData.chageupdate.Ddelete)
+				oLightData.chageupdate.Delete)
 			{
 				// m_SwitchName is set before SwitchTab, so the tab opens on the remembered name.
 				m_SwitchName[m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]] = oLightData.effItem.name;

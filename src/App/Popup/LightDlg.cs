@@ -319,7 +319,7 @@ namespace App.Popup
                     WarnPopDlg pop = new WarnPopDlg("DELETE_WARN_DLG");
                     if (pop.ShowDialog(this) == DialogResult.OK)
                     {
-                        lightData.chageupdate.Ddelete = true;
+                        lightData.chageupdate.Delete = true;
                         switch (SelEffItem.kind.ToString())
                         {
                             case "EffectModeCycle":
@@ -376,8 +376,8 @@ namespace App.Popup
                         }
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
-                        // Ddelete is true only while the delete and the refreshes above run.
-                        lightData.chageupdate.Ddelete = false;
+                        // Delete is true only while the delete and the refreshes above run.
+                        lightData.chageupdate.Delete = false;
                     }
                 }
             }

@@ -11,7 +11,7 @@ namespace App.Struct
     {
         public bool Add;
         public bool Edit;
-        public bool Ddelete;
+        public bool Delete;
         public int m_BtnTabIndex;
     }
 
