@@ -364,7 +364,7 @@ namespace App
                 modeData.Save();
                 Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_CUSTOMIZE));
             }
-            else if (cusData.chageupdate.Add || cusData.chageupdate.Edit)
+            else if (cusData.changeUpdate.Add || cusData.changeUpdate.Edit)
             {
                 btnKey = key.funcKey;
 
@@ -377,8 +377,8 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshMacro();
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
-                    cusData.chageupdate.Add = false;
-                    cusData.chageupdate.Edit = false;
+                    cusData.changeUpdate.Add = false;
+                    cusData.changeUpdate.Edit = false;
                 }
                 else if (btnKey is TextKey)
                 {
@@ -389,8 +389,8 @@ namespace App
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshText();
                     Main_Control.hid.m_MainUI.pnlMacro.RefreshTxtBtnStatus();
                     Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
-                    cusData.chageupdate.Add = false;
-                    cusData.chageupdate.Edit = false;
+                    cusData.changeUpdate.Add = false;
+                    cusData.changeUpdate.Edit = false;
                 }
             }
             // Runs after OK and after cancel alike.

@@ -38,13 +38,13 @@ namespace App
 			LightingData oLightData = currentModeData.lightData;
 			// After an add, edit or delete elsewhere, the panel reopens the tab and effect that
 			// were in use. Otherwise it starts on the first tab.
-			if ( oLightData.chageupdate.Add ||
-				oLightData.chageupdate.Edit ||
-				oLightData.chageupdate.Delete)
+			if ( oLightData.changeUpdate.Add ||
+				oLightData.changeUpdate.Edit ||
+				oLightData.changeUpdate.Delete)
 			{
 				// m_SwitchName is set before SwitchTab, so the tab opens on the remembered name.
-				m_SwitchName[m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]] = oLightData.effItem.name;
-				SwitchTab(m_BtnTab[oLightData.chageupdate.m_BtnTabIndex]);
+				m_SwitchName[m_BtnTab[oLightData.changeUpdate.m_BtnTabIndex]] = oLightData.effItem.name;
+				SwitchTab(m_BtnTab[oLightData.changeUpdate.m_BtnTabIndex]);
 			}
 			else
 			{

@@ -716,7 +716,7 @@ namespace App
 
       // The dialog sets these flags when the user asks to edit or add an effect. The main window
       // then jumps to the effect tab, and the flag is cleared afterwards so the jump happens once.
-      if (ld.chageupdate.Edit == true)
+      if (ld.changeUpdate.Edit == true)
       { 
 
         ld.lightKind = Struct.LightingData.LightKind.EffectLighting;
@@ -726,24 +726,24 @@ namespace App
 
 
         Main_Control.hid.m_MainUI.SwitchTab(Main_Control.hid.m_MainUI.m_EffectBtn);//MainForm.cs
-        Main_Control.hid.m_MainUI.pnlEffect.SwitchTab(Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[ld.chageupdate.m_BtnTabIndex]);//PnlEffectCtrl.cs this class buutton 1~10
+        Main_Control.hid.m_MainUI.pnlEffect.SwitchTab(Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[ld.changeUpdate.m_BtnTabIndex]);//PnlEffectCtrl.cs this class buutton 1~10
         Main_Control.hid.m_MainUI.pnlEffect.m_BtnName.Text = ld.effItem.name;
         Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
         Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
-        ld.chageupdate.Edit = false;
+        ld.changeUpdate.Edit = false;
       }
 
-      else if (ld.chageupdate.Add == true)
+      else if (ld.changeUpdate.Add == true)
       {
         ld.lightKind = Struct.LightingData.LightKind.EffectLighting;
         Main_Control.hid.m_MainUI.SwitchTab(Main_Control.hid.m_MainUI.m_EffectBtn);
-        Main_Control.hid.m_MainUI.pnlEffect.SwitchTab(Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[ld.chageupdate.m_BtnTabIndex]);
+        Main_Control.hid.m_MainUI.pnlEffect.SwitchTab(Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[ld.changeUpdate.m_BtnTabIndex]);
         Main_Control.hid.m_MainUI.pnlEffect.m_BtnName.Text = Main_Control.hid.m_MainUI.pnlEffect.m_fileManage.AddFiles();
         Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
         Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
-        ld.chageupdate.Add = false;
+        ld.changeUpdate.Add = false;
       }
       lightdlg.Dispose();
     }

@@ -755,7 +755,7 @@ namespace App.Popup
 				Struct.CustomizeData cust = modeData.custData;
 				// Closes without DialogResult.OK and leaves only the flag set on the current
 				// mode's data; the assignment itself is not saved.
-				cust.chageupdate.Add = true;
+				cust.changeUpdate.Add = true;
 				Close();
 			}
 			else if (m_BtnMacro_Delete == sender)
@@ -797,7 +797,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Edit = true;
+				cust.changeUpdate.Edit = true;
 				Close();
 			}
 			//文字編輯區
@@ -805,7 +805,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Add = true;
+				cust.changeUpdate.Add = true;
 				Close();
 			}
 			else if (m_BtnText_Delete == sender)
@@ -843,7 +843,7 @@ namespace App.Popup
 			{
 				Struct.ModeData modeData = Main_Control.g_Setting.currentModeData;
 				Struct.CustomizeData cust = modeData.custData;
-				cust.chageupdate.Edit = true;
+				cust.changeUpdate.Edit = true;
 				Close();
 			}
 		}

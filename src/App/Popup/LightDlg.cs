@@ -164,11 +164,11 @@ namespace App.Popup
                 {
                     case "EffectModeCycle":
                         fileManage = Main_Control.g_Setting.m_CycleManage;
-                        lightData.chageupdate.m_BtnTabIndex = 1;
+                        lightData.changeUpdate.m_BtnTabIndex = 1;
                         break;
                     case "EffectModeBreathing":
                         fileManage = Main_Control.g_Setting.m_BreathingManage;
-                        lightData.chageupdate.m_BtnTabIndex = 0;
+                        lightData.changeUpdate.m_BtnTabIndex = 0;
                         break;
 
                 }
@@ -293,7 +293,7 @@ namespace App.Popup
                 LightingData lightData = currMode.lightData;
                 // Add only raises a flag on the current mode's light data and closes. The dialog
                 // result stays Cancel, so the flag is what tells the caller.
-                lightData.chageupdate.Add = true;
+                lightData.changeUpdate.Add = true;
 
                 this.Close();
             }
@@ -319,16 +319,16 @@ namespace App.Popup
                     WarnPopDlg pop = new WarnPopDlg("DELETE_WARN_DLG");
                     if (pop.ShowDialog(this) == DialogResult.OK)
                     {
-                        lightData.chageupdate.Delete = true;
+                        lightData.changeUpdate.Delete = true;
                         switch (SelEffItem.kind.ToString())
                         {
                             case "EffectModeCycle":
                                 fileManage = Main_Control.g_Setting.m_CycleManage;
-                                lightData.chageupdate.m_BtnTabIndex = 1;
+                                lightData.changeUpdate.m_BtnTabIndex = 1;
                                 break;
                             case "EffectModeBreathing":
                                 fileManage = Main_Control.g_Setting.m_BreathingManage;
-                                lightData.chageupdate.m_BtnTabIndex = 0;
+                                lightData.changeUpdate.m_BtnTabIndex = 0;
                                 break;
                         }
                         int num =fileManage.DelFile(currName);
@@ -369,7 +369,7 @@ namespace App.Popup
                         // exists only once it has been opened; it reads the files when built.
                         if (Main_Control.hid.m_MainUI.pnlEffect != null)
                         {
-                            Main_Control.hid.m_MainUI.pnlEffect.m_SwitchName[Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[lightData.chageupdate.m_BtnTabIndex]] = string.Empty;
+                            Main_Control.hid.m_MainUI.pnlEffect.m_SwitchName[Main_Control.hid.m_MainUI.pnlEffect.m_BtnTab[lightData.changeUpdate.m_BtnTabIndex]] = string.Empty;
                             Main_Control.hid.m_MainUI.pnlEffect.m_BtnName.Text = string.Empty;
                             Main_Control.hid.m_MainUI.pnlEffect.RefreshDoc();
                             Main_Control.hid.m_MainUI.pnlEffect.RefreshBtnStatus();
@@ -377,7 +377,7 @@ namespace App.Popup
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
                         Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
                         // Delete is true only while the delete and the refreshes above run.
-                        lightData.chageupdate.Delete = false;
+                        lightData.changeUpdate.Delete = false;
                     }
                 }
             }
@@ -386,7 +386,7 @@ namespace App.Popup
                 ModeData currMode = Main_Control.g_Setting.currentModeData;
                 LightingData lightData = currMode.lightData;
                 // Edit, like Add, is signalled through a flag, not the dialog result.
-                lightData.chageupdate.Edit = true;
+                lightData.changeUpdate.Edit = true;
                 this.Close();
             }
         }

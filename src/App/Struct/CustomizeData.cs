@@ -8,6 +8,6 @@ namespace App.Struct
         /// </summary>
         public bool[] btncheck = new bool[CommDefine.MOUSE_NORMAL_NUM];
 
-        public ChangeUpdate chageupdate = new ChangeUpdate();
+        public ChangeUpdate changeUpdate = new ChangeUpdate();
     }
 }

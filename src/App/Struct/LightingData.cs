@@ -27,6 +27,6 @@ namespace App.Struct
         public byte m_iSelColor = 2;
         public enum LightKind { BackLighting = 0, EffectLighting = 1 };
 
-        public ChangeUpdate chageupdate = new ChangeUpdate();
+        public ChangeUpdate changeUpdate = new ChangeUpdate();
     }
 }
