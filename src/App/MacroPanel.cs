@@ -2041,7 +2041,7 @@ private class InsertTool
 		if (m_macroRecord.OwnerListBox.Items.Count == m_BackupStepList.Count) {
 			int iCount = 0;
 			foreach (MacroStep val in m_macroRecord.OwnerListBox.Items) {
-				if (!val.Comapre(m_BackupStepList[iCount])) {
+				if (!val.Compare(m_BackupStepList[iCount])) {
 					bRestore = false;
 					break;
 				}

@@ -46,7 +46,7 @@ namespace App
     /// A null argument throws NullReferenceException; steps are equal only when all four fields
     /// match.
     /// </summary>
-    public bool Comapre(MacroStep _macroStep)
+    public bool Compare(MacroStep _macroStep)
     {
         if (IsKeyUp == _macroStep.IsKeyUp && 
             map == _macroStep.map &&
