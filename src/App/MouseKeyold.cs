@@ -83,7 +83,7 @@ namespace App
 		public StandardMouseKeyTypes StandardMouseKey { get; set; }
 		public MouseKeyDPITypes Sensitivity { get; set; }
 
-        public string MarcoName { get; set; }
+        public string MacroName { get; set; }
 
         public MouseKeyMacroPlaybackTypes MacroPlayback { get; set; }
         public string LaunchProgramPath { get; set; }
