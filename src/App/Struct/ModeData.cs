@@ -296,11 +296,9 @@ namespace App.Struct
                     }
                     else if (btnKey[i] is MouseKey)
                     {
-                        MouseKey key=(MouseKey)btnKey[i];
                     }
                     else if (btnKey[i] is MultimediaKey)
                     {
-                        MultimediaKey key=(MultimediaKey)btnKey[i];
                     }
                     else if (btnKey[i] is MacroKey)
                     {
@@ -480,7 +478,6 @@ namespace App.Struct
 
                 XmlElement btnNode = (XmlElement)btnNodes.SelectSingleNode(nodeName);
 
-                string Type = btnNode.GetAttribute("Type");
                 int Function = PublicObj.GetXmlChildNodeAttributeInt(btnNode, "Function");
                 btnCheck[i] = PublicObj.GetXmlChildNodeValueBool(btnNode, "KeyassignCheck");
 
@@ -500,11 +497,9 @@ namespace App.Struct
                         }
                         else if (btnKeys[i] is MouseKey)
                         {
-                            MouseKey key2 = (MouseKey)btnKeys[i];
                         }
                         else if (btnKeys[i] is MultimediaKey)
                         {
-                            MultimediaKey key3 = (MultimediaKey)btnKeys[i];
                         }
                         else if (btnKeys[i] is MacroKey)
                         {
