@@ -489,11 +489,11 @@ namespace App.Struct
                     {
                         if (btnKeys[i] is KeyboardKey)
                         {
-                            KeyboardKey key1 = (KeyboardKey)btnKeys[i];
+                            KeyboardKey keyboardKey = (KeyboardKey)btnKeys[i];
                             // Only one byte was saved, so modifier flags in Keys cannot come back
                             // from the file.
                             byte keyboardfunc = (byte)PublicObj.GetXmlChildNodeValueInt(btnNode, "MAP");
-                            key1.map = (Keys)keyboardfunc;
+                            keyboardKey.map = (Keys)keyboardfunc;
                         }
                         else if (btnKeys[i] is MouseKey)
                         {
@@ -503,39 +503,39 @@ namespace App.Struct
                         }
                         else if (btnKeys[i] is MacroKey)
                         {
-                            MacroKey key4 = (MacroKey)btnKeys[i];
-                            key4.macroName = PublicObj.GetXmlChildNodeValueStr(btnNode, "MacroName");
-                            key4.iID = PublicObj.GetXmlChildNodeValueInt(btnNode, "ID");
-                            key4.playType = (MacroKey.PlaybackType)PublicObj.GetXmlChildNodeValueInt(btnNode, "PlaybackType");
-                            key4.repeatTimes = PublicObj.GetXmlChildNodeValueInt(btnNode, "RepeatTimes");
+                            MacroKey macroKey = (MacroKey)btnKeys[i];
+                            macroKey.macroName = PublicObj.GetXmlChildNodeValueStr(btnNode, "MacroName");
+                            macroKey.iID = PublicObj.GetXmlChildNodeValueInt(btnNode, "ID");
+                            macroKey.playType = (MacroKey.PlaybackType)PublicObj.GetXmlChildNodeValueInt(btnNode, "PlaybackType");
+                            macroKey.repeatTimes = PublicObj.GetXmlChildNodeValueInt(btnNode, "RepeatTimes");
                         }
                         else if (btnKeys[i] is TextKey)
                         {
-                            TextKey key5 = (TextKey)btnKeys[i];
-                            key5.textName = PublicObj.GetXmlChildNodeValueStr(btnNode, "TextName");
-                            key5.iID = PublicObj.GetXmlChildNodeValueInt(btnNode, "ID");
+                            TextKey textKey = (TextKey)btnKeys[i];
+                            textKey.textName = PublicObj.GetXmlChildNodeValueStr(btnNode, "TextName");
+                            textKey.iID = PublicObj.GetXmlChildNodeValueInt(btnNode, "ID");
                         }
                         else if (btnKeys[i] is ShortcutKey)
                         {
                         }
                         else if (btnKeys[i] is LaunchKey)
                         {
-                            LaunchKey key7 = (LaunchKey)btnKeys[i];
-                            key7.launchPath = PublicObj.GetXmlChildNodeValueStr(btnNode, "LaunchPath");
-                            key7.webPath = PublicObj.GetXmlChildNodeValueStr(btnNode, "WebPath");
+                            LaunchKey launchKey = (LaunchKey)btnKeys[i];
+                            launchKey.launchPath = PublicObj.GetXmlChildNodeValueStr(btnNode, "LaunchPath");
+                            launchKey.webPath = PublicObj.GetXmlChildNodeValueStr(btnNode, "WebPath");
                         }
                         else if (btnKeys[i] is DisableKey)
                         {
                         }
                         else if (btnKeys[i] is DpiKey)
                         {
-                            DpiKey key9 = (DpiKey)btnKeys[i];
-                            key9.Stage = PublicObj.GetXmlChildNodeValueInt(btnNode, "Stage");
+                            DpiKey dpiKey = (DpiKey)btnKeys[i];
+                            dpiKey.Stage = PublicObj.GetXmlChildNodeValueInt(btnNode, "Stage");
                         }
                         else if (btnKeys[i] is SniperKey)
                         {
-                            SniperKey key10 = (SniperKey)btnKeys[i];
-                            key10.SliderValue = PublicObj.GetXmlChildNodeValueInt(btnNode, "SliderValue");
+                            SniperKey sniperKey = (SniperKey)btnKeys[i];
+                            sniperKey.SliderValue = PublicObj.GetXmlChildNodeValueInt(btnNode, "SliderValue");
                         }
                     }
                 }
