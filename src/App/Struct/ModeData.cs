@@ -875,9 +875,8 @@ namespace App.Struct
 		public Color SetMouseColor(int colorpagenumber)
 		{
 			Color TheColor = DefaultColor.color25;
-			int PageNumber = colorpagenumber;
 
-			switch (PageNumber)
+			switch (colorpagenumber)
 			{
 				case 1:
 					{
