@@ -65,9 +65,7 @@ namespace App
             // Rewind before reading, otherwise Deserialize starts at the end of the stream and
             // fails.
             memoryStream.Position = 0;
-            object obj = binaryFormatter.Deserialize(memoryStream);
-            BtnKey result = (BtnKey)obj;
-            return result;
+            return (BtnKey)binaryFormatter.Deserialize(memoryStream);
         }
 
         // BtnKey factory method
