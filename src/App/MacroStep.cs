@@ -36,9 +36,7 @@ namespace App
     /// </summary>
     public MacroStep Clone()
     {
-        MacroStep newMS = (MacroStep)MemberwiseClone();
-       
-        return newMS;
+        return (MacroStep)MemberwiseClone();
     }
 
 
