@@ -30,9 +30,7 @@ namespace App.Struct
 
         public new String AddFiles()
         {
-            String strNewName = base.AddFiles();
-            String usedProfileName = m_usedMouseManage.MouseProfileName;
-            return strNewName;
+            return base.AddFiles();
         }
 
         public override int DelFile(string name)
@@ -81,7 +79,6 @@ namespace App.Struct
         public override String RenameFile(String oldName, String newName)
         {
             newName = base.RenameFile(oldName, newName);
-            String usedProfileName = m_usedMouseManage.MouseProfileName;
             return newName;
         }
 
