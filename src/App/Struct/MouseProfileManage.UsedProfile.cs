@@ -47,10 +47,10 @@ namespace App.Struct
                 while (iFileIdx >= 0)
                 {
                     String strName = GetNameByIndex(iFileIdx);
-                    bool bHasMaker = false;
+                    bool bIsUsed = false;
                     string usedName = m_usedMouseManage.MouseProfileName;
-                    bHasMaker = strName == usedName;
-                    if (!bHasMaker || fileList.Count == 1)
+                    bIsUsed = strName == usedName;
+                    if (!bIsUsed || fileList.Count == 1)
                     {
                         for (int i = 0; i < usedName.Length; i++)
                         {
