@@ -75,8 +75,8 @@ namespace App {
             sfd.InitialDirectory = desktopDir;
             sfd.FileName = exportName;
             // Builds a single-entry filter, e.g. ".xml" gives "Profile files (*.xml)|*.xml".
-            string maxtrix = defaultName + " files (*" + fileExtension + ")|*" + fileExtension;
-            sfd.Filter = maxtrix;
+            string filter = defaultName + " files (*" + fileExtension + ")|*" + fileExtension;
+            sfd.Filter = filter;
             sfd.FilterIndex = 1;
             sfd.RestoreDirectory = true;
 
@@ -100,8 +100,8 @@ namespace App {
             OpenFileDialog ofd = new OpenFileDialog();
             string desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             ofd.InitialDirectory = desktopDir;
-            string maxtrix = defaultName + " files (*" + fileExtension + ")|*" + fileExtension;
-            ofd.Filter = maxtrix;
+            string filter = defaultName + " files (*" + fileExtension + ")|*" + fileExtension;
+            ofd.Filter = filter;
             ofd.FilterIndex = 1;
             ofd.RestoreDirectory = true;
             if (ofd.ShowDialog() == DialogResult.OK) {
