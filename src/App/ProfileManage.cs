@@ -62,7 +62,7 @@ namespace App {
             Profiles.Add(newName);
             // Paths are plain concatenation, so ProfilePath must already end with a separator.
             string srcPath = m_profileData.ProfilePath + name;
-            string desPath = m_profileData.ProfilePath + newName; ;
+            string desPath = m_profileData.ProfilePath + newName;
             PublicObj.CopyDir(srcPath, desPath);
             return newName;
         }

@@ -218,7 +218,7 @@ namespace App.Struct
                 rootElement.AppendChild(newElement);
 
                 newElement = rootXml.CreateElement("Restart");
-                newElement.InnerText = false.ToString(); ;
+                newElement.InnerText = false.ToString();
                 rootElement.AppendChild(newElement);
 
                 // The default file is saved before Load runs, because Load always re-reads it from
