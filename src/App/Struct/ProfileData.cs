@@ -235,7 +235,7 @@ namespace App.Struct
             XmlElement xe = (XmlElement)rootXml.SelectSingleNode("Profile");
             if (xe != null)
             {
-                XmlNode profileElment = (XmlNode)xe;
+                XmlNode profileElment = xe;
                 curProfileName = profileElment.GetXmlChildNodeValueStr("CurrentProfileName");
                 fwProfileName = profileElment.GetXmlChildNodeValueStr("FwProfileName");
                 // Elements such as CurrentProfile and EnableProfileSwitch can be missing. Load
@@ -268,7 +268,7 @@ namespace App.Struct
             XmlElement xe = (XmlElement)rootXml.SelectSingleNode("Profile");
             if (xe != null)
             {
-                XmlNode profileElment = (XmlNode)xe;
+                XmlNode profileElment = xe;
 
                 GARREVEX.PublicObj.SetDataNode(profileElment, "CurrentProfileName", curProfileName, rootXml);
                 GARREVEX.PublicObj.SetDataNode(profileElment, "FwProfileName", fwProfileName, rootXml);
