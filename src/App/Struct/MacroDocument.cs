@@ -369,7 +369,7 @@ namespace App.Struct {
                     // Key-up steps get the top bit set, except both wheel codes, whose direction
                     // is already in the code; e.g. 0x71 up becomes 0xF1.
                     if (ms.IsKeyUp && x != 0x7E && x != 0xFE) {
-                        content[index] |= (byte)0x80;
+                        content[index] |= 0x80;
                     }
 
                     #endregion
