@@ -361,7 +361,6 @@ namespace App.Struct {
                 // A non-zero code is one key step and takes one byte; a zero code marks a delay
                 // step.
                 if (ms.map != 0) {
-                    x = ms.map;
                     x = KBHookTurnFwkey(ms.map, ms.IsKeyUp);
 
                     content[index] = (byte)x;
