@@ -187,10 +187,10 @@ namespace App.Struct
         {
             foreach (Object obj in fileList)
             {
-                var sss = (String)obj;
+                var listedName = (String)obj;
                 // The comparison ignores case, matching Windows file names; DelFile and RenameFile
                 // use the case-sensitive Contains instead.
-                if (String.Compare(sss, newName, true) == 0)
+                if (String.Compare(listedName, newName, true) == 0)
                     return true;
             }
             return false;
