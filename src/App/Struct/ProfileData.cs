@@ -559,18 +559,18 @@ namespace App.Struct
             }
 
             XmlNode xe = usedXml.SelectSingleNode("Profile");
-            string[] a = new string[3];
+            string[] usedNames = new string[3];
             for (int i = 0; i < 3; i++)
             {
                 string str=string.Format("Used_Mode_{0}",i);
                 XmlNode node = xe.SelectSingleNode(str);
                 if (node != null)
                 {                   
-                    a[i] = xe.SelectSingleNode(str).InnerText;
+                    usedNames[i] = xe.SelectSingleNode(str).InnerText;
                 }
                 else
                 {
-                    a[i] = "";
+                    usedNames[i] = "";
                 }
             }
 
@@ -582,14 +582,14 @@ namespace App.Struct
                     // A slot with an empty or unlisted name takes the first listed file not
                     // already used by a slot. Example: with names {"A","","Z"} and files {A,B,C},
                     // slot 1 becomes B and slot 2 becomes C.
-                    if (a[i] == ""||!fileList.Contains(a[i]))
+                    if (usedNames[i] == ""||!fileList.Contains(usedNames[i]))
                     {
                         for (int index = 0; index < fileList.Count; index++)
                         {
                             string str2 = (string)fileList[index];
-                            if (!a.Contains(str2))
+                            if (!usedNames.Contains(str2))
                             {
-                                a[i] = str2;
+                                usedNames[i] = str2;
                                // This assumes the Used_Mode_i element exists. A use.ini without it
                                // throws here.
                                xe.SelectSingleNode(str).InnerText=str2;
@@ -601,12 +601,12 @@ namespace App.Struct
                     }
                     else
                      {
-                         modeData[i].FullFilePathName = FilePath + a[i] + ".xml";
+                         modeData[i].FullFilePathName = FilePath + usedNames[i] + ".xml";
                      }
                 }
                 else
                 {
-                    modeData[i].FullFilePathName = FilePath + a[i] + ".xml";
+                    modeData[i].FullFilePathName = FilePath + usedNames[i] + ".xml";
                 }
             }
             bLinkProgram = xe.GetXmlChildNodeValueBool("LinkProgram");
