@@ -586,14 +586,14 @@ namespace App.Struct
                     {
                         for (int index = 0; index < fileList.Count; index++)
                         {
-                            string str2 = (string)fileList[index];
-                            if (!usedNames.Contains(str2))
+                            string fileName = (string)fileList[index];
+                            if (!usedNames.Contains(fileName))
                             {
-                                usedNames[i] = str2;
+                                usedNames[i] = fileName;
                                // This assumes the Used_Mode_i element exists. A use.ini without it
                                // throws here.
-                               xe.SelectSingleNode(str).InnerText=str2;
-                               modeData[i].FullFilePathName = FilePath + str2 + ".xml";
+                               xe.SelectSingleNode(str).InnerText=fileName;
+                               modeData[i].FullFilePathName = FilePath + fileName + ".xml";
                                   isSave=true;
                                 break;
                             }
