@@ -331,13 +331,13 @@ namespace App.Struct
             xls.Load(importFile);
             int modeCount = usedModeManage.modeData.Length;
             ModeData[] modeData = new ModeData[modeCount];
-            XmlNode[] xls_temp = new XmlNode[modeCount];
+            XmlNode[] modeNodes = new XmlNode[modeCount];
             for (int i = 0; i < modeCount; i++)
             {
                 modeData[i] = new ModeData();
                 string modeNum = string.Format("Mode_{0}", i);
-                xls_temp[i] = xls.DocumentElement.SelectSingleNode(modeNum);
-                xls.DocumentElement.RemoveChild(xls_temp[i]);
+                modeNodes[i] = xls.DocumentElement.SelectSingleNode(modeNum);
+                xls.DocumentElement.RemoveChild(modeNodes[i]);
             }
             // use.ini must be written before the new manager reads it, since setting FilePath
             // loads that file.
@@ -355,7 +355,7 @@ namespace App.Struct
                 XmlNode rootNode = data.rootXml.SelectSingleNode("Mode");
                 // The node comes from another document, so it is imported before its children are
                 // moved.
-                XmlNode xe = data.rootXml.ImportNode(xls_temp[i], true);
+                XmlNode xe = data.rootXml.ImportNode(modeNodes[i], true);
                 while (xe.HasChildNodes)
                 {
                     rootNode.AppendChild(xe.ChildNodes[0]);
