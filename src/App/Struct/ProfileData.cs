@@ -327,8 +327,8 @@ namespace App.Struct
         /// </summary>
         public void Import(string importFile, string ImportPath)
         {
-            XmlDocument xls = new XmlDocument();
-            xls.Load(importFile);
+            XmlDocument importXml = new XmlDocument();
+            importXml.Load(importFile);
             int modeCount = usedModeManage.modeData.Length;
             ModeData[] modeData = new ModeData[modeCount];
             XmlNode[] modeNodes = new XmlNode[modeCount];
@@ -336,12 +336,12 @@ namespace App.Struct
             {
                 modeData[i] = new ModeData();
                 string modeNum = string.Format("Mode_{0}", i);
-                modeNodes[i] = xls.DocumentElement.SelectSingleNode(modeNum);
-                xls.DocumentElement.RemoveChild(modeNodes[i]);
+                modeNodes[i] = importXml.DocumentElement.SelectSingleNode(modeNum);
+                importXml.DocumentElement.RemoveChild(modeNodes[i]);
             }
             // use.ini must be written before the new manager reads it, since setting FilePath
             // loads that file.
-            xls.Save(ImportPath + "use.ini");
+            importXml.Save(ImportPath + "use.ini");
             UsedModeManage importusedModeManage = new UsedModeManage();
             importusedModeManage.FilePath = ImportPath;
             // The mode file names come from the imported use.ini, so mode i pairs with
