@@ -153,7 +153,7 @@ namespace App.Struct
                 PublicObj.SetDataNode(NodeSetting, "liftOff", this.settingsData.liftOff.ToString(), rootXml);
                 PublicObj.SetDataNode(NodeSetting, "pointerPrecision", this.settingsData.pointerPrecision.ToString(), rootXml);
 
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < CommDefine.DPI_STAGE; ++i)
                 {
                     PublicObj.SetDataNode(NodeSetting, "DPIX_" + i, settingsData.MouseDPIs[i].DPI_X.ToString(), rootXml);
                     PublicObj.SetDataNode(NodeSetting, "DPIY_" + i, settingsData.MouseDPIs[i].DPI_Y.ToString(), rootXml);
@@ -393,7 +393,7 @@ namespace App.Struct
                     this.settingsData.pointerPrecision = (byte)PublicObj.GetXmlChildNodeValueInt(NodeSetting, "pointerPrecision");
 
                     //解析DPI
-                    for (int i = 0; i < 5; ++i)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; ++i)
                     {
                         this.settingsData.MouseDPIs[i].DPI_X = PublicObj.GetXmlChildNodeValueInt(NodeSetting, "DPIX_" + i);
                         this.settingsData.MouseDPIs[i].DPI_Y = PublicObj.GetXmlChildNodeValueInt(NodeSetting, "DPIY_" + i);
@@ -777,7 +777,7 @@ namespace App.Struct
                 settingsData.CurrentDPIStage = MouseDPIStageTypes.Stage2;
                 settingsData.enablelifton = false;
 
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < CommDefine.DPI_STAGE; ++i)
                 {
                     dpiStages[i] = new MouseDPI((MouseDPIStageTypes)i);
                     settingsData.MouseDPIs[i].DPI_X = dpiStages[i].DPI_X;

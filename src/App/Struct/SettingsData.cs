@@ -20,7 +20,7 @@ namespace App.Struct
         /// <summary>
         /// One flag per DPI stage, five in all to match the stage list.
         /// </summary>
-        public bool[] StageCheck = new bool[5];
+        public bool[] StageCheck = new bool[CommDefine.DPI_STAGE];
 
         public enum POLLING_RATE
         {
