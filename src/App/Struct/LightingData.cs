@@ -13,14 +13,14 @@ namespace App.Struct
         /// each slot means.
         /// </summary>
         public bool[] btnColorCheck = new bool[10];
-        public int[] btnColor = new int[7];
+        public int[] btnColor = new int[CommDefine.mouse_lighting_num];
         public bool[] LightingColorRectCheck = new bool[24];
-        public bool[] btnEffectCheck = new bool[7];
+        public bool[] btnEffectCheck = new bool[CommDefine.mouse_lighting_num];
         /// <summary>
         /// The array reference is readonly but its seven entries start null and must be filled
         /// before use.
         /// </summary>
-        public readonly LightingBtnKey[] mouselightingkeys = new LightingBtnKey[7];
+        public readonly LightingBtnKey[] mouselightingkeys = new LightingBtnKey[CommDefine.mouse_lighting_num];
         /// <summary>
         /// Index of the selected colour; starts at 2.
         /// </summary>

@@ -785,7 +785,7 @@ namespace App.Struct
                 }
 
                 // Marks seven entries of feline.BtnReg; this needs BtnReg to hold at least seven.
-                for (int i = 0; i < 7; ++i)
+                for (int i = 0; i < CommDefine.mouse_lighting_num; ++i)
                 {
                     feline.BtnReg[i] = true;
                 }
