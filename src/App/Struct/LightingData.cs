@@ -14,7 +14,7 @@ namespace App.Struct
         /// </summary>
         public bool[] btnColorCheck = new bool[10];
         public int[] btnColor = new int[CommDefine.mouse_lighting_num];
-        public bool[] LightingColorRectCheck = new bool[24];
+        public bool[] LightingColorRectCheck = new bool[CommDefine.COLOR_DEFAULT_NUM];
         public bool[] btnEffectCheck = new bool[CommDefine.mouse_lighting_num];
         /// <summary>
         /// The array reference is readonly but its seven entries start null and must be filled
