@@ -23,7 +23,7 @@ namespace App.Struct
         /// Both switch-name arrays hold exactly 5 entries. Load and Save map them to the elements
         /// FwProfileSwitchName0-4 and CurfwProfileSwitchName0-4.
         /// </summary>
-        public string[] fwProfileSwitchName = new string[5];
+        public string[] fwProfileSwitchName = new string[CommDefine.PROFILE_NUM];
         protected string curLang = "";
         public string strLanguage="";
 
@@ -37,7 +37,7 @@ namespace App.Struct
 
         public int AllowProfile;
 
-        public string[] CurfwProfileSwitchName = new string[5];
+        public string[] CurfwProfileSwitchName = new string[CommDefine.PROFILE_NUM];
 
         UsedModeManage usedModeManage = new UsedModeManage();
 
@@ -124,7 +124,7 @@ namespace App.Struct
             {
                 // A copy is returned, so callers editing the array do not change the stored names.
                 // Use SetCURFWUsedName to store changes.
-                string[] fwPname = new string[5];
+                string[] fwPname = new string[CommDefine.PROFILE_NUM];
                 fwPname[0] = CurfwProfileSwitchName[0];
                 fwPname[1] = CurfwProfileSwitchName[1];
                 fwPname[2] = CurfwProfileSwitchName[2];
@@ -140,7 +140,7 @@ namespace App.Struct
         /// </summary>
         public void SetCURFWUsedName(string[] newName)
         {
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
             {
                 CurfwProfileSwitchName[i] = newName[i];
             }
@@ -152,7 +152,7 @@ namespace App.Struct
         {
             get
             {
-                string[] fwPname = new string[5];
+                string[] fwPname = new string[CommDefine.PROFILE_NUM];
                 fwPname[0] = fwProfileSwitchName[0];
                 fwPname[1] = fwProfileSwitchName[1];
                 fwPname[2] = fwProfileSwitchName[2];
@@ -164,7 +164,7 @@ namespace App.Struct
 
         public void SetFWUsedName(string[] newName)
         {
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
             {
                 fwProfileSwitchName[i] = newName[i];
             }
