@@ -423,7 +423,7 @@ namespace App.Struct
         /// <summary>
         /// Exactly 3 modes. UsedModeName, SetUsedModeName and GetUseMode all assume index 0-2.
         /// </summary>
-        public readonly ModeData[] modeData = new ModeData[3];
+        public readonly ModeData[] modeData = new ModeData[CommDefine.MODE_NUM];
 
         public readonly XmlDocument usedXml = new XmlDocument();
         string filePath = "";
@@ -472,7 +472,7 @@ namespace App.Struct
         {
             get
             {
-                string[] names = new string[3];
+                string[] names = new string[CommDefine.MODE_NUM];
                 names[0] = modeData[0].Name;
                 names[1] = modeData[1].Name;
                 names[2] = modeData[2].Name;
@@ -485,7 +485,7 @@ namespace App.Struct
         {
             // Trace.Assert reports the failure but does not stop the method. A shorter array then
             // throws on indexing.
-            Trace.Assert((newName.Length >= 3), "The length of Name need 3");
+            Trace.Assert((newName.Length >= CommDefine.MODE_NUM), "The length of Name need 3");
             int count = modeData.Length;
             for (int i = 0; i < count; i++)
                 modeData[i].FullFilePathName = FilePath + newName[i] + ".xml";
@@ -494,7 +494,7 @@ namespace App.Struct
 
             XmlNode root = usedXml.SelectSingleNode("Profile");
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < CommDefine.MODE_NUM; i++)
             {
                 string str = string.Format("Used_Mode_{0}", i);
                 // Only Used_Mode_i elements that already exist are updated. Missing ones are not
@@ -549,7 +549,7 @@ namespace App.Struct
                 xmldecl = usedXml.CreateXmlDeclaration("1.0", "UTF-8", "yes");
                 usedXml.InsertBefore(xmldecl, rootElement);
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < CommDefine.MODE_NUM; i++)
                 {
                     string str = string.Format("Used_Mode_{0}", i);
                     XmlElement newElement = usedXml.CreateElement(str);
@@ -559,8 +559,8 @@ namespace App.Struct
             }
 
             XmlNode xe = usedXml.SelectSingleNode("Profile");
-            string[] usedNames = new string[3];
-            for (int i = 0; i < 3; i++)
+            string[] usedNames = new string[CommDefine.MODE_NUM];
+            for (int i = 0; i < CommDefine.MODE_NUM; i++)
             {
                 string str=string.Format("Used_Mode_{0}",i);
                 XmlNode node = xe.SelectSingleNode(str);
@@ -574,7 +574,7 @@ namespace App.Struct
                 }
             }
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < CommDefine.MODE_NUM; i++)
             {
                 string str=string.Format("Used_Mode_{0}",i);
                 if (fileList != null)
