@@ -136,9 +136,9 @@ namespace App.Struct
                 ControlData controlData = controlList[i];
 
                 if (i == 0)
-                    controlData.iPosition = 0;
+                    controlData.iPosition = MIN_POSITION;
                 else if (i == controlList.Count - 1)
-                    controlData.iPosition = 100;
+                    controlData.iPosition = MAX_POSITION;
 
                 // Brightness 100 itself counts as out of range and is rewritten to 100; only 0..99
                 // are kept as they are.
@@ -160,14 +160,14 @@ namespace App.Struct
             ControlData controlData = new ControlData();
             if (controlList.Count <= 0)
             {
-                controlData.iPosition = 0;
+                controlData.iPosition = MIN_POSITION;
                 controlData.r = 255;
                 controlData.g = 0;
                 controlData.b = 0;
             }
             else if (controlList.Count <= 1)
             {
-                controlData.iPosition = 100;
+                controlData.iPosition = MAX_POSITION;
                 controlData.r = 0;
                 controlData.g = 0;
                 controlData.b = 255;
