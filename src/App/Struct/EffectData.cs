@@ -142,8 +142,8 @@ namespace App.Struct
 
                 // Brightness 100 itself counts as out of range and is rewritten to 100; only 0..99
                 // are kept as they are.
-                if ((controlData.iBrightness < 0) || (controlData.iBrightness >= 100))
-                    controlData.iBrightness = 100;
+                if ((controlData.iBrightness < MIN_BRIGHTNESS) || (controlData.iBrightness >= MAX_BRIGHTNESS))
+                    controlData.iBrightness = MAX_BRIGHTNESS;
             }
         }
         /// <summary>
@@ -194,7 +194,7 @@ namespace App.Struct
                     controlData.b = 255;
                 }
             }
-            controlData.iBrightness = 100;
+            controlData.iBrightness = MAX_BRIGHTNESS;
             controlList.Insert(iInsert, controlData);
 
             return iInsert;
