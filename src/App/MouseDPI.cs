@@ -23,24 +23,24 @@ namespace App
 			switch (stage)
 			{
 				case MouseDPIStageTypes.Stage1:
-					DPI_X = 800;
-					DPI_Y = 800;
+					DPI_X = (int)DefaultDPIs.Stage1;
+					DPI_Y = (int)DefaultDPIs.Stage1;
 					break;
 				case MouseDPIStageTypes.Stage2:
-					DPI_X = 1600;
-					DPI_Y = 1600;
+					DPI_X = (int)DefaultDPIs.Stage2;
+					DPI_Y = (int)DefaultDPIs.Stage2;
 					break;
 				case MouseDPIStageTypes.Stage3:
-					DPI_X = 2400;
-					DPI_Y = 2400;
+					DPI_X = (int)DefaultDPIs.Stage3;
+					DPI_Y = (int)DefaultDPIs.Stage3;
 					break;
 				case MouseDPIStageTypes.Stage4:
-					DPI_X = 4800;
-					DPI_Y = 4800;
+					DPI_X = (int)DefaultDPIs.Stage4;
+					DPI_Y = (int)DefaultDPIs.Stage4;
 					break;
 				case MouseDPIStageTypes.Stage5:
-					DPI_X = 8200;
-					DPI_Y = 8200;
+					DPI_X = (int)DefaultDPIs.Stage5;
+					DPI_Y = (int)DefaultDPIs.Stage5;
 					break;
 			}
 		}
