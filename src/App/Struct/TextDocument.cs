@@ -232,8 +232,7 @@ namespace App.Struct
             XmlElement ptCell = GetMacroRoot();
             if (ptCell != null)
             {
-                XmlNode ptxNode = ptCell;
-                strText = GARREVEX.PublicObj.GetXmlChildNodeValueStr(ptxNode, "Content");
+                strText = GARREVEX.PublicObj.GetXmlChildNodeValueStr(ptCell, "Content");
             }
 
             return strText;
