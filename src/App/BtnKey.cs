@@ -74,65 +74,65 @@ namespace App
             // Returns null when no subclass enum lists the code, for example 20, which lies
             // between KeyboardKey (16) and MouseKey (32).
             BtnKey obj = null;
-            Array Clss = Enum.GetValues(typeof(DefaultKey.FuncTypes));
+            Array funcValues = Enum.GetValues(typeof(DefaultKey.FuncTypes));
 
             // Search order matters only if two enums ever share a value; the first match wins, so
             // a new subclass must pick codes unused by the others.
-            obj = IsFuncInClass(typeof(DefaultKey).FullName, Clss, _fun);
+            obj = IsFuncInClass(typeof(DefaultKey).FullName, funcValues, _fun);
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(KeyboardKey.FuncTypes));
-                obj = IsFuncInClass(typeof(KeyboardKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(KeyboardKey.FuncTypes));
+                obj = IsFuncInClass(typeof(KeyboardKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(MouseKey.FuncTypes));
-                obj = IsFuncInClass(typeof(MouseKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(MouseKey.FuncTypes));
+                obj = IsFuncInClass(typeof(MouseKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(MultimediaKey.FuncTypes));
-                obj = IsFuncInClass(typeof(MultimediaKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(MultimediaKey.FuncTypes));
+                obj = IsFuncInClass(typeof(MultimediaKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(ProfileSwitchKey.FuncTypes));
-                obj = IsFuncInClass(typeof(ProfileSwitchKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(ProfileSwitchKey.FuncTypes));
+                obj = IsFuncInClass(typeof(ProfileSwitchKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(MacroKey.FuncTypes));
-                obj = IsFuncInClass(typeof(MacroKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(MacroKey.FuncTypes));
+                obj = IsFuncInClass(typeof(MacroKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(ShortcutKey.FuncTypes));
-                obj = IsFuncInClass(typeof(ShortcutKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(ShortcutKey.FuncTypes));
+                obj = IsFuncInClass(typeof(ShortcutKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(LaunchKey.FuncTypes));
-                obj = IsFuncInClass(typeof(LaunchKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(LaunchKey.FuncTypes));
+                obj = IsFuncInClass(typeof(LaunchKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(TextKey.FuncTypes));
-                obj = IsFuncInClass(typeof(TextKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(TextKey.FuncTypes));
+                obj = IsFuncInClass(typeof(TextKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(DisableKey.FuncTypes));
-                obj = IsFuncInClass(typeof(DisableKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(DisableKey.FuncTypes));
+                obj = IsFuncInClass(typeof(DisableKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(DpiKey.FuncTypes));
-                obj = IsFuncInClass(typeof(DpiKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(DpiKey.FuncTypes));
+                obj = IsFuncInClass(typeof(DpiKey).FullName, funcValues, _fun);
             }
             if (obj == null)
             {
-                Clss = Enum.GetValues(typeof(SniperKey.FuncTypes));
-                obj = IsFuncInClass(typeof(SniperKey).FullName, Clss, _fun);
+                funcValues = Enum.GetValues(typeof(SniperKey.FuncTypes));
+                obj = IsFuncInClass(typeof(SniperKey).FullName, funcValues, _fun);
             }
 
             return obj;
