@@ -406,7 +406,6 @@ namespace App.Struct
                 while (ctrldataXML != null)
                 {
                     ctrldata_root.RemoveChild(ctrldataXML);
-                    ctrldataXML = null;
                     ctrldataXML = ctrldata_root.SelectSingleNode("Data");
                 }
 

@@ -224,7 +224,6 @@ namespace App.Struct {
                 XmlNode temp = root.SelectSingleNode("Action");
                 while (temp != null) {
                     root.RemoveChild(temp);
-                    temp = null;
                     temp = root.SelectSingleNode("Action");
                 }
                 // Every list box item must be a MacroStep or the cast throws.
@@ -308,7 +307,6 @@ namespace App.Struct {
                 XmlNode temp = root.SelectSingleNode("Action");
                 while (temp != null) {
                     root.RemoveChild(temp);
-                    temp = null;
                     temp = root.SelectSingleNode("Action");
                 }
                 foreach (MacroStep ms in stepList) {
