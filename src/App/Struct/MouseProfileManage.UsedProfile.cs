@@ -40,7 +40,7 @@ namespace App.Struct
             if (fileList.Count > 1)
             {
                 iFileIdx = base.DelFile(name);
-                bool bIncreseIndex = true;
+                bool bIncreaseIndex = true;
                 // Walks forward, then backward, from the neighbour index until it finds a name
                 // other than the used profile's, or the used profile is the only one left. A name
                 // not found gives -1 and no walk.
@@ -62,14 +62,14 @@ namespace App.Struct
                         break;
                     }
 
-                    if (bIncreseIndex)
+                    if (bIncreaseIndex)
                         iFileIdx++;
                     else
                         iFileIdx--;
                     if (iFileIdx >= fileList.Count)
-                        bIncreseIndex = false;
+                        bIncreaseIndex = false;
                     if (iFileIdx < 0)
-                        bIncreseIndex = true;
+                        bIncreaseIndex = true;
                 }
             }
 
