@@ -45,12 +45,11 @@ namespace App
         public const int KEY_NORMAL_MAX_NUM = 109;
 
         /// <summary>
-        /// Button arrays in other classes are sized from this value; it must agree with
-        /// mouse_normal_num.
+        /// Button arrays in other classes are sized from this value.
         /// </summary>
         public static int MOUSE_NORMAL_NUM
         {
-            get { return 10; }
+            get { return mouse_normal_num; }
         }
         public const int mouse_normal_num = 10;
 		public const int mouse_lighting_num = 7;
