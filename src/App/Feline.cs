@@ -25,11 +25,11 @@ namespace App
 
 		public SortedList Profiles = new SortedList();
 
-		private bool[] btneffect = new bool[7];
+		private bool[] btneffect = new bool[CommDefine.mouse_lighting_num];
 
-		private bool[] btnreg = new bool[7];
+		private bool[] btnreg = new bool[CommDefine.mouse_lighting_num];
 
-		private bool[] colorindex = new bool[24];
+		private bool[] colorindex = new bool[CommDefine.COLOR_DEFAULT_NUM];
 
 		private EventHandler presetSelectChanged;
 
