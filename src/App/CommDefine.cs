@@ -66,7 +66,7 @@ namespace App
         public const int MAX_DELAY_TIME = 65535;
         public const int MIN_DELAY_TIME = 1;
         public const int DELAY_BASE_TIME = 10;
-        public const int DELALY_MAX_LEN = 5;
+        public const int DELAY_MAX_LEN = 5;
 		
 
         public const int FontSize = 9;
