@@ -10,7 +10,7 @@ namespace GARREVEX
 
     public class BitmapBtn : UserControl
     {
-        protected CumstomLabel textLabel = new CumstomLabel();
+        protected CustomLabel textLabel = new CustomLabel();
         private MouseEventHandler clickCallback;
         private Bitmap bmpIcon;
         private Bitmap bmpLabelDis;
@@ -816,7 +816,7 @@ namespace GARREVEX
             return rectangle;
         }
 
-        protected class CumstomLabel : Label
+        protected class CustomLabel : Label
         {
             public CallbackMessage callBackMouseMessage;
 
