@@ -296,7 +296,7 @@ namespace App
 				if (feline.GetXmlChildNodeValueStr(cnode, "Picture/Normal/File").Trim() != "")
 				{
 					// A missing file gives null here, and the label is left without that image.
-					bmpNormal = (Bitmap)feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Normal/File"));
+					bmpNormal = feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Normal/File"));
 					// Copies just the given rectangle of the sheet, so the cached full bitmap is
 					// left unchanged. A rectangle outside the image, or zero width or height,
 					// throws.
@@ -308,25 +308,25 @@ namespace App
 				}
 				if (feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseDown/File").Trim() != "")
 				{
-					bmpMouseDown = (Bitmap)feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseDown/File"));
+					bmpMouseDown = feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseDown/File"));
 					if (bmpMouseDown != null)
 						bmpMouseDown = bmpMouseDown.Clone(new Rectangle(feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseDown/Left"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseDown/Top"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseDown/Width"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseDown/Height")), bmpMouseDown.PixelFormat);
 				}
 				if (feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseOver/File").Trim() != "")
 				{
-					bmpMouseOver = (Bitmap)feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseOver/File"));
+					bmpMouseOver = feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/MouseOver/File"));
 					if (bmpMouseOver != null)
 						bmpMouseOver = bmpMouseOver.Clone(new Rectangle(feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseOver/Left"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseOver/Top"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseOver/Width"), feline.GetXmlChildNodeValueInt(cnode, "Picture/MouseOver/Height")), bmpMouseOver.PixelFormat);
 				}
 				if (feline.GetXmlChildNodeValueStr(cnode, "Picture/Disable/File").Trim() != "")
 				{
-					bmpDisable = (Bitmap)feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Disable/File"));
+					bmpDisable = feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Disable/File"));
 					if (bmpDisable != null)
 						bmpDisable = bmpDisable.Clone(new Rectangle(feline.GetXmlChildNodeValueInt(cnode, "Picture/Disable/Left"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Disable/Top"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Disable/Width"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Disable/Height")), bmpDisable.PixelFormat);
 				}
 				if (feline.GetXmlChildNodeValueStr(cnode, "Picture/Selected/File").Trim() != "")
 				{
-					bmpSelected = (Bitmap)feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Selected/File"));
+					bmpSelected = feline.GetImageFileByFileName(feline.GetXmlChildNodeValueStr(cnode, "Picture/Selected/File"));
 					if (bmpSelected != null)
 						bmpSelected = bmpSelected.Clone(new Rectangle(feline.GetXmlChildNodeValueInt(cnode, "Picture/Selected/Left"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Selected/Top"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Selected/Width"), feline.GetXmlChildNodeValueInt(cnode, "Picture/Selected/Height")), bmpSelected.PixelFormat);
 				}
