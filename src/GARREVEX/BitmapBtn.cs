@@ -408,7 +408,7 @@ namespace GARREVEX
                 int.TryParse(attribute, out num2);
                 FontStyle fontStyle = (FontStyle)num2;
                 // The font name stays as it was; the Font attribute read above is not applied.
-                this.Font = new Font(this.Font.Name, (float)size, fontStyle);
+                this.Font = new Font(this.Font.Name, size, fontStyle);
             }
             attribute = xmlElement.GetAttribute("Color");
             if (attribute != "")
@@ -471,23 +471,23 @@ namespace GARREVEX
             {
                 // Clone needs rect to lie inside the source image, or it throws. Each state image
                 // is its own copy of that region of the shared skin.
-                this.BmpNormal = (Bitmap)btnInfo.bmpNormal.Clone(rect, btnInfo.bmpNormal.PixelFormat);
+                this.BmpNormal = btnInfo.bmpNormal.Clone(rect, btnInfo.bmpNormal.PixelFormat);
             }
             if (btnInfo.bmpOver != null)
             {
-                this.BmpMouseOver = (Bitmap)btnInfo.bmpOver.Clone(rect, btnInfo.bmpOver.PixelFormat);
+                this.BmpMouseOver = btnInfo.bmpOver.Clone(rect, btnInfo.bmpOver.PixelFormat);
             }
             if (btnInfo.bmpDown != null)
             {
-                this.BmpMouseDown = (Bitmap)btnInfo.bmpDown.Clone(rect, btnInfo.bmpDown.PixelFormat);
+                this.BmpMouseDown = btnInfo.bmpDown.Clone(rect, btnInfo.bmpDown.PixelFormat);
             }
             if (btnInfo.bmpDisable != null)
             {
-                this.BmpDisable = (Bitmap)btnInfo.bmpDisable.Clone(rect, btnInfo.bmpDisable.PixelFormat);
+                this.BmpDisable = btnInfo.bmpDisable.Clone(rect, btnInfo.bmpDisable.PixelFormat);
             }
             if (btnInfo.bmpSelected != null)
             {
-                this.BmpSelected = (Bitmap)btnInfo.bmpSelected.Clone(rect, btnInfo.bmpSelected.PixelFormat);
+                this.BmpSelected = btnInfo.bmpSelected.Clone(rect, btnInfo.bmpSelected.PixelFormat);
             }
         }
 
