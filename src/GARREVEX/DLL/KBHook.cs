@@ -171,7 +171,7 @@ namespace GARREVEX.DLL
                     // The native call writes into this buffer, so it needs room for the longest
                     // name. 128 characters are reserved.
                     StringBuilder sb = new StringBuilder(128);
-                    GetVKName((uint)map, sb);
+                    GetVKName(map, sb);
                     strVKName = Convert.ToString(sb);
                     break;
             }
