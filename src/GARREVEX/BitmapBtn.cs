@@ -503,9 +503,7 @@ namespace GARREVEX
             this.ForeColor = this.ForeColorNormal = Color.FromArgb(0x91, 0x91, 0x91);
             this.HaveForeColorMouseOver = true;
             this.ForeColorMouseOver = Color.FromArgb(0xff, 0xff, 0xff);
-            int txtAlign = 16;
-            // The value 16 is ContentAlignment.MiddleLeft. Zero would fall back to TopLeft.
-            this.textLabel.TextAlign = (ContentAlignment)((txtAlign == 0) ? 1 : txtAlign);
+            this.textLabel.TextAlign = ContentAlignment.MiddleLeft;
             this.Margin = new Padding(0);
             this.Padding = new Padding(3);
             this.textLabel.FlatStyle = FlatStyle.Flat;
