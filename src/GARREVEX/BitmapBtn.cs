@@ -401,13 +401,12 @@ namespace GARREVEX
             int size = num2;
             if (size != 0)
             {
-                string attribute2 = xmlElement.GetAttribute("Font");
                 attribute = xmlElement.GetAttribute("Style");
                 // num2 still holds the size here. If Style does not parse, TryParse sets num2 to
                 // zero, so the style becomes FontStyle.Regular.
                 int.TryParse(attribute, out num2);
                 FontStyle fontStyle = (FontStyle)num2;
-                // The font name stays as it was; the Font attribute read above is not applied.
+                // The font name stays as it was; the Font attribute is not applied.
                 this.Font = new Font(this.Font.Name, size, fontStyle);
             }
             attribute = xmlElement.GetAttribute("Color");
@@ -418,9 +417,9 @@ namespace GARREVEX
                 int.TryParse(attribute, out num2);
                 // The normal and hover text colours are set to the same value, so hovering no
                 // longer changes the text colour.
-                Color color = foreColorNormal = Color.FromArgb(num2);
+                foreColorNormal = Color.FromArgb(num2);
                 ForeColor = foreColorNormal;
-                foreColorMouseOver = color;
+                foreColorMouseOver = foreColorNormal;
             }
             // Only the skin cut-out is shifted by offsetPicPos. The control's own position uses
             // offsetPos below, so the skin image and the placement on screen can differ.
