@@ -394,18 +394,18 @@ namespace GARREVEX
             Rectangle rect = StringToPos(xmlNode.InnerText);
             XmlElement xmlElement = (XmlElement)xmlNode;
             string attribute = xmlElement.GetAttribute("Size");
-            int num2 = 0;
-            // A missing or unparsable Size attribute leaves num2 at zero, which keeps the current
+            int parsed = 0;
+            // A missing or unparsable Size attribute leaves parsed at zero, which keeps the current
             // font.
-            int.TryParse(attribute, out num2);
-            int size = num2;
+            int.TryParse(attribute, out parsed);
+            int size = parsed;
             if (size != 0)
             {
                 attribute = xmlElement.GetAttribute("Style");
-                // num2 still holds the size here. If Style does not parse, TryParse sets num2 to
+                // parsed still holds the size here. If Style does not parse, TryParse sets parsed to
                 // zero, so the style becomes FontStyle.Regular.
-                int.TryParse(attribute, out num2);
-                FontStyle fontStyle = (FontStyle)num2;
+                int.TryParse(attribute, out parsed);
+                FontStyle fontStyle = (FontStyle)parsed;
                 // The font name stays as it was; the Font attribute is not applied.
                 this.Font = new Font(this.Font.Name, size, fontStyle);
             }
@@ -414,10 +414,10 @@ namespace GARREVEX
             {
                 // Color is a decimal signed ARGB integer. For example, -1 gives opaque white, and
                 // 255 gives blue with alpha zero, so the text is invisible.
-                int.TryParse(attribute, out num2);
+                int.TryParse(attribute, out parsed);
                 // The normal and hover text colours are set to the same value, so hovering no
                 // longer changes the text colour.
-                foreColorNormal = Color.FromArgb(num2);
+                foreColorNormal = Color.FromArgb(parsed);
                 ForeColor = foreColorNormal;
                 foreColorMouseOver = foreColorNormal;
             }
