@@ -110,18 +110,18 @@ namespace App
 		/// </summary>
 		public int Add()
 		{
-			int iInert = m_iSel + 1;
-			iInert = m_effectData.Add(iInert);
+			int iInsert = m_iSel + 1;
+			iInsert = m_effectData.Add(iInsert);
 			int maxcount = m_effectData.controlList.Count;
-			if(iInert != -1)
+			if(iInsert != -1)
 			{
-				AddControl(iInert, maxcount);
-				m_iSel = iInert;
+				AddControl(iInsert, maxcount);
+				m_iSel = iInsert;
 			    SetSel(m_iSel);
 			}
 			this.Refresh();
 
-			return iInert;
+			return iInsert;
 		}
 		/// <summary>
 		/// The end points and the 3-point minimum are protected; returns -1 when nothing was
