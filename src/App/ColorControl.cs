@@ -308,7 +308,7 @@ namespace App
 
 			// Masks the gradient above a curve through the points' brightness, so a brighter point
 			// shows a taller band of colour.
-			SolidBrush brush_blue = new SolidBrush(Color.FromArgb(42, 42, 42));
+			SolidBrush brush_mask = new SolidBrush(Color.FromArgb(42, 42, 42));
 			PointF[] points = new PointF[m_effectData.controlList.Count + 2];
 			points[0] = new PointF(0, 0);
 			points[m_effectData.controlList.Count+1] = new PointF(this.Width, 0);
@@ -336,8 +336,8 @@ namespace App
 				points[i+1].Y = ss + (this.Height - m_iMaxHeight);
 			}
 
-			e.Graphics.FillPolygon(brush_blue, points);
-			brush_blue.Dispose();
+			e.Graphics.FillPolygon(brush_mask, points);
+			brush_mask.Dispose();
 
 			for(int i=0; i<m_effectData.controlList.Count; i++)
 			{
