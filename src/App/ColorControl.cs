@@ -99,7 +99,7 @@ namespace App
 
 			ControlPanel control = new ControlPanel();
 			control.MouseMove += new MouseEventHandler(this.OnControlMouseMove);
-			control.MouseDown += new MouseEventHandler(this.OnControlMouseClick);
+			control.MouseDown += new MouseEventHandler(this.OnControlMouseDown);
 			this.Controls.Add(control);
 			m_controlList.Insert(iInsert, control);
 			SetControlData(iInsert, m_effectData.controlList[iInsert], totalcount);
@@ -173,7 +173,7 @@ namespace App
 		/// <summary>
 		/// FindControl gives -1 for a sender not in the list, which clears every selection.
 		/// </summary>
-		private void OnControlMouseClick(Object sender, MouseEventArgs e)
+		private void OnControlMouseDown(Object sender, MouseEventArgs e)
 		{
 			int iSel = FindControl(sender);
 			SetSel(iSel);
