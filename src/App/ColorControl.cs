@@ -367,15 +367,15 @@ namespace App
 		/// </summary>
 		private	void DrawDashed(Graphics g, int iY)
 		{
-			int planStep = 5;
-			int innerStep = 3;
-			int iTotal = planStep + innerStep;
+			int dashLength = 5;
+			int gapLength = 3;
+			int iTotal = dashLength + gapLength;
 			Pen pen_dark = new Pen(Color.FromArgb(72, 72, 72),  1);
-			int tmpLength = this.Width/(planStep + innerStep);
-			for (int i = 0; i < tmpLength+2; i++)
+			int dashCount = this.Width/(dashLength + gapLength);
+			for (int i = 0; i < dashCount+2; i++)
 			{
 				Point pt1 = new Point(i * iTotal - iTotal/2, iY);
-				Point pt2 = new Point(i * iTotal + planStep - iTotal/2, iY);
+				Point pt2 = new Point(i * iTotal + dashLength - iTotal/2, iY);
 				g.DrawLine(pen_dark, pt1, pt2);
 			}
 			pen_dark.Dispose();
