@@ -73,7 +73,7 @@ namespace App
 			// whatever rounding gave.
 			if ((totalcount - 1) == iIndex)
 			{
-				m_effectData.controlList[iIndex].iPosition = System.Convert.ToInt32((100));
+				m_effectData.controlList[iIndex].iPosition = 100;
 			}
 			// Pixels per brightness unit over the drag range. With height 10 that range is 134 -
 			// 10 = 124 pixels, so 1.24 per unit, and Top 0 means brightness 100.
@@ -287,7 +287,7 @@ namespace App
 		    colorb.Positions = new float[count];
 		    for(int i=0; i<count; i++)
 		    {
-		    	float p = (controlList[i].iPosition - 0.0f) / 100.0f;
+		    	float p = controlList[i].iPosition / 100.0f;
 		    	// The last blend position must be exactly 1.0, or GDI+ rejects the
 		    	// InterpolationColors.
 		    	if(i == (count - 1)) p = 1.0f;
@@ -318,7 +318,7 @@ namespace App
 				Control control = m_controlList[i];
 
 			float fPosition = (this.Width - control.Width) / 100.0f;
-				points[i+1].X = (m_effectData.controlList[i].iPosition - 0) * fPosition;
+				points[i+1].X = m_effectData.controlList[i].iPosition * fPosition;
 				if(i == m_effectData.controlList.Count -1)
 				{
 					points[i+1].X += control.Width;
