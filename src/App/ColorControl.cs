@@ -65,7 +65,6 @@ namespace App
 			control.color = System.Drawing.Color.FromArgb(controlData.r, controlData.g, controlData.b);
 
 			float fPosition = (this.Width - control.Width)/100.0f;
-			int position=System.Convert.ToInt32(control.Left / fPosition);
 			control.Left = System.Convert.ToInt32(fPosition * ((100f / (totalcount - 1)) * iIndex));
 			m_effectData.controlList[iIndex].iPosition = System.Convert.ToInt32((control.Left / fPosition));
 
@@ -297,8 +296,7 @@ namespace App
             Color[] colors = new Color[count];
 		    for ( int i=0; i<count; i++)
             {
-		    	Color c = Color.FromArgb(controlList[i].r, controlList[i].g, controlList[i].b);
-                colors[i] = c;
+                colors[i] = Color.FromArgb(controlList[i].r, controlList[i].g, controlList[i].b);
             }
 	
 		    colorb.Colors =  colors;
