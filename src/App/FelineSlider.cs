@@ -172,10 +172,9 @@ namespace App
                     {
                         if (!isDisabled)
                         {
-                            Control cParent = (sender as Control);
                             // New handle position in panel coordinates: handle's current Left plus
                             // cursor X, minus the grab offset.
-                            Point mp = new Point(cParent.Location.X + e.X - this.firstMouseX, cParent.Location.Y + e.Y - this.firstMouseY);
+                            Point mp = new Point(cObject.Location.X + e.X - this.firstMouseX, cObject.Location.Y + e.Y - this.firstMouseY);
 
                             int iOldLeft = cObject.Left;
 
