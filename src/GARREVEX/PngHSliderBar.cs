@@ -226,8 +226,7 @@ namespace GARREVEX
                         // While disabled, the grab point is still recorded but the thumb does not
                         // move.
                         if (this.isDisabled) return;
-                        Control ctl = sender as Control;//lblSlider
-                        Point Location = new Point(ctl.Location.X + e.X - this.firstMouseX, (ctl.Location.Y) + e.Y - this.firstMouseY);
+                        Point Location = new Point(btn.Location.X + e.X - this.firstMouseX, btn.Location.Y + e.Y - this.firstMouseY);
                         int oldleft = btn.Left;
                         // The thumb is clamped to the panel, and the label is pinned to its first
                         // or last position.
