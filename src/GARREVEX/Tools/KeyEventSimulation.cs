@@ -59,7 +59,7 @@ namespace GARREVEX.Tools
                 // On success, the clipboard owns the global block. If SetClipboardData fails,
                 // nothing here frees it.
                 IntPtr hMem = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(strContent);
-                IntPtr i = SetClipboardData(CF_UNICODETEXT, hMem);
+                SetClipboardData(CF_UNICODETEXT, hMem);
                 // The clipboard must be closed before the keystrokes, or the target window could
                 // not read it during the paste.
                 CloseClipboard();
