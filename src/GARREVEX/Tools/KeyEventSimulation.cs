@@ -66,10 +66,10 @@ namespace GARREVEX.Tools
 
                 // The left Ctrl press and release are paired, so the modifier is not left held
                 // down.
-                keybd_event(0xA2, 0, KEYEVENTF_EXTENDEDKEY, 0);      //Ctrl    
+                keybd_event(DLL.KBHook.KEY_EVENT_LCtrl, 0, KEYEVENTF_EXTENDEDKEY, 0);      //Ctrl    
                 keybd_event(0x56, 0, 0, 0);                         //V   
                 keybd_event(0x56, 0, KEYEVENTF_KEYUP, 0);           //Up V    
-                keybd_event(0xA2, 0, (KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP), 0);//释放Ctrl   
+                keybd_event(DLL.KBHook.KEY_EVENT_LCtrl, 0, (KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP), 0);//释放Ctrl   
                 b = true;
             }
 
