@@ -228,28 +228,28 @@ namespace App
 			{
 				feline = afeline;
 				Text = feline.GetXmlChildNodeValueStr(cnode, "Text");
-				int xmlChildNodeValueInt = feline.GetXmlChildNodeValueInt(cnode, "TextAlign");
+				int nodeValue = feline.GetXmlChildNodeValueInt(cnode, "TextAlign");
 				// A missing or zero TextAlign falls back to TopLeft; any other integer is cast
 				// unchecked to ContentAlignment.
-				TextAlign = xmlChildNodeValueInt == 0 ? ContentAlignment.TopLeft : ((ContentAlignment)xmlChildNodeValueInt);
-				xmlChildNodeValueInt = feline.GetXmlChildNodeValueInt(cnode, "Picture/ImageAlign");
+				TextAlign = nodeValue == 0 ? ContentAlignment.TopLeft : ((ContentAlignment)nodeValue);
+				nodeValue = feline.GetXmlChildNodeValueInt(cnode, "Picture/ImageAlign");
 				// A zero or missing ImageAlign means MiddleCenter.
-				ImageAlign = xmlChildNodeValueInt == 0 ? ContentAlignment.MiddleCenter : ((ContentAlignment)xmlChildNodeValueInt);
+				ImageAlign = nodeValue == 0 ? ContentAlignment.MiddleCenter : ((ContentAlignment)nodeValue);
 				// A missing Font/Size gives zero, which the Font constructor rejects with an
 				// exception.
 				Font = new Font(Font.Name, feline.GetXmlChildNodeValueInt(cnode, "Font/Size"), (FontStyle)feline.GetXmlChildNodeValueInt(cnode, "Font/Style"));
 				Left = feline.GetXmlChildNodeValueInt(cnode, "Left");
 				Top = feline.GetXmlChildNodeValueInt(cnode, "Top");
-				xmlChildNodeValueInt = feline.GetXmlChildNodeValueInt(cnode, "Width");
+				nodeValue = feline.GetXmlChildNodeValueInt(cnode, "Width");
 				// A zero or missing Width switches to AutoSize and Height is then ignored.
-				if (xmlChildNodeValueInt == 0)
+				if (nodeValue == 0)
 				{
 					AutoSize = true;
 				}
 				else
 				{
 					AutoSize = false;
-					Width = xmlChildNodeValueInt;
+					Width = nodeValue;
 					Height = feline.GetXmlChildNodeValueInt(cnode, "Height");
 				}
 				// Transparent is the default; a given normal back colour replaces it below.
