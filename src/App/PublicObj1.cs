@@ -111,8 +111,7 @@ namespace App
             {
                 // The path and the node text are joined as-is, so the path needs its trailing
                 // separator.
-                Bitmap btImage = GetImageFileByFileName(path + cnode.InnerText);
-                return btImage;
+                return GetImageFileByFileName(path + cnode.InnerText);
             }
             else
                 MessageBox.Show(String.Format("Can't find XML setting: {0}", xmlPath), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
