@@ -217,8 +217,7 @@ namespace App
 			toBlock = true;
 
 			Control control = sender as Control;
-			Point Pos = control.Location;
-			Pos = new Point(Pos.X, control.Location.Y + e.Y - firstMouseY);
+			Point Pos = new Point(control.Location.X, control.Location.Y + e.Y - firstMouseY);
 			
 			int iSel = FindControl(control);
 			if(Pos.Y < 0) Pos.Y = 0;
