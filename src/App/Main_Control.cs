@@ -75,8 +75,8 @@ namespace App
         {
             // 0x10 is the Win32 WM_CLOSE value. The message still goes on to base.WndProc after
             // OnOpenUI.
-            const int WM_OPENUI = 0x10;
-            if (m.Msg == WM_OPENUI)
+            const int WM_CLOSE = 0x10;
+            if (m.Msg == WM_CLOSE)
             {
                 hid.OnOpenUI(false);
             }
