@@ -574,7 +574,7 @@ namespace App
                 // Checks a fixed five slots, so FwProfileSwitchName must have at least five
                 // entries. If several slots carry the current mode's name, the last one wins. If
                 // none match, slot 0 is used.
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
                 {
                     if (FwProfileMode[i] == curModeData.Name)
                     {
@@ -644,7 +644,7 @@ namespace App
                             // Slots below AllowProfile take the names shown on the profile panel's
                             // switch buttons; the rest are blanked. Example: with AllowProfile 3,
                             // slots 3 and 4 become empty.
-                            for (int i = 0; i < 5; i++)
+                            for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
                             {
                                 if (i < prodata.AllowProfile)
                                 {
