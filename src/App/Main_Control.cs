@@ -566,10 +566,9 @@ namespace App
             ModeData curModeData = g_Setting.currentModeData;
             string UDPath = curModeData.FullFilePathName;
             string fwDataPath = "";
-            App.Struct.ProfileData CheckFW = g_Setting.profileData;
             if (prodata.enableProfileSwitch == true)
             {
-                string[] FwProfileMode = CheckFW.FwProfileSwitchName;
+                string[] FwProfileMode = prodata.FwProfileSwitchName;
                 bool Checkeyes = false;
                 // Checks a fixed five slots, so FwProfileSwitchName must have at least five
                 // entries. If several slots carry the current mode's name, the last one wins. If
