@@ -561,31 +561,31 @@ namespace App
         {
 
             ProfileData prodata = g_Setting.profileData;
-            string fwData = g_Setting.profileData.FwProfileName;
+            string fwProfile = g_Setting.profileData.FwProfileName;
             string curProfile = g_Setting.profileData.CurProfileName;
             ModeData curModeData = g_Setting.currentModeData;
             string UDPath = curModeData.FullFilePathName;
             string fwDataPath = "";
             if (prodata.enableProfileSwitch == true)
             {
-                string[] FwProfileMode = prodata.FwProfileSwitchName;
-                bool Checkeyes = false;
+                string[] fwSlotNames = prodata.FwProfileSwitchName;
+                bool slotFound = false;
                 // Checks a fixed five slots, so FwProfileSwitchName must have at least five
                 // entries. If several slots carry the current mode's name, the last one wins. If
                 // none match, slot 0 is used.
                 for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
                 {
-                    if (FwProfileMode[i] == curModeData.Name)
+                    if (fwSlotNames[i] == curModeData.Name)
                     {
                         hid.m_fwModeData[i].SaveFwFullFilePathName = CommDefine.ProfilePath + "fwData.xml";
                         hid.m_fwModeData[i].Save();
                         fwDataPath = hid.m_fwModeData[i].SaveFwFullFilePathName;
-                        Checkeyes = true;
+                        slotFound = true;
                         // A profile found in a slot is on the mouse.
-                        fwData = curProfile;
+                        fwProfile = curProfile;
                     }
                 }
-                if (Checkeyes == false)
+                if (slotFound == false)
                 {
                     hid.m_fwModeData[0].SaveFwFullFilePathName = CommDefine.ProfilePath + "fwData.xml";
                     hid.m_fwModeData[0].Save();
@@ -601,7 +601,7 @@ namespace App
             // The temporary file holds the device copy of the chosen firmware slot, and the
             // current mode's file is compared with it byte for byte. Either a different profile
             // name or any content difference triggers the save prompt.
-            bool Comparewith = CompareFile(UDPath, fwDataPath);
+            bool sameAsDevice = CompareFile(UDPath, fwDataPath);
             // The temporary copy is removed whatever the outcome. A failed delete is ignored so
             // closing is never blocked by it.
             try
@@ -612,7 +612,7 @@ namespace App
             {
             }
 
-            if (fwData != curProfile || Comparewith == false)
+            if (fwProfile != curProfile || sameAsDevice == false)
             {
                 WarnPopDlg appPopup = new WarnPopDlg("CLOSEAP_WARN_DLG");
                 if (appPopup.ShowDialog(this) == DialogResult.OK)
@@ -621,24 +621,24 @@ namespace App
                     ModeData curMode = g_Setting.currentModeData;
                     if (prodata.enableProfileSwitch == true)
                     {
-                        string[] Profkeydata = g_Setting.profileData.CURfwProfileSwitchName;
-                        int keynothing = 0;
+                        string[] curSlotNames = g_Setting.profileData.CURfwProfileSwitchName;
+                        int emptySlots = 0;
 
                         // Every allowed slot must be named. Each empty one shows its own message,
                         // and a single empty slot cancels the whole apply.
                         for (int i = 0; i < prodata.AllowProfile; i++)
                         {
-                            if (Profkeydata[i] == string.Empty)
+                            if (curSlotNames[i] == string.Empty)
                             {
                                 System.Windows.Forms.MessageBox.Show("Profile不可為空!");
-                                keynothing++;
+                                emptySlots++;
                             }
                         }
-                        if (keynothing == 0)
+                        if (emptySlots == 0)
                         {
                             g_Setting.profileData.SetFWUsedName(g_Setting.profileData.CURfwProfileSwitchName);
-                            string[] CRname = g_Setting.profileData.FwProfileSwitchName;
-                            g_Setting.profileData.FwProfileName = CRname[0];
+                            string[] slotNames = g_Setting.profileData.FwProfileSwitchName;
+                            g_Setting.profileData.FwProfileName = slotNames[0];
 
                             // Slots below AllowProfile take the names shown on the profile panel's
                             // switch buttons; the rest are blanked. Example: with AllowProfile 3,
@@ -647,13 +647,13 @@ namespace App
                             {
                                 if (i < prodata.AllowProfile)
                                 {
-                                    CRname[i] = hid.m_MainUI.pnlProfile.m_BtnSwitchProfSel[i].Text;
-                                    g_Setting.profileData.SetFWUsedName(CRname);
+                                    slotNames[i] = hid.m_MainUI.pnlProfile.m_BtnSwitchProfSel[i].Text;
+                                    g_Setting.profileData.SetFWUsedName(slotNames);
                                 }
                                 else
                                 {
-                                    CRname[i] = string.Empty;
-                                    g_Setting.profileData.SetFWUsedName(CRname);
+                                    slotNames[i] = string.Empty;
+                                    g_Setting.profileData.SetFWUsedName(slotNames);
                                 }
                             }
 
@@ -707,7 +707,7 @@ namespace App
                 }
             }
             // fw == UI and I didn't change UI Setting
-            else if (fwData == curProfile && Comparewith == true)
+            else if (fwProfile == curProfile && sameAsDevice == true)
             {
                 hid.OnOpenUI(false);
             }
