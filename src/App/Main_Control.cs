@@ -805,8 +805,6 @@ namespace App
 
         public void ShowMyDialogBox()
         {
-            Rectangle rectApp = new Rectangle(this.Left, this.Top, this.Width, this.Height);
-            rectApp = this.RectangleToScreen(rectApp);
             SettingDlg settingPopup = new SettingDlg();
             settingPopup.ShowDialog(this);
             settingPopup.Dispose();
