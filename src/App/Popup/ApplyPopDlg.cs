@@ -231,7 +231,7 @@ namespace App.Popup
             Rectangle dest = m_progressRect;
             // Only the left portion of the progress rectangle matching the percentage is painted
             // from the same area of the bar image.
-            dest.Width = System.Convert.ToInt32(dest.Width * progress / 100);
+            dest.Width = dest.Width * progress / 100;
             
             g.DrawImage(m_applyBK, dest, dest, GraphicsUnit.Pixel);
         }
