@@ -141,15 +141,15 @@ namespace App.Popup
             // The OVER image is the filled progress bar, drawn over the region cut from the NORMAL
             // image.
             m_applyBK = over_pic;
-            ButtonInfo m_CloseBtn_info = new ButtonInfo(normal_pic, over_pic, down_pic, null, down_pic, null);
+            ButtonInfo closeBtnInfo = new ButtonInfo(normal_pic, over_pic, down_pic, null, down_pic, null);
 
             XmlDocument xmlBtnSet = Main_Control.g_Setting.xmlBtnSet;
 
-            m_CloseBtn_info.xmlNode = xmlBtnSet.SelectSingleNode("root/" + m_SkinPath);
-            m_CloseBtn_info.clickCallback = new MouseEventHandler(Btn_MouseClick);
-            m_CloseBtn_info.parent = this;
+            closeBtnInfo.xmlNode = xmlBtnSet.SelectSingleNode("root/" + m_SkinPath);
+            closeBtnInfo.clickCallback = new MouseEventHandler(Btn_MouseClick);
+            closeBtnInfo.parent = this;
 
-            m_CloseBtn.InitBtn(m_CloseBtn_info, "BUTTON_CLOSE");
+            m_CloseBtn.InitBtn(closeBtnInfo, "BUTTON_CLOSE");
 
 
             XmlNode xmlNode = xmlBtnSet.SelectSingleNode("root/" + m_SkinPath + "/RECT_PROGRESS");
