@@ -109,14 +109,14 @@ namespace App.Popup
         public void InitMenu(Control pParent, Rectangle rectPos)
         {
             // The menu uses a fixed dark background and red highlight with row height 19.
-            Font font_arial10_regular = new Font(Control.DefaultFont.Name, 9, FontStyle.Regular);
+            Font menuFont = new Font(Control.DefaultFont.Name, 9, FontStyle.Regular);
             if (pParent == null)
             {
-                ddmMenuSelect = new DropDownMenu(rectPos, Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), font_arial10_regular, 19, 10);
+                ddmMenuSelect = new DropDownMenu(rectPos, Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), menuFont, 19, 10);
             }
             else
             {
-                ddmMenuSelect = new DropDownMenu(pParent, rectPos, Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), font_arial10_regular, 19, 10);
+                ddmMenuSelect = new DropDownMenu(pParent, rectPos, Color.FromArgb(42, 42, 42), Color.FromArgb(125, 0, 0), menuFont, 19, 10);
             }
             // Hides the menu whenever the main window raises its auto-click event, so it closes on
             // clicks elsewhere.
