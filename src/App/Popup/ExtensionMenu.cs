@@ -129,8 +129,8 @@ namespace App.Popup
             // offered, so item indices no longer match MenuIndex and callers should use the item
             // value.
             ddmMenuSelect.Items.Clear();
-            XmlDocument xmlSkinSet = Main_Control.g_Setting.xmlString;
-            XmlNode xmlMenu = xmlSkinSet.SelectSingleNode("root/EXTENSION");
+            XmlDocument xmlString = Main_Control.g_Setting.xmlString;
+            XmlNode xmlMenu = xmlString.SelectSingleNode("root/EXTENSION");
             XmlNode xmlMenuItem;
 
             if (!IsDisabled)
