@@ -110,7 +110,7 @@ namespace App.Popup
 
 			//加入load事件 , 用來作位置的初始化
 			Load += OnLoad;
-			m_SniperSlider.callbackMove = OnSilderMove1;
+			m_SniperSlider.callbackMove = OnSniperSliderMove;
 
 			this.MouseMove += new MouseEventHandler(Control_MouseMove);
 			this.MouseDown += new MouseEventHandler(this.ClickAutoEvent);
@@ -134,7 +134,7 @@ namespace App.Popup
         /// The slider is visible only while m_funcKey is a SniperKey, so that is the only case in
         /// which this cast is reached.
         /// </summary>
-        private void OnSilderMove1(object sender, int iValue)
+        private void OnSniperSliderMove(object sender, int iValue)
         {
             SniperKey skey=this.funcKey as SniperKey;
 			skey.SliderValue = iValue;
