@@ -956,54 +956,54 @@ namespace App.Popup
 			{
 				XmlDocument stringSet = Main_Control.g_Setting.xmlString;
 				XmlNode node = stringSet.SelectSingleNode("root/BUTTONPAGE");
-				Array TpyesAry = null;
-				// A key type not listed here leaves TpyesAry null.
+				Array typeValues = null;
+				// A key type not listed here leaves typeValues null.
 				if (key is DefaultKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(DefaultKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(DefaultKey.FuncTypes));
 				}
 				else if (key is MouseKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(MouseKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(MouseKey.FuncTypes));
 				}
 				else if (key is MultimediaKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(MultimediaKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(MultimediaKey.FuncTypes));
 				}
 				else if (key is ShortcutKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(ShortcutKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(ShortcutKey.FuncTypes));
 				}
 				else if (key is LaunchKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(LaunchKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(LaunchKey.FuncTypes));
 				}
 				else if (key is DisableKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(DisableKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(DisableKey.FuncTypes));
 				}
 				else if (key is DpiKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(DpiKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(DpiKey.FuncTypes));
 				}
 				else if (key is SniperKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(SniperKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(SniperKey.FuncTypes));
 				}
 				else if (key is ProfileSwitchKey)
 				{
-					TpyesAry = Enum.GetValues(typeof(ProfileSwitchKey.FuncTypes));
+					typeValues = Enum.GetValues(typeof(ProfileSwitchKey.FuncTypes));
 				}
 				int iCount=0;
-				foreach (var tpye in TpyesAry)
+				foreach (var typeValue in typeValues)
 				{
 					iCount++;
 					// Example: an enum with 4 values lists the last 3, skipping the first,
 					// undefined one. An enum with a single value lists that value.
-					if ((TpyesAry.GetLength(0) <= 1 ) ||	// 如果列舉超過一個要排除 undefine
+					if ((typeValues.GetLength(0) <= 1 ) ||	// 如果列舉超過一個要排除 undefine
 						(iCount != 1))
 					{
-						key.func = Convert.ToByte(tpye);
+						key.func = Convert.ToByte(typeValue);
 						string str = key.GetName();
 						XmlNode btnSet = node.SelectSingleNode(str);
 						ListItem item = new ListItem();
@@ -1068,9 +1068,9 @@ namespace App.Popup
 			ddmMenuSelect.Top = rectBtn.Top + rectBtn.Height;
 			ddmMenuSelect.Width = rectBtn.Width;
 			ddmMenuSelect.Items.Clear();
-			Array TpyesAry;
-			TpyesAry = Enum.GetValues(typeof(MacroKey.PlaybackType));
-			foreach (MacroKey.PlaybackType type in TpyesAry)
+			Array typeValues;
+			typeValues = Enum.GetValues(typeof(MacroKey.PlaybackType));
+			foreach (MacroKey.PlaybackType type in typeValues)
 			{
 				string str = MacroKey.GetPlayBackName(type);
 				ListItem item = new ListItem();
