@@ -481,7 +481,7 @@ namespace App.Popup
 				LaunchKey launch = m_funcKey as LaunchKey;
 				// func 97 selects a program path and any other value selects a website; the two
 				// select buttons set 97 and 98.
-				if (launch.func == 97)
+				if (launch.func == (byte)LaunchKey.FuncTypes.LaunchProgram)
 				{
 					m_BtnLaunchSel.IsSelected = true;
 					m_BtnWebsiteSel.IsSelected = false;
@@ -588,11 +588,11 @@ namespace App.Popup
 			else if(m_funcKey is LaunchKey)
 			{
 				LaunchKey key = m_funcKey as LaunchKey;
-				if (key.func == 97)
+				if (key.func == (byte)LaunchKey.FuncTypes.LaunchProgram)
 				{
 					m_BtnSave.IsDisabled = (key.launchPath.Length <= 0);
 				}
-				else if (key.func == 98)
+				else if (key.func == (byte)LaunchKey.FuncTypes.LaunchWebsite)
 				{
 					m_BtnSave.IsDisabled = (key.webPath.Length <= 0);
 				}
@@ -735,13 +735,13 @@ namespace App.Popup
 			{
 				// The launch select buttons are visible only for a LaunchKey, so this cast holds.
 				LaunchKey launch = m_funcKey as LaunchKey;
-				launch.func = 97;
+				launch.func = (byte)LaunchKey.FuncTypes.LaunchProgram;
 				PutAllSettingToControl();
 			}
 			else if (m_BtnWebsiteSel == sender)
 			{
 				LaunchKey launch = m_funcKey as LaunchKey;
-				launch.func = 98;
+				launch.func = (byte)LaunchKey.FuncTypes.LaunchWebsite;
 				PutAllSettingToControl();
 			}
 			else if (m_BtnDpiStage == sender)
