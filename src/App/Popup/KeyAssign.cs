@@ -518,7 +518,7 @@ namespace App.Popup
 			if (isVisible)
 			{
 				DpiKey dpiKey = (DpiKey)m_funcKey;
-                m_BtnDpiStage.Text = (Convert.ToInt32(dpiKey.Stage)).ToString();
+                m_BtnDpiStage.Text = dpiKey.Stage.ToString();
 				//因為service要求DPI switch功能不作變更,所以還是用Direct DPI Change那個替代輸入dpi stage欄位
 
                 if (dpiKey.func == (byte)DpiKey.FuncTypes.DirectDpiChange)
@@ -1141,7 +1141,7 @@ namespace App.Popup
 				{
 					// Choosing a main category replaces the whole key, so settings of the previous
 					// type are dropped.
-					m_funcKey = BtnKey.GetDeriveObj((byte)item.value);
+					m_funcKey = BtnKey.GetDeriveObj(byFunc);
 					m_funcKey.NextFunc();
 				}
 				else if (m_BtnMouse == m_menuBtn)
