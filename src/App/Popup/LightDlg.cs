@@ -305,7 +305,7 @@ namespace App.Popup
                 string currName = SelEffItem.name;
                 // An effect named by any of the first seven key bindings is still in use. The
                 // handler returns without a prompt and deletes nothing.
-                for (int ii = 0; ii < 7; ii++)
+                for (int ii = 0; ii < CommDefine.mouse_lighting_num; ii++)
                 {
                     if(currName == lightData.mouselightingkeys[ii].effectname)
                     {
