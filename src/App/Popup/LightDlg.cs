@@ -172,7 +172,6 @@ namespace App.Popup
                         break;
 
                 }
-                int iFilecount = fileManage.fileList.Count;
                 // When the selected effect belongs to another mode or has no name, the first
                 // effect of the new mode is selected.
                 if (SelEffItem.kind != m_EffKind  || SelEffItem.name == null)
@@ -231,7 +230,6 @@ namespace App.Popup
                             fileManage = Main_Control.g_Setting.m_BreathingManage;
                             break;
                     }
-                    int iFilecount = fileManage.fileList.Count;
                     if (fileManage.fileList.Count == 1)
                     {
                         m_BtnDelete.IsDisabled = true;
