@@ -347,7 +347,6 @@ namespace App.Popup
                             m_SelEffItem.kind = this.m_EffKind;
                             
                         }
-                        bool flag = false;
                         bool flag2 = false;
                         flag2 = currMode.VerifyEffectItem(ref lightData.effItem);
                         // If verification changed the effect item and left it with no name,
@@ -356,9 +355,8 @@ namespace App.Popup
                         {
                             lightData.lightKind = LightingData.LightKind.EffectLighting;
                         }
-                        flag |= flag2;
                         // The mode is written to disk only when verification reported a change.
-                        if (flag)
+                        if (flag2)
                         {
                             currMode.Save();
                         }
