@@ -347,16 +347,16 @@ namespace App.Popup
                             m_SelEffItem.kind = this.m_EffKind;
                             
                         }
-                        bool flag2 = false;
-                        flag2 = currMode.VerifyEffectItem(ref lightData.effItem);
+                        bool effectChanged = false;
+                        effectChanged = currMode.VerifyEffectItem(ref lightData.effItem);
                         // If verification changed the effect item and left it with no name,
                         // lighting falls back to EffectLighting.
-                        if (flag2 && lightData.effItem.name == "")
+                        if (effectChanged && lightData.effItem.name == "")
                         {
                             lightData.lightKind = LightingData.LightKind.EffectLighting;
                         }
                         // The mode is written to disk only when verification reported a change.
-                        if (flag2)
+                        if (effectChanged)
                         {
                             currMode.Save();
                         }
