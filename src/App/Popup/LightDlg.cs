@@ -404,22 +404,22 @@ namespace App.Popup
             }
             // Save, Delete and Edit are usable only while an effect with a non-empty name is
             // selected.
-            bool b = false;
+            bool noNamedEffect = false;
             if(m_SelEffItem == null)
             {
-                b = true;
+                noNamedEffect = true;
             }
             else if (String.IsNullOrEmpty(m_SelEffItem.name))
             {
-                b = true;
+                noNamedEffect = true;
             }
             else if (m_SelEffItem.name == "")
             {
-                b = true;
+                noNamedEffect = true;
             }
-            m_BtnSave.IsDisabled = b;
-            m_BtnDelete.IsDisabled = b;
-            m_BtnEdit.IsDisabled = b;
+            m_BtnSave.IsDisabled = noNamedEffect;
+            m_BtnDelete.IsDisabled = noNamedEffect;
+            m_BtnEdit.IsDisabled = noNamedEffect;
         }
         private void Control_MouseMove(object sender, MouseEventArgs e)
         {
