@@ -117,7 +117,7 @@ namespace App.Popup
             ddmMenuSelect.ItemStartX = 4;
             ddmMenuSelect.Click += new EventHandler(OnMenuSelect_Click);
             XmlDocument xml = Main_Control.g_Setting.xmlString;
-            XmlNode xmlString = xml.SelectSingleNode("root/LIGHT_MODE");
+            XmlNode modeNames = xml.SelectSingleNode("root/LIGHT_MODE");
             ddmMenuSelect.Items.Clear();
             foreach (EffectData.EffectModeKind val in Enum.GetValues(typeof(EffectData.EffectModeKind)))
             {
@@ -128,7 +128,7 @@ namespace App.Popup
                     continue;
                 }
                 string sName = LightingPanel.GetEffectModeName(val);
-                XmlNode node = xmlString.SelectSingleNode(sName);
+                XmlNode node = modeNames.SelectSingleNode(sName);
                 ListItem item = new ListItem
                 {
                     name = node.InnerText,
@@ -390,9 +390,9 @@ namespace App.Popup
         {
             ModeData modData = Main_Control.g_Setting.currentModeData;
             XmlDocument xml = Main_Control.g_Setting.xmlString;
-            XmlNode xmlString = xml.SelectSingleNode("root/LIGHT_MODE");
+            XmlNode modeNames = xml.SelectSingleNode("root/LIGHT_MODE");
             string sName = LightingPanel.GetEffectModeName(m_EffKind);
-            sName = xmlString.SelectSingleNode(sName).InnerText;
+            sName = modeNames.SelectSingleNode(sName).InnerText;
             // The list is cleared and refilled only when the mode caption changes. The
             // selection-changed handler also calls this method, and refilling there would throw
             // away the user's pick.
