@@ -52,10 +52,10 @@ namespace App.Popup
             XmlDocument SkinSet = Main_Control.g_Setting.xmlSkinSet;
             String strLang = Main_Control.g_Setting.CurrentLangFolder;
             Bitmap background = PublicObj.GetImageFile(@"root/OSD/NORMAL", SkinSet, (strLang + @"Skins\"));
-            Bitmap imgNormal = PublicObj.GetImageFile(@"root/OSD/OVER", SkinSet, (strLang + @"Skins\"));
+            Bitmap imgOver = PublicObj.GetImageFile(@"root/OSD/OVER", SkinSet, (strLang + @"Skins\"));
             Bitmap imgDown = PublicObj.GetImageFile(@"root/OSD/DOWN", SkinSet, (strLang + @"Skins\"));
             BitmapRegion.CreateControlRegion(this, background, null);
-            ButtonInfo nBtnInfo = new ButtonInfo(background, imgNormal, imgDown, null, imgDown, null);
+            ButtonInfo nBtnInfo = new ButtonInfo(background, imgOver, imgDown, null, imgDown, null);
             XmlDocument BtnSet = Main_Control.g_Setting.xmlBtnSet;
             nBtnInfo.xmlNode = BtnSet.SelectSingleNode("root/OSD");
             nBtnInfo.clickCallback = new MouseEventHandler(this.Btn_MouseClick);
