@@ -85,19 +85,19 @@ namespace App.Popup
 
 		private void LoadSkin()
 		{
-			XmlDocument xmlBtnSet = Main_Control.g_Setting.xmlSkinSet;
+			XmlDocument xmlSkinSet = Main_Control.g_Setting.xmlSkinSet;
 			string path = Main_Control.g_Setting.CurrentLangFolder;
-			Bitmap normalImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/NORMAL", xmlBtnSet, path + "Skins\\");
-			Bitmap overImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/OVER", xmlBtnSet, path + "Skins\\");
-			Bitmap downImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/DOWN", xmlBtnSet, path + "Skins\\");
+			Bitmap normalImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/NORMAL", xmlSkinSet, path + "Skins\\");
+			Bitmap overImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/OVER", xmlSkinSet, path + "Skins\\");
+			Bitmap downImage = GARREVEX.PublicObj.GetImageFile("root/" + m_SkinPath + "/DOWN", xmlSkinSet, path + "Skins\\");
 
 			//region clip
 			GARREVEX.BitmapRegion.CreateControlRegion(this, normalImage, null);
 
 			GARREVEX.ButtonInfo btnInfo = new GARREVEX.ButtonInfo(normalImage, overImage, downImage, null, downImage, null);
 
-			XmlDocument xmldoc = Main_Control.g_Setting.xmlBtnSet;
-			btnInfo.xmlNode = xmldoc.SelectSingleNode("root/"+m_SkinPath);
+			XmlDocument xmlBtnSet = Main_Control.g_Setting.xmlBtnSet;
+			btnInfo.xmlNode = xmlBtnSet.SelectSingleNode("root/"+m_SkinPath);
 
             btnInfo.clickCallback = Btn_MouseClick;
 			btnInfo.parent = this;
