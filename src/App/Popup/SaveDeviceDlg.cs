@@ -90,7 +90,6 @@ namespace App.Popup
         {
             var xmlSkinSet = Main_Control.g_Setting.xmlSkinSet;
             string currentLangFolder = Main_Control.g_Setting.CurrentLangFolder;
-            var profileData = Main_Control.g_Setting.profileData;
             Bitmap normalBitmap = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/NORMAL", xmlSkinSet, currentLangFolder + @"Skins\");
             Bitmap bitmap2 = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/OVER", xmlSkinSet, currentLangFolder + @"Skins\");
             Bitmap bitmap3 = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/DOWN", xmlSkinSet, currentLangFolder + @"Skins\");

@@ -95,8 +95,6 @@ namespace App.Popup
             XmlDocument xmlSkinSet = Main_Control.g_Setting.xmlSkinSet;
             string filePath = Main_Control.g_Setting.CurrentLangFolder + "Skins\\";
 
-            var profileData = Main_Control.g_Setting.profileData;
-
             //Set the background of dialog
             Bitmap bmpClient = GARREVEX.PublicObj.GetImageFile("root/LINK_PROGRAM/NORMAL", xmlSkinSet, filePath);
             Bitmap bmpClientOver = GARREVEX.PublicObj.GetImageFile("root/LINK_PROGRAM/OVER", xmlSkinSet, filePath);
