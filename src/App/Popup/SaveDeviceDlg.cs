@@ -91,12 +91,12 @@ namespace App.Popup
             var xmlSkinSet = Main_Control.g_Setting.xmlSkinSet;
             string currentLangFolder = Main_Control.g_Setting.CurrentLangFolder;
             Bitmap normalBitmap = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/NORMAL", xmlSkinSet, currentLangFolder + @"Skins\");
-            Bitmap bitmap2 = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/OVER", xmlSkinSet, currentLangFolder + @"Skins\");
-            Bitmap bitmap3 = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/DOWN", xmlSkinSet, currentLangFolder + @"Skins\");
+            Bitmap overBitmap = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/OVER", xmlSkinSet, currentLangFolder + @"Skins\");
+            Bitmap downBitmap = PublicObj.GetImageFile("root/SAVE_DEVICE_DLG/DOWN", xmlSkinSet, currentLangFolder + @"Skins\");
             // The form's shape comes from the normal-state bitmap, so that image has to load
             // before the region is built.
             BitmapRegion.CreateControlRegion(this, normalBitmap, null);
-            ButtonInfo btnInfo = new ButtonInfo(normalBitmap, bitmap2, bitmap3, null, bitmap3, null);
+            ButtonInfo btnInfo = new ButtonInfo(normalBitmap, overBitmap, downBitmap, null, downBitmap, null);
             var xmlBtnSet = Main_Control.g_Setting.xmlBtnSet;
             btnInfo.xmlNode = xmlBtnSet.SelectSingleNode("root/SAVE_DEVICE_DLG");
             btnInfo.clickCallback = new MouseEventHandler(this.Btn_MouseClick);
