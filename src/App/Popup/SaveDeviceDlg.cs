@@ -80,7 +80,7 @@ namespace App.Popup
         private void InitializeComponent()
         {
             base.SuspendLayout();
-            base.ClientSize = new Size(0x11a, 0xff);
+            base.ClientSize = new Size(282, 255);
             base.FormBorderStyle = FormBorderStyle.None;
             base.Name = "SaveDeviceDlg";
             base.ResumeLayout(false);
