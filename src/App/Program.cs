@@ -21,7 +21,7 @@ namespace App
 		{
             //CHECK ALREADY RUNNING OR NOT
             #region Singleton
-            if (IsMyMutex())
+            if (IsAnotherInstanceRunning())
             {
                 // A second instance only signals the running window by its title and exits; if no
                 // such window is found it still exits.
@@ -44,7 +44,7 @@ namespace App
         /// Checks is there another myMutex running to avoid a second program being executed.
         /// </summary>
         /// <returns>True if there is another program running</returns>
-        static bool IsMyMutex()
+        static bool IsAnotherInstanceRunning()
         {
             bool createdNew;
 
