@@ -19,9 +19,9 @@ namespace App
 			LoadSkin();
 			SetMenu();
 			
-			m_SdRed.callbackMove = new PngHSliderBar.CallbackMove(OnSilderMove);
-			m_SdGreen.callbackMove = new PngHSliderBar.CallbackMove(OnSilderMove);
-			m_SdBlue.callbackMove = new PngHSliderBar.CallbackMove(OnSilderMove);
+			m_SdRed.callbackMove = new PngHSliderBar.CallbackMove(OnSliderMove);
+			m_SdGreen.callbackMove = new PngHSliderBar.CallbackMove(OnSliderMove);
+			m_SdBlue.callbackMove = new PngHSliderBar.CallbackMove(OnSliderMove);
 
 			m_pnlEffBreathing.callbackPaint = new CustomPanel.CustomPaint(OnPaintColor);
 
@@ -215,7 +215,7 @@ namespace App
 			btnInfo.parent = m_SdBlue;
 			btn.InitBtn(btnInfo, "BTN");
 
-			// Slider ranges match one byte per channel. OnSilderMove converts with Convert.ToByte,
+			// Slider ranges match one byte per channel. OnSliderMove converts with Convert.ToByte,
 			// which would throw outside 0–255.
 			m_SdRed.MinSliderValue = 0;
 			m_SdRed.MaxSliderValue = 255;
@@ -551,7 +551,7 @@ namespace App
 			}
 		}
 		
-		void OnSilderMove(Object sender, int iValue)
+		void OnSliderMove(Object sender, int iValue)
 		{
 			EffectData.ControlData control = m_effData.controlList[m_ColorControl.CurSel];
 			if (sender == m_SdRed)

@@ -52,7 +52,7 @@ namespace App
       CreateControlsFromXml(feline.XmlSetting.DocumentElement);
       
       this.LoadSlider();
-      this.m_SdBrightness.callbackMove = new GARREVEX.PngHSliderBar.CallbackMove(this.OnSilderMove);
+      this.m_SdBrightness.callbackMove = new GARREVEX.PngHSliderBar.CallbackMove(this.OnSliderMove);
 
       #region ToolTip
       toolTip1.AutoPopDelay = 5000;
@@ -103,7 +103,7 @@ namespace App
     }
 
     // Control event handler
-    private void OnSilderMove(object sender, int iValue)
+    private void OnSliderMove(object sender, int iValue)
     {
       Struct.LightingData ld = modeData.lightData;
       ld.brightness = Convert.ToByte(iValue);
@@ -157,7 +157,7 @@ namespace App
 
                 //===========================slider=============================
                 this.m_SdBrightness.Value = ld.brightness;
-                // Same 99 to 100 display rounding as in OnSilderMove. The stored brightness is not
+                // Same 99 to 100 display rounding as in OnSliderMove. The stored brightness is not
                 // changed.
                 int fValue = modeData.lightData.brightness;
                 if (fValue >= 99)

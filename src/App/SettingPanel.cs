@@ -98,11 +98,11 @@ namespace App
 
             // The sensitivity slider reports two values: the upper one is X and the lower one is
             // Y.
-            sldSettingSensitivitySlider.callbackMove = OnSilderMove;
-            m_SdDoubleClick.callbackMove = DoubleClick_OnSilderMove;
-            m_SdScrollSpeed.callbackMove = ScrollSpeed_OnSilderMove;
-            m_SdLiftOff.callbackMove = LiftOff_OnSilderMove;
-            m_SdPointerPrecision.callbackMove = PointerPrecision_OnSilderMove;
+            sldSettingSensitivitySlider.callbackMove = OnSliderMove;
+            m_SdDoubleClick.callbackMove = DoubleClick_OnSliderMove;
+            m_SdScrollSpeed.callbackMove = ScrollSpeed_OnSliderMove;
+            m_SdLiftOff.callbackMove = LiftOff_OnSliderMove;
+            m_SdPointerPrecision.callbackMove = PointerPrecision_OnSliderMove;
 
             //ToolTip
             toolTip1.AutoPopDelay = 5000;
@@ -261,7 +261,7 @@ namespace App
         /// Sensitivity slider moved. iValue is written as X and iValueLower as Y for the current
         /// stage only. The matching text boxes are updated, then the data is saved.
         /// </summary>
-        void OnSilderMove(Object sender, Int32 iValue, Int32 iValueLower)
+        void OnSliderMove(Object sender, Int32 iValue, Int32 iValueLower)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             // CurrentDPIStage is used as an index from 0 to 4 into the five text boxes and
@@ -278,7 +278,7 @@ namespace App
         /// Each move is applied to the system setting at once and saved. The tooltip on both the
         /// bar and its head shows the raw slider value.
         /// </summary>
-        void DoubleClick_OnSilderMove(Object sender, Int32 iValue)
+        void DoubleClick_OnSliderMove(Object sender, Int32 iValue)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             // Convert.ToByte throws above 255. The slider range of 1 to 11 keeps the value inside
@@ -290,7 +290,7 @@ namespace App
             modeData.Save();
         }
 
-        void ScrollSpeed_OnSilderMove(Object sender, Int32 iValue)
+        void ScrollSpeed_OnSliderMove(Object sender, Int32 iValue)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             tmp.scrollSpeed = Convert.ToByte(iValue);
@@ -306,7 +306,7 @@ namespace App
         /// Lift-off is only stored and saved. Unlike the other sliders, nothing is sent to the
         /// system here.
         /// </summary>
-        void LiftOff_OnSilderMove(Object sender, Int32 iValue)
+        void LiftOff_OnSliderMove(Object sender, Int32 iValue)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             tmp.liftOff = Convert.ToByte(iValue);
@@ -315,7 +315,7 @@ namespace App
             modeData.Save();
         }
 
-        void PointerPrecision_OnSilderMove(Object sender, Int32 iValue)
+        void PointerPrecision_OnSliderMove(Object sender, Int32 iValue)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             tmp.pointerPrecision = Convert.ToByte(iValue);
