@@ -460,11 +460,11 @@ namespace App
 
                     //DPI
                     Byte sCurIndex = (byte)tmp.CurrentDPIStage;
-                     // Marks the stored current stage as checked. ChnageCurDPIStage then clears
+                     // Marks the stored current stage as checked. ChangeCurDPIStage then clears
                      // every other stage.
                      tmp.StageCheck[sCurIndex] = true;
                     SettingStageCheck[sCurIndex] = tmp.StageCheck[sCurIndex];
-                    ChnageCurDPIStage(sCurIndex);
+                    ChangeCurDPIStage(sCurIndex);
                     // In single-slider mode this also sets Y equal to X for the current stage.
                     UpdateDpiComponents(sCurIndex);
                     TxtSettingStageNumber(sCurIndex);
@@ -886,7 +886,7 @@ namespace App
                 tmp.CurrentDPIStage = tmp.AllowDPIStage;
 
                 Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
-                ChnageCurDPIStage(CurDPIStage);
+                ChangeCurDPIStage(CurDPIStage);
                 UpdateDpiComponents(CurDPIStage);
                 TxtSettingStageNumber(CurDPIStage);
             }
@@ -1018,7 +1018,7 @@ namespace App
                 {
                     App.Struct.SettingsData tmp = modeData.settingsData;
                     tmp.CurrentDPIStage = (MouseDPIStageTypes)(iIndex);
-                    ChnageCurDPIStage(iIndex);
+                    ChangeCurDPIStage(iIndex);
                     UpdateDpiComponents(iIndex);
                     TxtSettingStageNumber(iIndex);
                     sldSettingSensitivitySlider.Refresh();
@@ -1160,7 +1160,7 @@ namespace App
         /// Makes iIndex the only current stage: it gets the highlighted image and StageCheck true,
         /// and all others get the normal image and false.
         /// </summary>
-        void ChnageCurDPIStage(Int32 iIndex)
+        void ChangeCurDPIStage(Int32 iIndex)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
             for (int i = 0; i < lblSettingStageX.Length; i++)
