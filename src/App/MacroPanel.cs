@@ -1141,7 +1141,7 @@ private void EndEditKeyCode()
 			// keeps only the edited step.
 			if (m_editRec.map == 243)
 			{// 上下なしは削除.
-				int iOffset = RmoveMacroStep(number);
+				int iOffset = RemoveMacroStep(number);
 				// 削除の場合は、しっかり選択インデックスを調整するかコントロールしないと選択インデックス外になっちゃうよ（汗）
 
 				if (number < curIndex)
@@ -1227,7 +1227,7 @@ public void Delete()
         {
             // The partner goes first; if it sat above the selected step, the selected index moves
             // up by the count removed.
-            int iOffset = RmoveMacroStep(number);
+            int iOffset = RemoveMacroStep(number);
             // 削除の場合は、しっかり選択インデックスを調整するかコントロールしないと選択インデックス外になっちゃうよ（汗）
             if (number < curIndex)
             {
@@ -1239,7 +1239,7 @@ public void Delete()
             }
         }
         // The selected step itself goes next, together with its trailing delay.
-        RmoveMacroStep(curIndex);
+        RemoveMacroStep(curIndex);
 
         // インデックスのコントロール.
         if (m_macroList.Items.Count <= curIndex)
@@ -1281,7 +1281,7 @@ private int FindMatchStep(int iIndex) {
 /// Removes a step and the delay right after it, if there is one, so no delay is left hanging.
 /// Returns how many items were removed (1 or 2) so callers can shift indexes that sit after it.
 /// </summary>
-private int RmoveMacroStep(int iIndex)
+private int RemoveMacroStep(int iIndex)
 {
 	int iRet = 1;
     m_macroList.Items.RemoveAt(iIndex);
