@@ -1898,8 +1898,8 @@ private class InsertTool
 		InsertCancel = 3
 
     }
-	public delegate void CallBackStatusChage(InsertStatus insertStatus);
-	public CallBackStatusChage callBackStatusChange;
+	public delegate void CallBackStatusChange(InsertStatus insertStatus);
+	public CallBackStatusChange callBackStatusChange;
 
     private BitmapBtn m_BtnSelInsert = new BitmapBtn();
     private Point m_locationPt = new Point(0, 0);
