@@ -1306,8 +1306,8 @@ public bool IsRecord
 
 		// Every change, on or off, is passed to the hook through this control's Handle, which
 		// creates the handle if it does not exist yet.
-		GARREVEX.DLL.KBHook.RecordEvent recordEvet = new GARREVEX.DLL.KBHook.RecordEvent(GARREVEX.DLL.KBHook.RecordEvent.RECORD_SOURCE.MACRO_RECORD, this, m_bRecord, this.Handle);
-        GARREVEX.DLL.KBHook.StartRecord(recordEvet);
+		GARREVEX.DLL.KBHook.RecordEvent recordEvent = new GARREVEX.DLL.KBHook.RecordEvent(GARREVEX.DLL.KBHook.RecordEvent.RECORD_SOURCE.MACRO_RECORD, this, m_bRecord, this.Handle);
+        GARREVEX.DLL.KBHook.StartRecord(recordEvent);
         if (m_bRecord)
         {
             // Clearing lastStepKey keeps the first key of a new session from being dropped as a
