@@ -77,11 +77,11 @@ public void CheckMacroExist(bool bIsText, String name)
 {
 	ModeData modeData = Main_Control.g_Setting.profileData.UsedMouseProfileManage.MouseProfileData;
 	
-	bool bSetChgeck = false;
-	bSetChgeck |= SetMacroDelChange(modeData.mousenormalkeys, bIsText, name);
+	bool bChanged = false;
+	bChanged |= SetMacroDelChange(modeData.mousenormalkeys, bIsText, name);
 	
 	// 値が変更された時のみ保存.
-	if (bSetChgeck) {
+	if (bChanged) {
 		modeData.Save();
 	}
 	
@@ -126,11 +126,11 @@ private void CheckMacroRename(bool bIsText, String oldName, String newName)
 {
 	ModeData modeData = Main_Control.g_Setting.profileData.UsedMouseProfileManage.MouseProfileData;
 
-	bool bSetChgeck = false;
-	bSetChgeck |= SetMacroRenameChange(modeData.mousenormalkeys, bIsText, oldName, newName);
+	bool bChanged = false;
+	bChanged |= SetMacroRenameChange(modeData.mousenormalkeys, bIsText, oldName, newName);
 
 	// 値が変更された時のみ保存.
-	if (bSetChgeck) {
+	if (bChanged) {
 		modeData.Save();
 	}
 
