@@ -102,11 +102,11 @@ namespace App
 			m_bmpBreathing = bmpNormal = PublicObj.GetImageFile("root/EFFECT_BREATHING/NORMAL", xmlskin, strLang + "Skins\\"); 
 			bmpOver = PublicObj.GetImageFile("root/EFFECT_BREATHING/OVER", xmlskin, strLang + "Skins\\"); 
 			bmpDown = PublicObj.GetImageFile("root/EFFECT_BREATHING/DOWN", xmlskin, strLang + "Skins\\");
-			Bitmap bmpDisble = PublicObj.GetImageFile("root/EFFECT_BREATHING/DISABLE", xmlskin, strLang + "Skins\\");
+			Bitmap bmpDisable = PublicObj.GetImageFile("root/EFFECT_BREATHING/DISABLE", xmlskin, strLang + "Skins\\");
 
 			BitmapRegion.CreateControlRegion(m_pnlEffBreathing, bmpNormal);
 
-			btnInfo.SetBmp(	bmpNormal, bmpDown, bmpOver, bmpDisble, bmpDown, null);
+			btnInfo.SetBmp(	bmpNormal, bmpDown, bmpOver, bmpDisable, bmpDown, null);
 			btnInfo.xmlNode = xmlbtn.SelectSingleNode("root/EFFECT_BREATHING");
 			btnInfo.parent = m_pnlEffBreathing;
 			
