@@ -291,9 +291,9 @@ namespace App
 				if (m_BtnSelNameEdit.txtEdit.Text.Length > 0 &&
 					m_BtnSelNameEdit.txtEdit.Text != m_BtnName.Text)
 				{
-					String strOld = m_fileManage.RenameFile(m_BtnName.Text, m_BtnSelNameEdit.txtEdit.Text);
-					m_BtnName.Text = strOld;
-					m_BtnSelNameEdit.txtEdit.Text = strOld;
+					String strNew = m_fileManage.RenameFile(m_BtnName.Text, m_BtnSelNameEdit.txtEdit.Text);
+					m_BtnName.Text = strNew;
+					m_BtnSelNameEdit.txtEdit.Text = strNew;
 					m_effData.name = m_BtnName.Text;
 					RefreshDoc();
 					OnSaveEffData();
