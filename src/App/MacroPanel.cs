@@ -670,9 +670,9 @@ private void TextBtn_MouseClick(Object sender, MouseEventArgs e)
 			if (warnDlg.ShowDialog(this) == DialogResult.OK)
 			{
 				 // DelFile returns the index next to select, or -1 when no file remains.
-				 int iOldIndex = m_TextManage.DelFile(oldName);
-				 if (iOldIndex != -1) {
-					 m_BtnTxtName.Text = m_TextManage.GetNameByIndex(iOldIndex);
+				 int iNextIndex = m_TextManage.DelFile(oldName);
+				 if (iNextIndex != -1) {
+					 m_BtnTxtName.Text = m_TextManage.GetNameByIndex(iNextIndex);
 				 } else {
 					 m_BtnTxtName.Text = "";
 				 }
@@ -756,10 +756,10 @@ private void Btn_MouseClick(Object sender, MouseEventArgs e)
 			WarnPopDlg warnDlg = new WarnPopDlg("DELETE_WARN_DLG");
 			if (warnDlg.ShowDialog(this) == DialogResult.OK)
             {
-                int iOldIndex = m_MacroManage.DelFile(oldName);
-                if (iOldIndex != -1)
+                int iNextIndex = m_MacroManage.DelFile(oldName);
+                if (iNextIndex != -1)
                 {
-                    m_BtnName.Text = m_MacroManage.GetNameByIndex(iOldIndex);
+                    m_BtnName.Text = m_MacroManage.GetNameByIndex(iNextIndex);
                 }
                 else
                 {
