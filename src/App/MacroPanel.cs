@@ -1470,7 +1470,7 @@ private int ProcessDelayEvent(int iPushSel)
 }
 private void ProcessMSHookKey(IntPtr wParam, IntPtr lParam)
 {
-	int wWnd = (int)wParam;
+	int iMouseMsg = (int)wParam;
 	int mousedata = (int)lParam;
 	if (m_macroList is MacroEditRec.EditListBox)
 	{
@@ -1506,7 +1506,7 @@ private void ProcessMSHookKey(IntPtr wParam, IntPtr lParam)
 	// wParam holds a Windows mouse message (WM_LBUTTONDOWN 0x0201 to WM_XBUTTONUP 0x020C). Buttons
 	// map to the 0xF0–0xF5 key codes; for X buttons, mousedata 1 gives 0xF4 and anything else
 	// 0xF5.
-	switch (wWnd)
+	switch (iMouseMsg)
 	{
 		case 0x0201:
 			macroStep.map = 0xF0;
