@@ -1077,8 +1077,8 @@ namespace App
 			else if (sender == m_BtnProfAdd)
 			{
 				// A new profile is added, made current, and opened straight away for renaming.
-				string Test = m_profileManage.mouseProfileManage.AddFiles();
-				SwitchProfile(Test, true);
+				string strNewName = m_profileManage.mouseProfileManage.AddFiles();
+				SwitchProfile(strNewName, true);
 				RefreshBtnStatus();
 				EditName(this.m_BtnProf, this.m_BtnProfNameEdit);
 			}
