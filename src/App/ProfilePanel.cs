@@ -519,13 +519,13 @@ namespace App
 				}
 				else if (BtnArr[index] is TextKey)
 				{
-					TextKey macroKey = BtnArr[index] as TextKey;
+					TextKey textKey = BtnArr[index] as TextKey;
 					App.Struct.TextDocument textDoc = new App.Struct.TextDocument();
-					textDoc.FullFilePathName = textManage.FilePath + macroKey.textName +
+					textDoc.FullFilePathName = textManage.FilePath + textKey.textName +
 						textManage.FileExtension;
 					string clone = textDoc.OutputText();
 					App.Struct.TextDocument textDocEx = new App.Struct.TextDocument();
-					textDocEx.SubNameInMode = macroKey.textName;
+					textDocEx.SubNameInMode = textKey.textName;
 					textDocEx.FullFilePathName = exportPath;
 					textDocEx.InputText(clone);
 					textDocEx.Save();
