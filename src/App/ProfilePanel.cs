@@ -208,8 +208,8 @@ namespace App
 						string str = mouprofileManage.ImportFile();
 						if (str != "")
 						{
-							App.Struct.ModeData m_modeData = new App.Struct.ModeData();
-							m_modeData.FullFilePathName = mouprofileManage.FilePath + str +
+							App.Struct.ModeData importModeData = new App.Struct.ModeData();
+							importModeData.FullFilePathName = mouprofileManage.FilePath + str +
 								mouprofileManage.FileExtension;
 							#region 巨集
 							Dictionary<string, string> macroDic = new Dictionary<string, string>();   // 檢查是否有相同名稱檔名舊的檔名取代新名稱
@@ -217,24 +217,24 @@ namespace App
 								mouprofileManage.FileExtension;
 							
 							// Macros and effects are extracted first, while the embedded content
-							// is still in the file. The keys in m_modeData are renamed here before
+							// is still in the file. The keys in importModeData are renamed here before
 							// saving.
-							this.ImportModeMacro(importName, m_modeData.mousenormalkeys, macroDic);
+							this.ImportModeMacro(importName, importModeData.mousenormalkeys, macroDic);
 							#endregion
 							
 							#region 效果
 							Dictionary<string, string> effDic = new Dictionary<string, string>();   // 檢查是否有相同名稱檔名舊的檔名取代新名稱
-							this.ImportEffect(importName, m_modeData.lightData, effDic);
+							this.ImportEffect(importName, importModeData.lightData, effDic);
 							#endregion
 							
 							// After extraction, the embedded copies are stripped, so the saved
 							// profile refers to the library files only.
-							m_modeData.RemoveContentInMode("EffectModeBreathing");
-							m_modeData.RemoveContentInMode("EffectModeCycle");
-							m_modeData.RemoveContentInMode("Macro");
-							m_modeData.RemoveContentInMode("TextMacro");
+							importModeData.RemoveContentInMode("EffectModeBreathing");
+							importModeData.RemoveContentInMode("EffectModeCycle");
+							importModeData.RemoveContentInMode("Macro");
+							importModeData.RemoveContentInMode("TextMacro");
 
-							m_modeData.Save();
+							importModeData.Save();
 							App.Struct.FileManage macroManage = Main_Control.g_Setting.m_MacroManage;
 							App.Struct.FileManage textManage = Main_Control.g_Setting.m_TextManage;
 							// The library lists are reread before the refresh events, so other
