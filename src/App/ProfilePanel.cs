@@ -311,13 +311,13 @@ namespace App
 						effDoc.FullFilePathName = importName;
 						App.Struct.EffectData newData = effDoc.LoadData();
 						// 獲取該模式的檔案管理
-						App.Struct.FileManage m_EffManage =
+						App.Struct.FileManage effManage =
 							LightingPanel.GetEffFileManage(effDoc.kind);
 
 						App.Struct.EffDocument modeDoc = new App.Struct.EffDocument();
 						modeDoc.kind = effDoc.kind;
 						modeDoc.FullFilePathName =
-							m_EffManage.FilePath + keyEff.effectname + m_EffManage.FileExtension;
+							effManage.FilePath + keyEff.effectname + effManage.FileExtension;
 						// When the local file with this name already holds the same data, the name
 						// is kept and nothing is written. Only differing content gets a fresh file
 						// name.
@@ -330,19 +330,19 @@ namespace App
 							string newKey = modeDoc.kind + "," + keyEff.effectname;
 							if (!newEffDic.ContainsKey(newKey))
 							{
-								keyEff.effectname = m_EffManage.GetNewFileName(keyEff.effectname);
+								keyEff.effectname = effManage.GetNewFileName(keyEff.effectname);
 								newEffDic[newKey] = keyEff.effectname;
-								modeDoc.FullFilePathName = m_EffManage.FilePath + keyEff.effectname +
-									m_EffManage.FileExtension;
+								modeDoc.FullFilePathName = effManage.FilePath + keyEff.effectname +
+									effManage.FileExtension;
 								modeDoc.SetData(newData);
 								modeDoc.Save();
-								m_EffManage.GetFiles();
+								effManage.GetFiles();
 							}
 							else
 							{
 								keyEff.effectname = newEffDic[newKey];
-								modeDoc.FullFilePathName = m_EffManage.FilePath + keyEff.effectname +
-									m_EffManage.FileExtension;
+								modeDoc.FullFilePathName = effManage.FilePath + keyEff.effectname +
+									effManage.FileExtension;
 							}
 						}
 						// The ID is taken from modeDoc after any rename, so it refers to whichever
@@ -384,9 +384,9 @@ namespace App
 						}
 
 						// 獲取該模式的檔案管理
-						App.Struct.FileManage m_EffManage = LightingPanel.GetEffFileManage(effDoc.kind);
-						effDoc.FullFilePathName = m_EffManage.FilePath + keyEff.effectname +
-							m_EffManage.FileExtension;
+						App.Struct.FileManage effManage = LightingPanel.GetEffFileManage(effDoc.kind);
+						effDoc.FullFilePathName = effManage.FilePath + keyEff.effectname +
+							effManage.FileExtension;
 						data = effDoc.LoadData();
 
 						App.Struct.EffDocument effDoc2 = new App.Struct.EffDocument();
