@@ -242,10 +242,10 @@ namespace App
 							macroManage.GetFiles();
 							textManage.GetFiles();
 
-							App.Struct.FileManage m_BreathingManage = Main_Control.g_Setting.m_BreathingManage;
-							App.Struct.FileManage m_CycleManage = Main_Control.g_Setting.m_CycleManage;
-							m_BreathingManage.GetFiles();
-							m_CycleManage.GetFiles();
+							App.Struct.FileManage breathingManage = Main_Control.g_Setting.m_BreathingManage;
+							App.Struct.FileManage cycleManage = Main_Control.g_Setting.m_CycleManage;
+							breathingManage.GetFiles();
+							cycleManage.GetFiles();
 
 							Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_MACRO));
 							Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT));
