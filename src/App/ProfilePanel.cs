@@ -548,8 +548,8 @@ namespace App
 			{
 				if (e is SettingEvent)
 				{
-					SettingEvent keyEvent = e as SettingEvent;
-					if (keyEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_ALL)
+					SettingEvent settingEvent = e as SettingEvent;
+					if (settingEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_ALL)
 					{
 						App.Struct.ProfileData ProfileData = Main_Control.g_Setting.profileData;
 						App.Struct.ModeData Moddata = Main_Control.g_Setting.currentModeData;
@@ -597,7 +597,7 @@ namespace App
 							}
 						}
 					}
-					if (keyEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_HID)
+					if (settingEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_HID)
 					{
 						if (this.InvokeRequired)
 						{
@@ -611,7 +611,7 @@ namespace App
 					}
 					// The apply is started by the 100 ms timer rather than directly, letting this
 					// handler return first.
-					if (keyEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_APPLY)
+					if (settingEvent.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_APPLY)
 					{
 						m_RunApplyTimer.Start();
 					}
