@@ -194,7 +194,7 @@ namespace App
 				App.Struct.MouseProfileManage mouprofileManage = m_profileManage.mouseProfileManage;
 				if (m_extensionMenu.Parent == this.m_BtnProfExt)
 				{
-					if (index == 0)
+					if (index == App.Popup.ExtensionMenu.MenuIndex.CopyMenu)
 					{
 						// Copy returns the new profile's name, and the panel switches to that
 						// copy.
