@@ -70,14 +70,14 @@ namespace App
                 // layout gives the click itself.
                 if (tmp != CommDefine.MOUSE_NORMAL_NUM)
                 {
-                    WarningLeftClick key = new WarningLeftClick();
+                    WarningLeftClick warnDlg = new WarningLeftClick();
                     // Assigned buttons show their pressed image again before the modal warning
                     // appears.
                     for (int i = 0; i < CommDefine.MOUSE_NORMAL_NUM; i++)
                         if (modeData.custData.btncheck[i])
                             lblCustomizeButton[i].Image = lblCustomizeButton[i].BmpMouseDown;
-                    key.ShowDialog(this);
-                    key.Dispose();
+                    warnDlg.ShowDialog(this);
+                    warnDlg.Dispose();
                     return;
                 }
             }
