@@ -291,10 +291,10 @@ namespace App
             Rectangle rect = new Rectangle(lab.Left, lab.Top, lab.Width, lab.Height);
             rect = this.RectangleToScreen(rect);
 
-            KeyAssign key = new KeyAssign();
-            key.Left = rect.Left;
+            KeyAssign assignDlg = new KeyAssign();
+            assignDlg.Left = rect.Left;
             // Puts the dialog just below the clicked label, in screen coordinates.
-            key.Top = rect.Top + rect.Height;
+            assignDlg.Top = rect.Top + rect.Height;
 
             ProfileData proData = Main_Control.g_Setting.profileData;
             modeData.FullFilePathName = proData.ProfilePath + proData.CurProfileName + ".xml";
@@ -312,15 +312,15 @@ namespace App
                 btnKey = modeData.mousenormalkeys[iChoice];
             }
 
-            key.BmpKeyPic = lblCustomizeButtonA[m_iSelectBtn].BmpMouseOver;
+            assignDlg.BmpKeyPic = lblCustomizeButtonA[m_iSelectBtn].BmpMouseOver;
             // The dialog edits a clone, so cancelling leaves the stored key unchanged.
-            key.funcKey = btnKey.Clone();
+            assignDlg.funcKey = btnKey.Clone();
 
             CustomizeData cusData = modeData.custData;
-            if (key.ShowDialog(this) == DialogResult.OK)
+            if (assignDlg.ShowDialog(this) == DialogResult.OK)
             {
                 //change the mouse function
-                btnKey = key.funcKey;
+                btnKey = assignDlg.funcKey;
 
                 if (m_iSelectBtn < CommDefine.MOUSE_NORMAL_NUM)
                 {
@@ -366,7 +366,7 @@ namespace App
             }
             else if (cusData.changeUpdate.Add || cusData.changeUpdate.Edit)
             {
-                btnKey = key.funcKey;
+                btnKey = assignDlg.funcKey;
 
                 if (btnKey is MacroKey)
                 {
@@ -395,7 +395,7 @@ namespace App
             }
             // Runs after OK and after cancel alike.
             LockMouseLeftKey();
-            key.Dispose();
+            assignDlg.Dispose();
         }
         private void LoadKeyFunc(String Func, int i)
         {
