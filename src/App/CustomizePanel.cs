@@ -448,14 +448,14 @@ namespace App
                             else
                                 lblCustomizeButton[iCount].Image = lblCustomizeButton[iCount].BmpNormal;
 
-                            string DEFAULT = modeData.mousenormalkeys[iCount].GetName();
-                            if (DEFAULT == "DEFAULT")
+                            string strKeyName = modeData.mousenormalkeys[iCount].GetName();
+                            if (strKeyName == "DEFAULT")
                             {
                                 lblCustomizeButton[iCount].Image = lblCustomizeButton[iCount].BmpNormal;
                                 SettingMouseButtonCheck[iCount] = false;
                                 modeData.custData.btncheck[iCount] = false;
                             }
-                            XmlNode xn = root.SelectSingleNode(DEFAULT);
+                            XmlNode xn = root.SelectSingleNode(strKeyName);
 
                             iCount++;
                         }
