@@ -56,19 +56,19 @@ namespace App
         {
 
             int KeyIndex;
-            int tmp = 0;
+            int iDefaultCount = 0;
             if (LeftClickKeyCount(out KeyIndex) < 1)
             {
                 for (int i = 0; i < CommDefine.MOUSE_NORMAL_NUM; i++)
                 {
                     if (modeData.mousenormalkeys[i] is DefaultKey)
                     {
-                        tmp++;
+                        iDefaultCount++;
                     }
                 }
                 // When every button is at its default there is no warning, because the default
                 // layout gives the click itself.
-                if (tmp != CommDefine.MOUSE_NORMAL_NUM)
+                if (iDefaultCount != CommDefine.MOUSE_NORMAL_NUM)
                 {
                     WarningLeftClick warnDlg = new WarningLeftClick();
                     // Assigned buttons show their pressed image again before the modal warning
