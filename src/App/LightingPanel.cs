@@ -112,8 +112,8 @@ namespace App
       // is shown as 100 so the tooltip reaches full scale.
       if (fValue >= 99)
         fValue = 100;
-      this.toolTip1.SetToolTip((Control)m_SdBrightness, fValue.ToString());
-      this.toolTip1.SetToolTip((Control)m_SdBrightness.ControlBar, fValue.ToString());
+      this.toolTip1.SetToolTip(m_SdBrightness, fValue.ToString());
+      this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, fValue.ToString());
       modeData.Save();//儲存modeData裡的lightingData
       Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
     }
@@ -162,8 +162,8 @@ namespace App
                 int fValue = modeData.lightData.brightness;
                 if (fValue >= 99)
                     fValue = 100;
-                this.toolTip1.SetToolTip((Control)m_SdBrightness, fValue.ToString());
-                this.toolTip1.SetToolTip((Control)m_SdBrightness.ControlBar, fValue.ToString());
+                this.toolTip1.SetToolTip(m_SdBrightness, fValue.ToString());
+                this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, fValue.ToString());
 
                 //==========================關閉燈光===========================
                 feline.EnableSyncWithSystem = ld.enableSyncWithSystem;
@@ -270,7 +270,7 @@ namespace App
                                     default:
                                         break;
                                 }
-                                ld.effItem.iID = (int)ld.mouselightingkeys[j].effectID;
+                                ld.effItem.iID = ld.mouselightingkeys[j].effectID;
                                 if (ld.btnEffectCheck[j] == true)
                                 {
                                     // Buttons 1 to 4 act as one group. If any of them has an
@@ -644,7 +644,7 @@ namespace App
               ld.effItem.kind = Struct.EffectData.EffectModeKind.EffectModeCycle;
               break;
           }
-          ld.effItem.iID = (int)ld.mouselightingkeys[count].effectID;
+          ld.effItem.iID = ld.mouselightingkeys[count].effectID;
 
           // Buttons 0, 5 and 6 open the dialog with IsCancelCycle set.
           if (j == 0 || j == 5 || j == 6)
@@ -666,7 +666,7 @@ namespace App
               Struct.FileManage mouse_fm = GetEffFileManage(effect_Doc.kind);
               effect_Doc.FullFilePathName = mouse_fm.FilePath + ld.effItem.name + mouse_fm.FileExtension;
 
-              ld.effItem.iID = (int)effect_Doc.GetCreateID();
+              ld.effItem.iID = effect_Doc.GetCreateID();
 
               
               //---- ld.mouselightingkeys
