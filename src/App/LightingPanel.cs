@@ -107,13 +107,13 @@ namespace App
     {
       Struct.LightingData ld = modeData.lightData;
       ld.brightness = Convert.ToByte(iValue);
-      int fValue = modeData.lightData.brightness;
+      int iShownBrightness = modeData.lightData.brightness;
       // The slider runs 0..100 in steps of 33, so it stops at 0, 33, 66 and 99. The top stop of 99
       // is shown as 100 so the tooltip reaches full scale.
-      if (fValue >= 99)
-        fValue = 100;
-      this.toolTip1.SetToolTip(m_SdBrightness, fValue.ToString());
-      this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, fValue.ToString());
+      if (iShownBrightness >= 99)
+        iShownBrightness = 100;
+      this.toolTip1.SetToolTip(m_SdBrightness, iShownBrightness.ToString());
+      this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, iShownBrightness.ToString());
       modeData.Save();//儲存modeData裡的lightingData
       Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_LIGHTING));
     }
@@ -159,11 +159,11 @@ namespace App
                 this.m_SdBrightness.Value = ld.brightness;
                 // Same 99 to 100 display rounding as in OnSliderMove. The stored brightness is not
                 // changed.
-                int fValue = modeData.lightData.brightness;
-                if (fValue >= 99)
-                    fValue = 100;
-                this.toolTip1.SetToolTip(m_SdBrightness, fValue.ToString());
-                this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, fValue.ToString());
+                int iShownBrightness = modeData.lightData.brightness;
+                if (iShownBrightness >= 99)
+                    iShownBrightness = 100;
+                this.toolTip1.SetToolTip(m_SdBrightness, iShownBrightness.ToString());
+                this.toolTip1.SetToolTip(m_SdBrightness.ControlBar, iShownBrightness.ToString());
 
                 //==========================關閉燈光===========================
                 feline.EnableSyncWithSystem = ld.enableSyncWithSystem;
