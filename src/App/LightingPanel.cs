@@ -904,17 +904,17 @@ namespace App
       }
     }
 
-    public static string GetEffectModeName(Struct.EffectData.EffectModeKind selFuc)
+    public static string GetEffectModeName(Struct.EffectData.EffectModeKind kind)
     {
-      if (selFuc == Struct.EffectData.EffectModeKind.EffectModeAll)
+      if (kind == Struct.EffectData.EffectModeKind.EffectModeAll)
       {
         return " ALL";
       }
-      if (selFuc == Struct.EffectData.EffectModeKind.EffectModeCycle)
+      if (kind == Struct.EffectData.EffectModeKind.EffectModeCycle)
       {
         return " CYCLE";
       }
-      if (selFuc == Struct.EffectData.EffectModeKind.EffectModeBreathing)
+      if (kind == Struct.EffectData.EffectModeKind.EffectModeBreathing)
       {
         return " BREATHING";
       }
