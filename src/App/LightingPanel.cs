@@ -879,12 +879,12 @@ namespace App
         usecolor = modeData.SetMouseColor(ColorRect + 1);
       }
 
-      Bitmap brmp = GARREVEX.PublicObj.GetImageFileByFileName(LangPath + colorStr);
+      Bitmap bmpMouse = GARREVEX.PublicObj.GetImageFileByFileName(LangPath + colorStr);
       // Under Mono a Clone cut from a JPEG draws nothing; a new Bitmap made from it draws.
-      Bitmap unbmp = new Bitmap(brmp.Clone(rect[LightingButton], brmp.PixelFormat));
+      Bitmap bmpButton = new Bitmap(bmpMouse.Clone(rect[LightingButton], bmpMouse.PixelFormat));
 
       lblLightingButtonRegion[LightingButton].Visible = true;
-      lblLightingButtonRegion[LightingButton].BmpNormal = unbmp;
+      lblLightingButtonRegion[LightingButton].BmpNormal = bmpButton;
       lblLightingButtonRegion[LightingButton].Image = lblLightingButtonRegion[LightingButton].BmpNormal;
 
       modeData.FullFilePathName = profileData.ProfilePath + profileData.CurProfileName + ".xml";
