@@ -1059,15 +1059,15 @@ namespace App
               {
                 for(int j = 0; j < 7; j++)//滑鼠颜色按钮
                 {
-                  Rectangle fReg = lblLightingEffectButton[j].Bounds;
-                  Rectangle fRegOld = lblLightingButtonRegion[j].Bounds;
+                  Rectangle rcEffect = lblLightingEffectButton[j].Bounds;
+                  Rectangle rcRegion = lblLightingButtonRegion[j].Bounds;
 
-                  Rectangle rcInter = Rectangle.Intersect(fReg, rectNew);
-                  Rectangle fRegInter = Rectangle.Intersect(fRegOld, rectNew);
+                  Rectangle rcEffectInter = Rectangle.Intersect(rcEffect, rectNew);
+                  Rectangle rcRegionInter = Rectangle.Intersect(rcRegion, rectNew);
 
                   // A button is coloured only when the box touches both its effect-button bounds
                   // and its region bounds.
-                  if (!rcInter.IsEmpty && !fRegInter.IsEmpty)
+                  if (!rcEffectInter.IsEmpty && !rcRegionInter.IsEmpty)
                   {
                     lblLightingButton[j].Visible = false;    
                     feline.BtnReg[j] = true;
