@@ -20,7 +20,7 @@ namespace App
  private Bitmap bmpFrmNormal;
  private Bitmap bmpFrmOver;
 
-    private FelineLabel[] lblLightingColorRect = new FelineLabel[24];
+    private FelineLabel[] lblLightingColorRect = new FelineLabel[CommDefine.COLOR_DEFAULT_NUM];
     private FelineLabel lblLightingBackgroundLighting;
     private FelineLabel lblLightingLightingEffect;
     private FelineLabel lblLightingSyncWithSystem;
@@ -143,7 +143,7 @@ namespace App
                 App.Struct.LightingData ld = modeData.lightData;//設定modeData選項後回來讓ld獲取modeData的變更
 
                 //========================單取色==============================
-                for (int i = 0; i < 24; i++)
+                for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
                 {
                     lblLightingColorRect[i].IsSelected = false;
                     feline.Colorindex[i] = false;
@@ -181,7 +181,7 @@ namespace App
                         lblLightingLightingEffect.IsDisabled = feline.EnableDisableLighting;
                         lblLightingSyncWithSystem.IsDisabled = feline.EnableDisableLighting;
                         m_SdBrightness.ControlBar.Enabled = !feline.EnableDisableLighting;//滑桿
-                        for (int i = 0; i < 24; i++)
+                        for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
                         {
                             lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
                         }
@@ -435,7 +435,7 @@ namespace App
           }
 
             //singe 24color
-          for (int i = 0; i < 24; i++)
+          for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
           {
             string temp = string.Format("Color{0}", (i + 1).ToString());
             if (element.GetAttribute("Name") == temp)
@@ -574,7 +574,7 @@ namespace App
           lblLightingLightingEffect.IsDisabled = feline.EnableDisableLighting;
           lblLightingSyncWithSystem.IsDisabled = feline.EnableDisableLighting;
           m_SdBrightness.ControlBar.Enabled = !feline.EnableDisableLighting;//滑桿
-          for (int i = 0; i < 24; i++)
+          for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
           {
             lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
           }
@@ -753,7 +753,7 @@ namespace App
       App.Struct.LightingData ld = modeData.lightData;
       // Colour is applied from whichever swatch is checked. Only one is normally checked, so at
       // most one colour is painted per click.
-      for (int i = 0; i < 24; i++)
+      for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
       {
         if (ld.LightingColorRectCheck[i] == true)
         {
@@ -780,7 +780,7 @@ namespace App
     private void lblLightingButtonRegion_Click(object sender, EventArgs e)
     {
       App.Struct.LightingData ld = modeData.lightData;
-      for (int i = 0; i < 24; i++)
+      for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)
       {
         if (ld.LightingColorRectCheck[i] == true)
         {
@@ -1053,7 +1053,7 @@ namespace App
           // A click without a drag gives a zero-size box and changes nothing.
           if(rectNew.Width != 0 && rectNew.Height != 0)
           {
-            for (int i = 0; i < 24; i++)//专属颜色
+            for (int i = 0; i < CommDefine.COLOR_DEFAULT_NUM; i++)//专属颜色
             {
               if (ld.LightingColorRectCheck[i] == true)
               {
