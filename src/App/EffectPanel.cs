@@ -1011,7 +1011,7 @@ namespace App
 		BitmapEdit m_btnDuration = new BitmapEdit();
 		BitmapBtn m_btnLeft = new BitmapBtn();
 		BitmapBtn m_btnRight = new BitmapBtn();
-		BitmapBtn[] m_BtnColor = new BitmapBtn[24];
+		BitmapBtn[] m_BtnColor = new BitmapBtn[CommDefine.COLOR_DEFAULT_NUM];
 		BitmapBtn m_btnCtlAdd = new BitmapBtn();
 		BitmapBtn m_btnCtlSub = new BitmapBtn();
 
