@@ -950,8 +950,7 @@ namespace App
       for (int j = 0; j < tempManage.fileList.Count; j++)
       {
         Struct.EffectItem effItem = new Struct.EffectItem();
-        string effLoopName = (string)tempManage.fileList[j];
-        effItem.name = effLoopName;
+        effItem.name = (string)tempManage.fileList[j];
         effItem.kind = kind;
         listbox.Items.Add(effItem);
         if ((selItem != null) && (effItem.kind == selItem.kind) && (effItem.name == selItem.name))
