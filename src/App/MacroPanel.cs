@@ -97,7 +97,7 @@ private bool SetMacroDelChange(BtnKey[] btnArr, bool bIsText, string name)
 	System.Type keyType = bIsText ? typeof(TextKey) : typeof(MacroKey);
 	int num = btnArr.Length;
 	for (int i = 0; i < num; i++) {
-		BtnKey btnkey = (BtnKey)btnArr[i];
+		BtnKey btnkey = btnArr[i];
 		Type type = btnkey.GetType();
 		if (type == keyType) {// タイプで判定.
 			if (bIsText) {
@@ -145,7 +145,7 @@ private bool SetMacroRenameChange(BtnKey[] btnArr, bool bIsText, string oldName,
 	int num = btnArr.Length;
 	for (int i = 0; i < num; i++)
 	{
-		BtnKey btnkey = (BtnKey)btnArr[i];
+		BtnKey btnkey = btnArr[i];
 		Type type = btnkey.GetType();
 		if (type == keyType)
 		{// タイプで判定.
