@@ -921,8 +921,7 @@ namespace App
 					}
 				}
 
-				bool bEqCycle = false;
-				bEqCycle = (clickBtn == m_btnCycle)?true:false;
+				bool bEqCycle = (clickBtn == m_btnCycle);
 
 				m_btnLeft.Visible = bEqCycle;
 				m_btnRight.Visible = bEqCycle;

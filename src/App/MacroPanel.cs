@@ -1356,7 +1356,7 @@ private void ProcessKBHookKey(IntPtr wParam, IntPtr lParam)
 	if ((state & 0x80) > 0 || (state & 0x81) > 0 || state == 0 || (state & 0x01) > 0)
 	{
 		macroStep.map = vkCode;
-		macroStep.IsKeyUp = (state == 0x80 || state == 0x81) ? true : false;
+		macroStep.IsKeyUp = (state == 0x80 || state == 0x81);
 	}
 
 
