@@ -1604,11 +1604,11 @@ protected override void WndProc(ref Message m)
 {
     // The hook posts its events to this panel's handle as custom messages 1034 (keyboard) and 5121
     // (mouse). Each kind is taken only when its IsRecord flag is set.
-    if (m.Msg == 1034 && IsRecordKeys)
+    if (m.Msg == KBHook.WM_KEYSTROKE && IsRecordKeys)
     {
         this.ProcessKBHookKey(m.WParam, m.LParam);
         
-    } else if (m.Msg == 5121 && IsRecordMouseKeys) {
+    } else if (m.Msg == KBHook.WM_MOUSESTROKE && IsRecordMouseKeys) {
 		this.ProcessMSHookKey(m.WParam, m.LParam);
     }
 
