@@ -1508,38 +1508,38 @@ private void ProcessMSHookKey(IntPtr wParam, IntPtr lParam)
 	// 0xF5.
 	switch (iMouseMsg)
 	{
-		case 0x0201:
+		case KBHook.WM_LBUTTONDOWN:
 			macroStep.map = 0xF0;
 			macroStep.IsKeyUp = false;
 			break;
-		case 0x0202:
+		case KBHook.WM_LBUTTONUP:
 			macroStep.map = 0xF0;
 			macroStep.IsKeyUp = true;
 			break;
-		case 0x0204:
+		case KBHook.WM_RBUTTONDOWN:
 			macroStep.map = 0xF1;
 			macroStep.IsKeyUp = false;
 			break;
-		case 0x0205:
+		case KBHook.WM_RBUTTONUP:
 			macroStep.map = 0xF1;
 			macroStep.IsKeyUp = true;
 			break;
-		case 0x0207:
+		case KBHook.WM_MBUTTONDOWN:
 			macroStep.map = 0xF2;
 			macroStep.IsKeyUp = false;
 			break;
-		case 0x0208:
+		case KBHook.WM_MBUTTONUP:
 			macroStep.map = 0xF2;
 			macroStep.IsKeyUp = true;
 			break;
-		case 0x020A:
+		case KBHook.WM_MOUSEWHEEL:
 			macroStep.map = 0xF3;
 			// The wheel is stored as map 0xF3, and IsKeyUp carries its direction: mousedata above
 			// 119 counts as "up".
 			macroStep.IsKeyUp = ((mousedata -= 119) > 0);
 			break;
-		case 0x020B:
-			if (mousedata == 1)
+		case KBHook.WM_XBUTTONDOWN:
+			if (mousedata == KBHook.XBUTTON1)
 			{
 				macroStep.map = 0xF4;
 			}
@@ -1549,8 +1549,8 @@ private void ProcessMSHookKey(IntPtr wParam, IntPtr lParam)
 			}
 			macroStep.IsKeyUp = false;
 			break;
-		case 0x020C:
-			if (mousedata == 1)
+		case KBHook.WM_XBUTTONUP:
+			if (mousedata == KBHook.XBUTTON1)
 			{
 				macroStep.map = 0xF4;
 			}
