@@ -492,7 +492,7 @@ private void LoadSkin()
 	m_BtnDelayEdit.InitBtn(btnInfo, "BTN_DELAY_EDIT");
 	m_BtnDelayEdit.txtEdit.KeyPress += new KeyPressEventHandler(EditRestrict.NumberKeyPress);
 	m_BtnDelayEdit.txtEdit.MaxLength = 5;
-	m_BtnDelayEdit.SetMinToMaxNumber(1, 65535);
+	m_BtnDelayEdit.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 	
 	m_BtnDelayEdit.txtEdit.TextAlign = HorizontalAlignment.Right;
 	m_BtnDelayEdit.txtEdit.TextChanged += OnEditTextChanged;
@@ -974,8 +974,8 @@ private System.Windows.Forms.ListBox m_macroList;
 MacroStep lastStepKey;
 
 private Stopwatch stopWatch = new Stopwatch();
-private int maxEventNum = 64;
-private int defaultDelayTime = 2;
+private int maxEventNum = CommDefine.MAX_KEYBOARD_EVENTS;
+private int defaultDelayTime = CommDefine.DEFAULT_DELAY_TIME;
 public enum RecordDelayTypes
 {
 	RecordDelay = 0,
@@ -986,7 +986,7 @@ public enum RecordDelayTypes
 public RecordDelayTypes RecordDelayType;
 
 
-private int baseDelayTime = 10;
+private int baseDelayTime = CommDefine.DELAY_BASE_TIME;
 
 private MacroEditRec m_editRec;
 private TextBox m_eventEdit = new TextBox();
@@ -1792,7 +1792,7 @@ public class MacroListBox : ListBox
 
    public string StrDelay { get; set; }
 
-	private int baseDelayTime = 10;
+	private int baseDelayTime = CommDefine.DELAY_BASE_TIME;
 	public int BaseDelayTime
 	{
 		get { return baseDelayTime; }
@@ -1957,7 +1957,7 @@ private class InsertTool
         m_BtnDuration.InitBtn(btnInfo, "BTN_DURATION");
         m_BtnDuration.txtEdit.KeyPress += EditRestrict.NumberKeyPress;
 		m_BtnDuration.txtEdit.MaxLength = 5;
-        m_BtnDuration.SetMinToMaxNumber(1, 65535);
+        m_BtnDuration.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 		m_BtnDuration.txtEdit.TextAlign = HorizontalAlignment.Right;
 
         m_Keybmp = bmp = GARREVEX.PublicObj.GetImageFile("root/MACRO_INSERT_KEY/NORMAL", skinSet, strLang + "Skins\\");
@@ -1977,7 +1977,7 @@ private class InsertTool
         m_BtnDelayKind[2].InitBtn(btnInfo, "BTN_DELAY_NO");
         m_BtnDelayEdit.InitBtn(btnInfo, "BTN_DELAY_EDIT");
         m_BtnDelayEdit.txtEdit.MaxLength = 5;
-		m_BtnDelayEdit.SetMinToMaxNumber(1, 65535);
+		m_BtnDelayEdit.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 		m_BtnDelayEdit.txtEdit.TextAlign = HorizontalAlignment.Right;
 		m_BtnDelayEdit.txtEdit.TextChanged += OnEditTextChanged;
 		m_BtnRecord.InitBtn(btnInfo, "BTN_RECORD");
