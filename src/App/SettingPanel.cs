@@ -172,7 +172,7 @@ namespace App
                 bmpFrmNormal,
                 bmpFrmNormal,
                 bmpFrmNormal,
-                bmpFrmNormal, (Bitmap)null);
+                bmpFrmNormal, null);
 
             // The slider head is a child button of its slider, so its parent is the slider and not
             // the panel.
@@ -198,7 +198,7 @@ namespace App
                 bmpFrmNormal,
                 bmpFrmNormal,
                 bmpFrmNormal,
-                bmpFrmNormal, (Bitmap)null);
+                bmpFrmNormal, null);
 
             info.xmlNode = doc.SelectSingleNode("root/SLIDER_HEAD");
             info.parent = m_SdScrollSpeed;
@@ -220,7 +220,7 @@ namespace App
                 bmpFrmNormal,
                 bmpFrmNormal,
                 bmpFrmNormal,
-                bmpFrmNormal, (Bitmap)null);
+                bmpFrmNormal, null);
 
             info.xmlNode = doc.SelectSingleNode("root/SLIDER_HEAD");
             info.parent = m_SdPointerPrecision;
@@ -242,7 +242,7 @@ namespace App
                 bmpFrmNormal,
                 bmpFrmNormal,
                 bmpFrmNormal,
-                bmpFrmNormal, (Bitmap)null);
+                bmpFrmNormal, null);
 
             info.xmlNode = doc.SelectSingleNode("root/SLIDER_HEAD");
             info.parent = m_SdLiftOff;
