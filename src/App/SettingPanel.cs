@@ -661,7 +661,7 @@ namespace App
                     tb.Text = feline.GetXmlChildNodeValueStr(childNode, "Text");
                     int align = feline.GetXmlChildNodeValueInt(childNode, "TextAlign");
                     // The XML value is cast straight to HorizontalAlignment, where 0 means Left.
-                    tb.TextAlign = (HorizontalAlignment)(align == 0 ? 0 : align);
+                    tb.TextAlign = (HorizontalAlignment)align;
                     tb.Font = new Font(this.Font.Name,
                         feline.GetXmlChildNodeValueInt(childNode, "Font/Size"),
                         (FontStyle)feline.GetXmlChildNodeValueInt(childNode, "Font/Style"));
