@@ -24,7 +24,7 @@ namespace App
         /// Local copy of which stage is the current one. It is kept equal to StageCheck in the
         /// settings data whenever the current stage changes.
         /// </summary>
-        Boolean[] SettingStageCheck = new Boolean[5];
+        Boolean[] SettingStageCheck = new Boolean[CommDefine.DPI_STAGE];
 
         ToolTip toolTip1 = new ToolTip();
   
@@ -44,12 +44,12 @@ namespace App
         Bitmap bmpFrmNormal;
         Bitmap bmpFrmOver;
 
-        FelineLabel[] lblSettingStage = new FelineLabel[5];
-        FelineLabel[] lblSettingStageX = new FelineLabel[5];
-        FelineLabel[] lblSettingStageY = new FelineLabel[5];
-        FelineLabel[] lblSettingStageMask = new FelineLabel[5];
-        TextBox[] txtSettingStageX = new TextBox[5];
-        TextBox[] txtSettingStageY = new TextBox[5];
+        FelineLabel[] lblSettingStage = new FelineLabel[CommDefine.DPI_STAGE];
+        FelineLabel[] lblSettingStageX = new FelineLabel[CommDefine.DPI_STAGE];
+        FelineLabel[] lblSettingStageY = new FelineLabel[CommDefine.DPI_STAGE];
+        FelineLabel[] lblSettingStageMask = new FelineLabel[CommDefine.DPI_STAGE];
+        TextBox[] txtSettingStageX = new TextBox[CommDefine.DPI_STAGE];
+        TextBox[] txtSettingStageY = new TextBox[CommDefine.DPI_STAGE];
 
        /// <summary>
        /// Read once, when the panel is built. Every handler edits this same object, so the panel
@@ -445,7 +445,7 @@ namespace App
 
                     // All five stage text boxes are filled before any stage is selected.
                     // TxtSettingStageNumber below reads its values from these boxes.
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
                         txtSettingStageX[i].Text = tmp.MouseDPIs[i].DPI_X.ToString();
                         txtSettingStageY[i].Text = tmp.MouseDPIs[i].DPI_Y.ToString();
@@ -562,7 +562,7 @@ namespace App
                     // Stage labels are matched by building the expected names for stages 1 to 5,
                     // for example Stage3Mask, Stage3, StageX3 and StageY3. The names differ, so a
                     // label lands in at most one of these arrays.
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
                         string sName = string.Format("{0}{1}{2}", "Stage", (i + 1).ToString(), "Mask");
 
@@ -577,7 +577,7 @@ namespace App
                         }
                     }
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
                         string sName = string.Format("{0}{1}", "Stage", (i + 1).ToString());
 
@@ -589,7 +589,7 @@ namespace App
                         }
                     }
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
                         string sName = string.Format("{0}{1}", "StageX", (i + 1).ToString());
 
@@ -601,7 +601,7 @@ namespace App
                         }
                     }
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
                         string sName = string.Format("{0}{1}", "StageY", (i + 1).ToString());
 
@@ -695,7 +695,7 @@ namespace App
 
                     System.Xml.XmlElement el = (System.Xml.XmlElement)childNode;
 
-                    for (int j = 0; j < 5; j++)
+                    for (int j = 0; j < CommDefine.DPI_STAGE; j++)
                     {
                         string sName = string.Format("{0}{1}", "StageX", (j + 1).ToString());
 
@@ -714,7 +714,7 @@ namespace App
                         }
                     }
 
-                    for (int j = 0; j < 5; j++)
+                    for (int j = 0; j < CommDefine.DPI_STAGE; j++)
                     {
                         string sName = string.Format("{0}{1}", "StageY", (j + 1).ToString());
 
@@ -818,7 +818,7 @@ namespace App
             {
                 App.Struct.SettingsData tmp = modeData.settingsData;
                 Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
-                for (Int32 i = 0; i < 5; i++)
+                for (Int32 i = 0; i < CommDefine.DPI_STAGE; i++)
                 {
                     // Empty or non-numeric (pasted) boxes are filled with the minimum before
                     // Convert.ToInt32 runs, because converting such a string throws.
@@ -1075,7 +1075,7 @@ namespace App
             {
                 App.Struct.SettingsData tmp = modeData.settingsData;
                 Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
-                for (Int32 i = 0; i < 5; i++)
+                for (Int32 i = 0; i < CommDefine.DPI_STAGE; i++)
                 {
                     if (!Int32.TryParse(txtSettingStageX[i].Text, out _))
                     {
@@ -1133,7 +1133,7 @@ namespace App
         void lblSettingStage_MouseEnter(object sender, EventArgs e)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CommDefine.DPI_STAGE; i++)
             {
                 if(tmp.StageCheck [i])
                 {
@@ -1146,7 +1146,7 @@ namespace App
         void lblSettingStage_MouseLeave(object sender, EventArgs e)
         {
             App.Struct.SettingsData tmp = modeData.settingsData;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < CommDefine.DPI_STAGE; i++)
             {
                 if (tmp.StageCheck[i])
                 {
