@@ -151,7 +151,7 @@ namespace App
 			m_profBK = nor;
 			m_BtnNumbProfSel.InitBtn(btnInfo, "BTN_NUMBER_PROFILE_SEL");
 
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 			{
 				string ctlName = string.Format("BTN_PROFILE_SEL_{0}", (i + 1).ToString());
 				m_BtnSwitchProfSel[i].InitBtn(btnInfo, ctlName);
@@ -689,7 +689,7 @@ namespace App
 			// the device, so the device follows the selection.
 			if (ProfileData.enableProfileSwitch)
 			{
-				for (int index = 0; index < 5; index++)
+				for (int index = 0; index < CommDefine.PROFILE_NUM; index++)
 				{
 					if (Main_Control.g_Setting.profileData.FwProfileSwitchName[index] == profileName)
 						Main_Control.hid.SetProfileID(index);
@@ -769,7 +769,7 @@ namespace App
 						string[] FWSwitchName = Main_Control.g_Setting.profileData.FwProfileSwitchName;
 						if (FWSwitchName.Contains(OldText))
 						{
-							for (int index = 0; index < 5; index++)
+							for (int index = 0; index < CommDefine.PROFILE_NUM; index++)
 							{
 								if (FWSwitchName[index] == OldText)
 								{
@@ -784,7 +784,7 @@ namespace App
 						string[] CurProItem = Main_Control.g_Setting.profileData.CURfwProfileSwitchName;
 						if (CurProItem.Contains(OldText))
 						{
-							for (int index = 0; index < 5; index++)
+							for (int index = 0; index < CommDefine.PROFILE_NUM; index++)
 							{
 								if (CurProItem[index] == OldText)
 								{
@@ -941,7 +941,7 @@ namespace App
 					profileData.AllowProfile = Convert.ToUInt16(name);
 					this.RefreshProfNumbStatus(name);
 					string[] ModFWSwitchName = Main_Control.g_Setting.profileData.CURfwProfileSwitchName;
-					for (int i = 0; i < 5; i++)
+					for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 					{
 						// Slots at or beyond the new count are emptied. For example, choosing 3
 						// clears slots 4 and 5 (indexes 3 and 4).
@@ -958,7 +958,7 @@ namespace App
 			}
 			else
 			{
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 				{
 					if (this.m_menuBtn == this.m_BtnSwitchProfSel[i])
 					{
@@ -1105,7 +1105,7 @@ namespace App
 							if (Main_Control.g_Setting.profileData.CURfwProfileSwitchName.Contains(m_BtnProf.Text))
 							{
 								string[] CurProItem = Main_Control.g_Setting.profileData.CURfwProfileSwitchName;
-								for (int i = 0; i < 5; i++)
+								for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 								{
 									if (CurProItem[i] == m_BtnProf.Text)
 									{
@@ -1156,8 +1156,8 @@ namespace App
 				// 檢查是否已經有設定數值
 				if ((filesCount == 0) || (profileData.AllowProfile == 0))
 				{
-					if (filesCount >= 5)
-						profileData.AllowProfile = 5;
+					if (filesCount >= CommDefine.PROFILE_NUM)
+						profileData.AllowProfile = CommDefine.PROFILE_NUM;
 					else
 						profileData.AllowProfile = filesCount - 1;
 				}
@@ -1170,7 +1170,7 @@ namespace App
 			}
 			else
 			{
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 				{
 					if (m_BtnSwitchProfSel[i] == sender)
 					{
@@ -1205,7 +1205,7 @@ namespace App
 		{
 			this.m_BtnProfEnable.IsSelected = visible;
 			this.m_BtnNumbProfSel.Visible = visible;
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 			{
 				this.m_BtnSwitchProfSel[i].Visible = visible;
 				this.m_BtnSwitchProf[i].Visible = visible;
@@ -1346,7 +1346,7 @@ namespace App
 						Main_Control.g_Setting.profileData.FwProfileName = FWSwitchName[0];
 						// Slots below AllowProfile take their button text, and the rest are
 						// cleared, so the saved list never keeps names beyond the slot count.
-						for (int index = 0; index < 5; index++)
+						for (int index = 0; index < CommDefine.PROFILE_NUM; index++)
 						{
 							if (index < ProfileData.AllowProfile)
 							{
@@ -1471,7 +1471,7 @@ namespace App
 		/// </summary>
 		private void RefreshProfNumbStatus(string text)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < CommDefine.PROFILE_NUM; i++)
 			{
 				if (i + 1 <= Convert.ToUInt16(text))
 				{
