@@ -673,10 +673,10 @@ namespace App
 						// The Interval set below replaces the constructor's 10000, so Elapsed
 						// fires after about 1 s. It runs on a thread-pool thread, not the UI
 						// thread.
-						aTimer = new System.Timers.Timer(10000);
-						aTimer.Elapsed += OnTimedEvent;
-						aTimer.Interval = 1000;
-						aTimer.Enabled = true;
+						m_importTimer = new System.Timers.Timer(10000);
+						m_importTimer.Elapsed += OnTimedEvent;
+						m_importTimer.Interval = 1000;
+						m_importTimer.Enabled = true;
 					}
 
 					Main_Control.g_Setting.RefreshData(new SettingEvent(SettingEvent.MSG_LIST.MSG_REFRESH_EFFECT, sender));
@@ -697,7 +697,7 @@ namespace App
 			// This only clears the flag and stops the timer. No control is touched, so running off
 			// the UI thread is acceptable here.
 			m_bWaitImport = false;
-				aTimer.Enabled = false;
+				m_importTimer.Enabled = false;
 		}
 		
 
@@ -1020,7 +1020,7 @@ namespace App
 		DropDownMenu ddmMenuSelect;				
 		ExtensionMenu m_extensionMenu;
 		ToolTip toolTip1 = new ToolTip();
-		System.Timers.Timer aTimer;
+		System.Timers.Timer m_importTimer;
 		bool m_bWaitImport = false;
 
 		EffectData m_effData = new EffectData();
