@@ -1258,8 +1258,8 @@ private int FindMatchStep(int iIndex) {
 	if (!IsDelay(iIndex) && macroStep.map != 243) {// 遅延又は上下自由以外.
 		// Searching runs downward from a key-down and upward from a key-up, because the partner of
 		// a down comes later and the partner of an up comes earlier.
-		int itCount = macroStep.IsKeyUp ? -1 : 1;
-		number = iIndex + itCount;
+		int iStep = macroStep.IsKeyUp ? -1 : 1;
+		number = iIndex + iStep;
 		while (true) {// 上下検索
 			if (number < 0 || number >= m_macroList.Items.Count) {
 				number = -1;
@@ -1271,7 +1271,7 @@ private int FindMatchStep(int iIndex) {
 			if (macroStepT.map == macroStep.map && macroStepT.IsKeyUp == !macroStep.IsKeyUp) {
 				break;
 			}
-			number += itCount;
+			number += iStep;
 		}
 	}
 
