@@ -562,8 +562,8 @@ public void PutAllSetting(object sender, EventArgs e)
 		if (e is SettingEvent) {
 			DrawingControl.SuspendDrawing(this);
 		
-			ZalleRa mainControl = Main_Control.g_Setting;
-			ModeData currentModeData = mainControl.currentModeData;
+			ZalleRa setting = Main_Control.g_Setting;
+			ModeData currentModeData = setting.currentModeData;
 			SettingEvent se = e as SettingEvent;
 			if (se.Msg == SettingEvent.MSG_LIST.MSG_ALL || se.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_MACRO) {
 				EndEdit();
