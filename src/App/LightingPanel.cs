@@ -26,10 +26,10 @@ namespace App
     private FelineLabel lblLightingSyncWithSystem;
     private FelineLabel lblDisableLighting;
     private FelineLabel lblDisableLighting1;
-    private FelineLabel[] lblLightingButton = new FelineLabel[7];
-    private FelineLabel[] lblLightingButtonRegion = new FelineLabel[7];
+    private FelineLabel[] lblLightingButton = new FelineLabel[CommDefine.mouse_lighting_num];
+    private FelineLabel[] lblLightingButtonRegion = new FelineLabel[CommDefine.mouse_lighting_num];
     private FelineLabel lblLightingButtonMask;
-    private FelineLabel[] lblLightingEffectButton = new FelineLabel[7];
+    private FelineLabel[] lblLightingEffectButton = new FelineLabel[CommDefine.mouse_lighting_num];
     private FelineLabel lblLightingLightingEffectPage;
     private GARREVEX.PngHSliderBar m_SdBrightness = new GARREVEX.PngHSliderBar();
 
@@ -185,7 +185,7 @@ namespace App
                         {
                             lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
                         }
-                        for (int i = 0; i < 7; i++)
+                        for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
                         {
                             lblLightingButton[i].IsDisabled = feline.EnableDisableLighting;
                             lblLightingButtonRegion[i].IsDisabled = feline.EnableDisableLighting;
@@ -211,7 +211,7 @@ namespace App
                         lblLightingButtonMask.Visible = false;
                         lblLightingLightingEffectPage.Visible = false;
 
-                        for (int j = 0; j < 7; j++)
+                        for (int j = 0; j < CommDefine.mouse_lighting_num; j++)
                         {
                             lblLightingEffectButton[j].Visible = false;  
                             lblLightingButtonRegion[j].Visible = false;
@@ -246,7 +246,7 @@ namespace App
                         lblLightingButtonMask.Visible = true;
                         lblLightingLightingEffectPage.Visible = true;
                         int count = 0;
-                        for (int j = 0; j < 7; j++)
+                        for (int j = 0; j < CommDefine.mouse_lighting_num; j++)
                         {
                                 lblLightingEffectButton[j].Visible = true;   
                                 lblLightingButtonRegion[j].Visible = false;  
@@ -329,9 +329,9 @@ namespace App
                         // With no effect on any button, a built-in preview is sent. Buttons 0, 5
                         // and 6 breathe red, green and blue. Buttons 1 to 4 cycle leftward through
                         // the same three colours, both with duration 2.
-                        if (count == 7)
+                        if (count == CommDefine.mouse_lighting_num)
                         {
-                            for (int j = 0; j < 7; j++)
+                            for (int j = 0; j < CommDefine.mouse_lighting_num; j++)
                             {
                                 if (j == 0 || j == 5 || j == 6)
                                 {
@@ -447,7 +447,7 @@ namespace App
           }
 
             //color button
-          for (int i = 0; i < 7; i++)
+          for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
           {
             string temp = string.Format("Button{0}", (i + 1).ToString());
             if (element.GetAttribute("Name") == temp)
@@ -457,7 +457,7 @@ namespace App
             }
           }
 
-          for (int i = 0; i < 7; i++)
+          for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
           {
             string temp = string.Format("ButtonRegion{0}", (i + 1).ToString());
             if (element.GetAttribute("Name") == temp)
@@ -475,7 +475,7 @@ namespace App
           }
 
             //effect button
-          for (int i = 0; i < 7; i++)
+          for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
           {
             string temp = string.Format("EffectButton{0}", (i + 1).ToString());
             if (element.GetAttribute("Name") == temp)
@@ -507,12 +507,12 @@ namespace App
       lblLightingButtonMask.Visible = false;
       lblLightingLightingEffectPage.Visible = false;
 
-      for (int i = 0; i < 7; i++)
+      for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
       {
         lblLightingEffectButton[i].Visible = false;
       }
 
-      for (int i = 0; i < 7; i++)
+      for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
       {
         if (ld.btnColorCheck[i] == true)
         {
@@ -578,7 +578,7 @@ namespace App
           {
             lblLightingColorRect[i].IsDisabled = feline.EnableDisableLighting;
           }
-          for (int i = 0; i < 7; i++)
+          for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
           {
             lblLightingButton[i].IsDisabled = feline.EnableDisableLighting;
             lblLightingButtonRegion[i].IsDisabled = feline.EnableDisableLighting; 
@@ -824,7 +824,7 @@ namespace App
     private void lblLightingButtonRegion_MouseEnter(object sender, EventArgs e)
     {
       App.Struct.LightingData ld = modeData.lightData;
-      for (int i = 0; i < 7; i++)
+      for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
       {
         if (ld.btnColorCheck[i] == true)
         {
@@ -836,7 +836,7 @@ namespace App
     private void lblLightingButtonRegion_MouseLeave(object sender, EventArgs e)
     {
       App.Struct.LightingData ld = modeData.lightData;
-      for (int i = 0; i < 7; i++)
+      for (int i = 0; i < CommDefine.mouse_lighting_num; i++)
       {
         if (ld.btnColorCheck[i] == true)
         {
@@ -855,7 +855,7 @@ namespace App
     {
       // Pixel areas of buttons 0..6 inside the mouse image. Their order must match the
       // lblLightingButtonRegion indices.
-      Rectangle[] rect = new Rectangle[7];
+      Rectangle[] rect = new Rectangle[CommDefine.mouse_lighting_num];
       rect[0] = new Rectangle(151, 135, 80, 77);
       rect[1] = new Rectangle(140, 240, 24, 56);
       rect[2] = new Rectangle(163, 246, 27, 49);
@@ -1056,7 +1056,7 @@ namespace App
             {
               if (ld.LightingColorRectCheck[i] == true)
               {
-                for(int j = 0; j < 7; j++)//滑鼠颜色按钮
+                for(int j = 0; j < CommDefine.mouse_lighting_num; j++)//滑鼠颜色按钮
                 {
                   Rectangle rcEffect = lblLightingEffectButton[j].Bounds;
                   Rectangle rcRegion = lblLightingButtonRegion[j].Bounds;
