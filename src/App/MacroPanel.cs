@@ -491,7 +491,7 @@ private void LoadSkin()
 	m_BtnDelayKind[2].InitBtn(btnInfo, "BTN_DELAY_NO");
 	m_BtnDelayEdit.InitBtn(btnInfo, "BTN_DELAY_EDIT");
 	m_BtnDelayEdit.txtEdit.KeyPress += new KeyPressEventHandler(EditRestrict.NumberKeyPress);
-	m_BtnDelayEdit.txtEdit.MaxLength = 5;
+	m_BtnDelayEdit.txtEdit.MaxLength = CommDefine.DELAY_MAX_LEN;
 	m_BtnDelayEdit.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 	
 	m_BtnDelayEdit.txtEdit.TextAlign = HorizontalAlignment.Right;
@@ -1007,7 +1007,7 @@ public MacroRecord(System.Windows.Forms.ListBox listbox)
     m_eventEdit.Visible = false;
 	m_eventEdit.KeyPress += EditRestrict.NumberKeyPress;
 	m_eventEdit.KeyPress += keyPressEventHandler;
-    m_eventEdit.MaxLength = 5;
+    m_eventEdit.MaxLength = CommDefine.DELAY_MAX_LEN;
     listbox.Controls.Add(m_eventEdit);
 
 	// The single-key editor gives its own MacroRecord an EditListBox, so only the main recorder
@@ -1956,7 +1956,7 @@ private class InsertTool
         m_BtnCancel.InitBtn(btnInfo, "BTN_CANCEL");
         m_BtnDuration.InitBtn(btnInfo, "BTN_DURATION");
         m_BtnDuration.txtEdit.KeyPress += EditRestrict.NumberKeyPress;
-		m_BtnDuration.txtEdit.MaxLength = 5;
+		m_BtnDuration.txtEdit.MaxLength = CommDefine.DELAY_MAX_LEN;
         m_BtnDuration.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 		m_BtnDuration.txtEdit.TextAlign = HorizontalAlignment.Right;
 
@@ -1976,7 +1976,7 @@ private class InsertTool
         m_BtnDelayKind[1].InitBtn(btnInfo, "BTN_DELAY_DEF");
         m_BtnDelayKind[2].InitBtn(btnInfo, "BTN_DELAY_NO");
         m_BtnDelayEdit.InitBtn(btnInfo, "BTN_DELAY_EDIT");
-        m_BtnDelayEdit.txtEdit.MaxLength = 5;
+        m_BtnDelayEdit.txtEdit.MaxLength = CommDefine.DELAY_MAX_LEN;
 		m_BtnDelayEdit.SetMinToMaxNumber(CommDefine.MIN_DELAY_TIME, CommDefine.MAX_DELAY_TIME);
 		m_BtnDelayEdit.txtEdit.TextAlign = HorizontalAlignment.Right;
 		m_BtnDelayEdit.txtEdit.TextChanged += OnEditTextChanged;
