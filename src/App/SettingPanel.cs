@@ -263,14 +263,14 @@ namespace App
         /// </summary>
         void OnSliderMove(Object sender, Int32 iValue, Int32 iValueLower)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
             // CurrentDPIStage is used as an index from 0 to 4 into the five text boxes and
             // MouseDPIs.
-            byte Index = (byte)(tmp.CurrentDPIStage);
+            byte Index = (byte)(settings.CurrentDPIStage);
             txtSettingStageX[Index].Text = iValue.ToString("");
             txtSettingStageY[Index].Text = iValueLower.ToString("");
-            tmp.MouseDPIs[Index].DPI_X = iValue;
-            tmp.MouseDPIs[Index].DPI_Y = iValueLower;
+            settings.MouseDPIs[Index].DPI_X = iValue;
+            settings.MouseDPIs[Index].DPI_Y = iValueLower;
             modeData.Save();
         }
 
@@ -280,25 +280,25 @@ namespace App
         /// </summary>
         void DoubleClick_OnSliderMove(Object sender, Int32 iValue)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
             // Convert.ToByte throws above 255. The slider range of 1 to 11 keeps the value inside
             // that limit.
-            tmp.doubleClick = Convert.ToByte(iValue);
+            settings.doubleClick = Convert.ToByte(iValue);
             toolTip1.SetToolTip(this.m_SdDoubleClick, iValue.ToString());
             toolTip1.SetToolTip(m_SdDoubleClick.ControlBar, iValue.ToString());
-            Main_Control.hid.SetOSDoubleClick(tmp.doubleClick);
+            Main_Control.hid.SetOSDoubleClick(settings.doubleClick);
             modeData.Save();
         }
 
         void ScrollSpeed_OnSliderMove(Object sender, Int32 iValue)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.scrollSpeed = Convert.ToByte(iValue);
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.scrollSpeed = Convert.ToByte(iValue);
             toolTip1.SetToolTip(this.m_SdScrollSpeed, iValue.ToString());
             toolTip1.SetToolTip(m_SdScrollSpeed.ControlBar, iValue.ToString());
             // The system scroll setting needs both values: the speed and whether scrolling goes by
             // page.
-            Main_Control.hid.SetOSWheelScrollSpeed(tmp.scrollSpeed, tmp.enablePerpage);
+            Main_Control.hid.SetOSWheelScrollSpeed(settings.scrollSpeed, settings.enablePerpage);
             modeData.Save();
         }
 
@@ -308,8 +308,8 @@ namespace App
         /// </summary>
         void LiftOff_OnSliderMove(Object sender, Int32 iValue)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.liftOff = Convert.ToByte(iValue);
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.liftOff = Convert.ToByte(iValue);
             toolTip1.SetToolTip(this.m_SdLiftOff, iValue.ToString());
             toolTip1.SetToolTip(m_SdLiftOff.ControlBar, iValue.ToString());
             modeData.Save();
@@ -317,13 +317,13 @@ namespace App
 
         void PointerPrecision_OnSliderMove(Object sender, Int32 iValue)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.pointerPrecision = Convert.ToByte(iValue);
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.pointerPrecision = Convert.ToByte(iValue);
             toolTip1.SetToolTip(this.m_SdPointerPrecision, iValue.ToString());
             toolTip1.SetToolTip(m_SdPointerPrecision.ControlBar, iValue.ToString());
             // Pointer speed is sent together with the enhance-precision flag, because the system
             // call takes both.
-            Main_Control.hid.SetOSPointerSpeed(tmp.pointerPrecision, tmp.enablePointerPrecision);
+            Main_Control.hid.SetOSPointerSpeed(settings.pointerPrecision, settings.enablePointerPrecision);
             modeData.Save();
         }
 
@@ -342,7 +342,7 @@ namespace App
                 return;
             }
 
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
            
             if (e is SettingEvent)
             {
@@ -351,34 +351,34 @@ namespace App
                 if (se.Msg == SettingEvent.MSG_LIST.MSG_NULL || se.Msg == SettingEvent.MSG_LIST.MSG_REFRESH_SETTING)
                 {
                     //set value and disable/Enable 
-                    m_SdDoubleClick.Value = tmp.doubleClick;
-                    toolTip1.SetToolTip(this.m_SdDoubleClick, tmp.doubleClick.ToString());
-                    toolTip1.SetToolTip(m_SdDoubleClick.ControlBar, tmp.doubleClick.ToString());
-                    Main_Control.hid.SetOSDoubleClick(tmp.doubleClick);
+                    m_SdDoubleClick.Value = settings.doubleClick;
+                    toolTip1.SetToolTip(this.m_SdDoubleClick, settings.doubleClick.ToString());
+                    toolTip1.SetToolTip(m_SdDoubleClick.ControlBar, settings.doubleClick.ToString());
+                    Main_Control.hid.SetOSDoubleClick(settings.doubleClick);
 
-                    m_SdScrollSpeed.Value = tmp.scrollSpeed;
-                    toolTip1.SetToolTip(this.m_SdScrollSpeed, tmp.scrollSpeed.ToString());
-                    toolTip1.SetToolTip(m_SdScrollSpeed.ControlBar, tmp.scrollSpeed.ToString());
-                    lblSettingPerPage.IsSelected = tmp.enablePerpage;
-                    Main_Control.hid.SetOSWheelScrollSpeed(tmp.scrollSpeed, tmp.enablePerpage);
+                    m_SdScrollSpeed.Value = settings.scrollSpeed;
+                    toolTip1.SetToolTip(this.m_SdScrollSpeed, settings.scrollSpeed.ToString());
+                    toolTip1.SetToolTip(m_SdScrollSpeed.ControlBar, settings.scrollSpeed.ToString());
+                    lblSettingPerPage.IsSelected = settings.enablePerpage;
+                    Main_Control.hid.SetOSWheelScrollSpeed(settings.scrollSpeed, settings.enablePerpage);
 
                     // Stored values above the slider maximum of 10 are clamped, and the clamped
                     // value is written back into the settings.
-                    if(tmp.liftOff>10)
+                    if(settings.liftOff>10)
                     {
-                        tmp.liftOff = 10;
+                        settings.liftOff = 10;
                     }
 
-                    m_SdLiftOff.Value = tmp.liftOff;
-                    toolTip1.SetToolTip(this.m_SdLiftOff, tmp.liftOff.ToString());
-                    toolTip1.SetToolTip(m_SdLiftOff.ControlBar, tmp.liftOff.ToString());
+                    m_SdLiftOff.Value = settings.liftOff;
+                    toolTip1.SetToolTip(this.m_SdLiftOff, settings.liftOff.ToString());
+                    toolTip1.SetToolTip(m_SdLiftOff.ControlBar, settings.liftOff.ToString());
 
 
-                    lblSettingLiftOn.IsSelected = tmp.enablelifton;
+                    lblSettingLiftOn.IsSelected = settings.enablelifton;
 
                     // The change button is only enabled and shown as selected while lift-on is on.
                     // This mirrors lblSettingLiftOn_Click.
-                    if (tmp.enablelifton)
+                    if (settings.enablelifton)
                     {
                         m_LiftOnChange.IsDisabled = false;
                         m_LiftOnChange.IsSelected = true;
@@ -388,16 +388,16 @@ namespace App
                         m_LiftOnChange.IsDisabled = true;
                     }
 
-                    m_SdPointerPrecision.Value = tmp.pointerPrecision;
-                    toolTip1.SetToolTip(this.m_SdPointerPrecision, tmp.pointerPrecision.ToString());
-                    toolTip1.SetToolTip(m_SdPointerPrecision.ControlBar, tmp.pointerPrecision.ToString());
-                    lblSettingPointerPrecision.IsSelected = tmp.enablePointerPrecision;
+                    m_SdPointerPrecision.Value = settings.pointerPrecision;
+                    toolTip1.SetToolTip(this.m_SdPointerPrecision, settings.pointerPrecision.ToString());
+                    toolTip1.SetToolTip(m_SdPointerPrecision.ControlBar, settings.pointerPrecision.ToString());
+                    lblSettingPointerPrecision.IsSelected = settings.enablePointerPrecision;
                     
-                    Main_Control.hid.SetOSPointerSpeed(tmp.pointerPrecision, tmp.enablePointerPrecision);
+                    Main_Control.hid.SetOSPointerSpeed(settings.pointerPrecision, settings.enablePointerPrecision);
                     // Matches on the enum member name. Renaming a POLLING_RATE member would leave
                     // every rate label unchanged. Any value not listed also leaves them as they
                     // are.
-                    switch (tmp.pollingRate.ToString())
+                    switch (settings.pollingRate.ToString())
                     {
                         case "RATE_125HZ":
                             lblSetting125Hz.IsSelected=true;
@@ -429,9 +429,9 @@ namespace App
 
                     // The XY checkbox, the slider mode and feline all have to agree. The slider
                     // shows two heads only while XY is enabled.
-                    lblSettingEnableXYSensitivity.IsSelected = tmp.enableXY;
-                    sldSettingSensitivitySlider.DoubleSlider = tmp.enableXY;
-                    feline.EnableXYSensitivity = tmp.enableXY;
+                    lblSettingEnableXYSensitivity.IsSelected = settings.enableXY;
+                    sldSettingSensitivitySlider.DoubleSlider = settings.enableXY;
+                    feline.EnableXYSensitivity = settings.enableXY;
 
                     if (lblSettingEnableXYSensitivity.IsSelected)
                     {
@@ -447,23 +447,23 @@ namespace App
                     // TxtSettingStageNumber below reads its values from these boxes.
                     for (int i = 0; i < CommDefine.DPI_STAGE; i++)
                     {
-                        txtSettingStageX[i].Text = tmp.MouseDPIs[i].DPI_X.ToString();
-                        txtSettingStageY[i].Text = tmp.MouseDPIs[i].DPI_Y.ToString();
+                        txtSettingStageX[i].Text = settings.MouseDPIs[i].DPI_X.ToString();
+                        txtSettingStageY[i].Text = settings.MouseDPIs[i].DPI_Y.ToString();
                     }
 
                     // AllowDPIStage is the stage count minus 1. For example, 2 selects drop-down
                     // item "3" and shows "3" on the label.
-                    Byte sIndex = (byte)tmp.AllowDPIStage;
+                    Byte sIndex = (byte)settings.AllowDPIStage;
                     ddmSettingNumberOfStage.SelectedItemIndex = sIndex;
                     lblSettingNumberOfStage.Text = (sIndex + 1).ToString();
                     ChangeImglblSettingStage(sIndex);
 
                     //DPI
-                    Byte sCurIndex = (byte)tmp.CurrentDPIStage;
+                    Byte sCurIndex = (byte)settings.CurrentDPIStage;
                      // Marks the stored current stage as checked. ChangeCurDPIStage then clears
                      // every other stage.
-                     tmp.StageCheck[sCurIndex] = true;
-                    SettingStageCheck[sCurIndex] = tmp.StageCheck[sCurIndex];
+                     settings.StageCheck[sCurIndex] = true;
+                    SettingStageCheck[sCurIndex] = settings.StageCheck[sCurIndex];
                     ChangeCurDPIStage(sCurIndex);
                     // In single-slider mode this also sets Y equal to X for the current stage.
                     UpdateDpiComponents(sCurIndex);
@@ -772,14 +772,14 @@ namespace App
         /// </summary>
         void lblSettingEnableXYSensitivity_Click(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.enableXY = !tmp.enableXY;
-            feline.EnableXYSensitivity = tmp.enableXY;
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.enableXY = !settings.enableXY;
+            feline.EnableXYSensitivity = settings.enableXY;
 
-            lblSettingEnableXYSensitivity.IsSelected = tmp.enableXY;
-            sldSettingSensitivitySlider.DoubleSlider = tmp.enableXY;
+            lblSettingEnableXYSensitivity.IsSelected = settings.enableXY;
+            sldSettingSensitivitySlider.DoubleSlider = settings.enableXY;
 
-            if (tmp.enableXY)
+            if (settings.enableXY)
             {
                 sldSettingSensitivitySlider.BackgroundImage = lblSettingSensitivitySliderChange.BmpDisable;
             }
@@ -790,7 +790,7 @@ namespace App
 
             // The slider is then reloaded from the current stage's text boxes, so it shows both
             // values in the new mode.
-            TxtSettingStageNumber((byte)(tmp.CurrentDPIStage));
+            TxtSettingStageNumber((byte)(settings.CurrentDPIStage));
             modeData.Save();
         }
 
@@ -816,8 +816,8 @@ namespace App
             // flag is then cleared so later clicks do nothing.
             if (btxtkeypress == true)
             {
-                App.Struct.SettingsData tmp = modeData.settingsData;
-                Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
+                App.Struct.SettingsData settings = modeData.settingsData;
+                Byte CurDPIStage = (byte)(settings.CurrentDPIStage);
                 for (Int32 i = 0; i < CommDefine.DPI_STAGE; i++)
                 {
                     // Empty or non-numeric (pasted) boxes are filled with the minimum before
@@ -852,14 +852,14 @@ namespace App
                         txtSettingStageY[i].Text = m_iMaxNum.ToString();
                     }
 
-                    tmp.MouseDPIs[i].DPI_X = Convert.ToInt32(txtSettingStageX[i].Text);
-                    tmp.MouseDPIs[i].DPI_Y = Convert.ToInt32(txtSettingStageY[i].Text);
+                    settings.MouseDPIs[i].DPI_X = Convert.ToInt32(txtSettingStageX[i].Text);
+                    settings.MouseDPIs[i].DPI_Y = Convert.ToInt32(txtSettingStageY[i].Text);
 
                     // Only the current stage also updates the slider, because the slider shows
                     // that stage alone.
                     if (CurDPIStage == i )
                     {
-                        UpdateDpiComponents((byte)(tmp.CurrentDPIStage));
+                        UpdateDpiComponents((byte)(settings.CurrentDPIStage));
                     }
                 }
                 Refresh();
@@ -878,14 +878,14 @@ namespace App
             ddmSettingNumberOfStage.Visible = false;
             lblSettingNumberOfStage.Text = ddmSettingNumberOfStage.SelectedItemCaption;
 
-            App.Struct.SettingsData tmp = modeData.settingsData; 
-            tmp.AllowDPIStage = (MouseDPIStageTypes)ddmSettingNumberOfStage.SelectedItemIndex;
+            App.Struct.SettingsData settings = modeData.settingsData; 
+            settings.AllowDPIStage = (MouseDPIStageTypes)ddmSettingNumberOfStage.SelectedItemIndex;
 
-            if (tmp.CurrentDPIStage > tmp.AllowDPIStage)
+            if (settings.CurrentDPIStage > settings.AllowDPIStage)
             {
-                tmp.CurrentDPIStage = tmp.AllowDPIStage;
+                settings.CurrentDPIStage = settings.AllowDPIStage;
 
-                Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
+                Byte CurDPIStage = (byte)(settings.CurrentDPIStage);
                 ChangeCurDPIStage(CurDPIStage);
                 UpdateDpiComponents(CurDPIStage);
                 TxtSettingStageNumber(CurDPIStage);
@@ -893,7 +893,7 @@ namespace App
 
 
             // Updates the grey masks for the new stage count.
-            ChangeImglblSettingStage((byte)tmp.AllowDPIStage);
+            ChangeImglblSettingStage((byte)settings.AllowDPIStage);
             modeData.Save();
             this.Refresh();
 
@@ -905,10 +905,10 @@ namespace App
         /// </summary>
         void lblSettingLiftOn_Click(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.enablelifton = !tmp.enablelifton;
-            lblSettingLiftOn.IsSelected = tmp.enablelifton;
-            if (tmp.enablelifton)
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.enablelifton = !settings.enablelifton;
+            lblSettingLiftOn.IsSelected = settings.enablelifton;
+            if (settings.enablelifton)
             {
                 m_LiftOnChange.IsDisabled = false;
                 m_LiftOnChange.IsSelected = true;
@@ -928,11 +928,11 @@ namespace App
         /// </summary>
         void lblSettingPointerPrecision_Click(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.enablePointerPrecision = !tmp.enablePointerPrecision;
-            lblSettingPointerPrecision.IsSelected = tmp.enablePointerPrecision;
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.enablePointerPrecision = !settings.enablePointerPrecision;
+            lblSettingPointerPrecision.IsSelected = settings.enablePointerPrecision;
 
-            Main_Control.hid.SetOSPointerSpeed(tmp.pointerPrecision, tmp.enablePointerPrecision);
+            Main_Control.hid.SetOSPointerSpeed(settings.pointerPrecision, settings.enablePointerPrecision);
 
             modeData.Save();
         }
@@ -943,11 +943,11 @@ namespace App
         /// </summary>
         void lblSettingPerPage_Click(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            tmp.enablePerpage = !tmp.enablePerpage;
-            lblSettingPerPage.IsSelected = tmp.enablePerpage;
+            App.Struct.SettingsData settings = modeData.settingsData;
+            settings.enablePerpage = !settings.enablePerpage;
+            lblSettingPerPage.IsSelected = settings.enablePerpage;
 
-            Main_Control.hid.SetOSWheelScrollSpeed(tmp.scrollSpeed, tmp.enablePerpage);
+            Main_Control.hid.SetOSWheelScrollSpeed(settings.scrollSpeed, settings.enablePerpage);
 
             modeData.Save();
         }
@@ -959,12 +959,12 @@ namespace App
         void lblSettingPollingRate_Click(object sender, EventArgs e)
         {
             FelineLabel lbl = (FelineLabel)sender;
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
 
             switch (lbl.Name)
             {
                 case "125Hz":
-                    tmp.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_125HZ;
+                    settings.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_125HZ;
 
                     lblSetting125Hz.IsSelected = true;
 
@@ -973,7 +973,7 @@ namespace App
                     lblSetting1000Hz.IsSelected = false;
                     break;
                 case "250Hz":
-                    tmp.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_250HZ;
+                    settings.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_250HZ;
 
                     lblSetting250Hz.IsSelected = true;
 
@@ -982,7 +982,7 @@ namespace App
                     lblSetting1000Hz.IsSelected = false;
                     break;
                 case "500Hz":
-                    tmp.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_500HZ;
+                    settings.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_500HZ;
 
                     lblSetting500Hz.IsSelected = true;
 
@@ -991,7 +991,7 @@ namespace App
                     lblSetting1000Hz.IsSelected = false;
                     break;
                 case "1000Hz":
-                    tmp.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_1000HZ;
+                    settings.pollingRate = App.Struct.SettingsData.POLLING_RATE.RATE_1000HZ;
 
                     lblSetting1000Hz.IsSelected = true;
 
@@ -1016,8 +1016,8 @@ namespace App
             {
                 if (fl == flb)
                 {
-                    App.Struct.SettingsData tmp = modeData.settingsData;
-                    tmp.CurrentDPIStage = (MouseDPIStageTypes)(iIndex);
+                    App.Struct.SettingsData settings = modeData.settingsData;
+                    settings.CurrentDPIStage = (MouseDPIStageTypes)(iIndex);
                     ChangeCurDPIStage(iIndex);
                     UpdateDpiComponents(iIndex);
                     TxtSettingStageNumber(iIndex);
@@ -1038,18 +1038,18 @@ namespace App
         /// </summary>
         void UpdateDpiComponents(int dpiIndex)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
-            if (tmp.enableXY)
+            App.Struct.SettingsData settings = modeData.settingsData;
+            if (settings.enableXY)
             {
-                sldSettingSensitivitySlider.ValueUpper = tmp.MouseDPIs[dpiIndex].DPI_X;
-                sldSettingSensitivitySlider.ValueLower = tmp.MouseDPIs[dpiIndex].DPI_Y;
+                sldSettingSensitivitySlider.ValueUpper = settings.MouseDPIs[dpiIndex].DPI_X;
+                sldSettingSensitivitySlider.ValueLower = settings.MouseDPIs[dpiIndex].DPI_Y;
             }
             else
             {
-                sldSettingSensitivitySlider.Value = tmp.MouseDPIs[dpiIndex].DPI_X;
-                tmp.MouseDPIs[dpiIndex].DPI_Y = tmp.MouseDPIs[dpiIndex].DPI_X;
-                txtSettingStageX[dpiIndex].Text = tmp.MouseDPIs[dpiIndex].DPI_X.ToString();
-                    txtSettingStageY[dpiIndex].Text = tmp.MouseDPIs[dpiIndex].DPI_Y.ToString();
+                sldSettingSensitivitySlider.Value = settings.MouseDPIs[dpiIndex].DPI_X;
+                settings.MouseDPIs[dpiIndex].DPI_Y = settings.MouseDPIs[dpiIndex].DPI_X;
+                txtSettingStageX[dpiIndex].Text = settings.MouseDPIs[dpiIndex].DPI_X.ToString();
+                    txtSettingStageY[dpiIndex].Text = settings.MouseDPIs[dpiIndex].DPI_Y.ToString();
             }
             
         }
@@ -1073,8 +1073,8 @@ namespace App
             // next click commits the values again.
             if (e.KeyChar == (char)Keys.Enter)
             {
-                App.Struct.SettingsData tmp = modeData.settingsData;
-                Byte CurDPIStage = (byte)(tmp.CurrentDPIStage);
+                App.Struct.SettingsData settings = modeData.settingsData;
+                Byte CurDPIStage = (byte)(settings.CurrentDPIStage);
                 for (Int32 i = 0; i < CommDefine.DPI_STAGE; i++)
                 {
                     if (!Int32.TryParse(txtSettingStageX[i].Text, out _))
@@ -1107,12 +1107,12 @@ namespace App
                         txtSettingStageY[i].Text = m_iMaxNum.ToString();
                     }
 
-                    tmp.MouseDPIs[i].DPI_X = Convert.ToInt32(txtSettingStageX[i].Text);
-                    tmp.MouseDPIs[i].DPI_Y = Convert.ToInt32(txtSettingStageY[i].Text);
+                    settings.MouseDPIs[i].DPI_X = Convert.ToInt32(txtSettingStageX[i].Text);
+                    settings.MouseDPIs[i].DPI_Y = Convert.ToInt32(txtSettingStageY[i].Text);
 
                     if (CurDPIStage == i )
                     {
-                        UpdateDpiComponents((byte)(tmp.CurrentDPIStage));
+                        UpdateDpiComponents((byte)(settings.CurrentDPIStage));
                     }
                 }
 
@@ -1132,10 +1132,10 @@ namespace App
         /// </summary>
         void lblSettingStage_MouseEnter(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
             for (int i = 0; i < CommDefine.DPI_STAGE; i++)
             {
-                if(tmp.StageCheck [i])
+                if(settings.StageCheck [i])
                 {
                     lblSettingStageX[i].Image = lblSettingStageX[i].BmpDisable;
                     lblSettingStageY[i].Image = lblSettingStageY[i].BmpDisable;
@@ -1145,10 +1145,10 @@ namespace App
 
         void lblSettingStage_MouseLeave(object sender, EventArgs e)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
             for (int i = 0; i < CommDefine.DPI_STAGE; i++)
             {
-                if (tmp.StageCheck[i])
+                if (settings.StageCheck[i])
                 {
                     lblSettingStageX[i].Image = lblSettingStageX[i].BmpDisable;
                     lblSettingStageY[i].Image = lblSettingStageY[i].BmpDisable;
@@ -1162,22 +1162,22 @@ namespace App
         /// </summary>
         void ChangeCurDPIStage(Int32 iIndex)
         {
-            App.Struct.SettingsData tmp = modeData.settingsData;
+            App.Struct.SettingsData settings = modeData.settingsData;
             for (int i = 0; i < lblSettingStageX.Length; i++)
             {
                 if (i == iIndex)
                 {
                     lblSettingStageX[i].Image = lblSettingStageX[i].BmpDisable;
                     lblSettingStageY[i].Image = lblSettingStageY[i].BmpDisable;
-                    tmp.StageCheck[i] = true;
-                    SettingStageCheck[i] = tmp.StageCheck[i];
+                    settings.StageCheck[i] = true;
+                    SettingStageCheck[i] = settings.StageCheck[i];
                 }
                 else
                 {
                     lblSettingStageX[i].Image = lblSettingStageX[i].BmpNormal;
                     lblSettingStageY[i].Image = lblSettingStageY[i].BmpNormal;
-                    tmp.StageCheck[i] = false;
-                    SettingStageCheck[i] = tmp.StageCheck[i];
+                    settings.StageCheck[i] = false;
+                    SettingStageCheck[i] = settings.StageCheck[i];
                 }
 
             }
