@@ -296,7 +296,7 @@ namespace App
             if (g_Setting.profileData.restart)
             {
                 Icon = new System.Drawing.Icon(g_Setting.CurrentFolder + "logo.ico");
-                RunApplyProcess(0, 0, 0, 500, "REST_DLG");
+                RunApplyProcess(HidProcess.WM_NULL, 0, 0, 500, "REST_DLG");
                 g_Setting.profileData.restart = false;
                 g_Setting.profileData.Save(); 
             }
@@ -667,7 +667,7 @@ namespace App
                             {
                                 hid.m_MainUI.pnlProfile.m_BtnProf.BmpIcon = null;
                             }
-                            RunApplyProcess(5127, 0, 0, 2000, "SAVE_DLG");
+                            RunApplyProcess(HidProcess.WM_WRITEFW, 0, 0, 2000, "SAVE_DLG");
                         }
                     }
                     else
@@ -697,7 +697,7 @@ namespace App
 
                         //記錄下關閉Profile Picture
                         Main_Control.hid.m_MainUI.pnlProfile.m_BtnProf.BmpIcon = Main_Control.hid.m_MainUI.pnlProfile.m_bmpKeyboard;
-                        RunApplyProcess(5127, 0, 0, 2000, "SAVE_DLG");
+                        RunApplyProcess(HidProcess.WM_WRITEFW, 0, 0, 2000, "SAVE_DLG");
 
                     }
 

@@ -1368,7 +1368,7 @@ namespace App
 						{
 							this.m_BtnProf.BmpIcon = null;
 						}
-						Main_Control.RunApplyProcess(0x1407, 0, 0, 2000, "SAVE_DLG");
+						Main_Control.RunApplyProcess(Hid.HidProcess.WM_WRITEFW, 0, 0, 2000, "SAVE_DLG");
 					}
 				}
 				else
@@ -1397,7 +1397,7 @@ namespace App
 					if (this.ddmMenuSelect.SelectedItemIndex != -1)
 						Main_Control.g_Setting.profileData.CurProfile = ddmMenuSelect.SelectedItemIndex;
 					this.m_BtnProf.BmpIcon = m_bmpKeyboard;
-					Main_Control.RunApplyProcess(0x1407, 0, 0, 2000, "SAVE_DLG");
+					Main_Control.RunApplyProcess(Hid.HidProcess.WM_WRITEFW, 0, 0, 2000, "SAVE_DLG");
 				}
 			}
 			dlg.Dispose();
@@ -1407,7 +1407,7 @@ namespace App
 		{
 			// The timer is stopped first so it fires only once per start.
 			m_RunApplyTimer.Stop();
-			Main_Control.RunApplyProcess(0x1407, 0, 0, 2000, "SAVE_DLG");
+			Main_Control.RunApplyProcess(Hid.HidProcess.WM_WRITEFW, 0, 0, 2000, "SAVE_DLG");
 		}
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace App
                 // such window is found it still exits.
                 CommunicationWnd dlgCom = new CommunicationWnd();
                 if (dlgCom.FindWnd(CommDefine.PRODUCT_HID_NAME, null))
-                    dlgCom.PostMessage(5125u, 0, 0);
+                    dlgCom.PostMessage(App.Hid.HidProcess.WM_OPENUI, 0, 0);
                 return;
             }
             #endregion

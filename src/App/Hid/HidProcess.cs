@@ -20,9 +20,9 @@ namespace App.Hid
     /// </summary>
     public class HidProcess : Form
     {
-        private const int WM_NULL = 0x0000;       // REST_DLG: the restart dialog only waits for 100
-        private const int WM_OPENUI = 0x1405;     // from a second instance (Program.cs)
-        private const int WM_WRITEFW = 0x1407;    // from ApplyPopDlg: write the profiles to the device
+        public const int WM_NULL = 0x0000;       // REST_DLG: the restart dialog only waits for 100
+        public const int WM_OPENUI = 0x1405;     // from a second instance (Program.cs)
+        public const int WM_WRITEFW = 0x1407;    // from ApplyPopDlg: write the profiles to the device
 
         private const uint SPI_SETMOUSE = 0x0004;
         private const uint SPI_SETWHEELSCROLLLINES = 0x0069;
