@@ -261,11 +261,11 @@ namespace App.HidStruct
                 return false;
             return true;
         }
-        public void SetBreathinglight(EffectData effectdate, int btn, bool enableDisLight)
+        public void SetBreathinglight(EffectData effectData, int btn, bool enableDisLight)
         {
             // Duration in seconds is converted to units of 1024 ms: 3 s gives 3000 / 1024 = 2.
             // Results of zero are raised to 1.
-            var iduration = effectdate.duration * 1000;//by ms
+            var iduration = effectData.duration * 1000;//by ms
             var duration =iduration/1024;
             if (duration == 0)
                 duration = 1;
@@ -278,12 +278,12 @@ namespace App.HidStruct
                 FWData[0x5c] = Convert.ToByte(duration);
                 FWData[0x5d] = 0x01; // 1: Normal
                 FWData[0x5e] = 0x01; // 1: Normal
-                FWData[0x5f] = (byte)effectdate.controlList.Count;
-                for (var i = 0; i < effectdate.controlList.Count; i++)
+                FWData[0x5f] = (byte)effectData.controlList.Count;
+                for (var i = 0; i < effectData.controlList.Count; i++)
                 {
                     // Brightness 0 to 100 is scaled to 0 to 240: 50 becomes 120. Each step is four
                     // bytes, brightness then R, G, B.
-                    FWData[0x60 + 4 * i] = Convert.ToByte(effectdate.controlList[i].iBrightness * 2.4); // Brightness
+                    FWData[0x60 + 4 * i] = Convert.ToByte(effectData.controlList[i].iBrightness * 2.4); // Brightness
 
                     // With enableDisLight set the colour bytes are zeroed but brightness is still
                     // written.
@@ -295,9 +295,9 @@ namespace App.HidStruct
                     }
                     else
                     {
-                        FWData[0x61 + 4 * i] = effectdate.controlList[i].r; // R
-                        FWData[0x62 + 4 * i] = effectdate.controlList[i].g; // G
-                        FWData[0x63 + 4 * i] = effectdate.controlList[i].b; // B
+                        FWData[0x61 + 4 * i] = effectData.controlList[i].r; // R
+                        FWData[0x62 + 4 * i] = effectData.controlList[i].g; // G
+                        FWData[0x63 + 4 * i] = effectData.controlList[i].b; // B
                     }
                 }
 
@@ -308,10 +308,10 @@ namespace App.HidStruct
                 FWData[0x91] = Convert.ToByte(duration);
                 FWData[0x92] = 0x01; // 1: Normal
                 FWData[0x93] = 0x01; // 1: Normal
-                FWData[0x94] = (byte)effectdate.controlList.Count;
-                for (var i = 0; i < effectdate.controlList.Count; i++)
+                FWData[0x94] = (byte)effectData.controlList.Count;
+                for (var i = 0; i < effectData.controlList.Count; i++)
                 {
-                    FWData[0x95 + 4 * i] = Convert.ToByte(effectdate.controlList[i].iBrightness * 2.4); // Brightness
+                    FWData[0x95 + 4 * i] = Convert.ToByte(effectData.controlList[i].iBrightness * 2.4); // Brightness
                     if (enableDisLight)
                     {
                         FWData[0x96 + 4 * i] = 0;
@@ -320,9 +320,9 @@ namespace App.HidStruct
                     }
                     else
                     {
-                        FWData[0x96 + 4 * i] = effectdate.controlList[i].r; // R
-                        FWData[0x97 + 4 * i] = effectdate.controlList[i].g; // G
-                        FWData[0x98 + 4 * i] = effectdate.controlList[i].b; // B
+                        FWData[0x96 + 4 * i] = effectData.controlList[i].r; // R
+                        FWData[0x97 + 4 * i] = effectData.controlList[i].g; // G
+                        FWData[0x98 + 4 * i] = effectData.controlList[i].b; // B
                     }
                 }
             }
@@ -332,10 +332,10 @@ namespace App.HidStruct
                 FWData[0xc6] = Convert.ToByte(duration);
                 FWData[0xc7] = 0x01; // 1: Normal
                 FWData[0xc8] = 0x01; // 1: Normal
-                FWData[0xc9] = (byte)effectdate.controlList.Count;
-                for (var i = 0; i < effectdate.controlList.Count; i++)
+                FWData[0xc9] = (byte)effectData.controlList.Count;
+                for (var i = 0; i < effectData.controlList.Count; i++)
                 {
-                    FWData[0xca + 4 * i] = Convert.ToByte(effectdate.controlList[i].iBrightness * 2.4); // Brightness
+                    FWData[0xca + 4 * i] = Convert.ToByte(effectData.controlList[i].iBrightness * 2.4); // Brightness
                     if (enableDisLight)
                     {
                         FWData[0xcb + 4 * i] = 0;
@@ -344,9 +344,9 @@ namespace App.HidStruct
                     }
                     else
                     {
-                        FWData[0xcb + 4 * i] = effectdate.controlList[i].r; // R
-                        FWData[0xcc + 4 * i] = effectdate.controlList[i].g; // G
-                        FWData[0xcd + 4 * i] = effectdate.controlList[i].b; // B
+                        FWData[0xcb + 4 * i] = effectData.controlList[i].r; // R
+                        FWData[0xcc + 4 * i] = effectData.controlList[i].g; // G
+                        FWData[0xcd + 4 * i] = effectData.controlList[i].b; // B
                     }
                 }
             }
@@ -356,10 +356,10 @@ namespace App.HidStruct
                 FWData[0xfb] = Convert.ToByte(duration);
                 FWData[0xfc] = 0x01; // 1: Normal
                 FWData[0xfd] = 0x01; // 1: Normal
-                FWData[0xfe] = (byte)effectdate.controlList.Count;
-                for (var i = 0; i < effectdate.controlList.Count; i++)
+                FWData[0xfe] = (byte)effectData.controlList.Count;
+                for (var i = 0; i < effectData.controlList.Count; i++)
                 {
-                    FWData[0xff + 4 * i] = Convert.ToByte(effectdate.controlList[i].iBrightness * 2.4); // Brightness
+                    FWData[0xff + 4 * i] = Convert.ToByte(effectData.controlList[i].iBrightness * 2.4); // Brightness
                     if (enableDisLight)
                     {
                         FWData[0x100 + 4 * i] = 0;
@@ -368,9 +368,9 @@ namespace App.HidStruct
                     }
                     else
                     {
-                        FWData[0x100 + 4 * i] = effectdate.controlList[i].r; // R
-                        FWData[0x101 + 4 * i] = effectdate.controlList[i].g; // G
-                        FWData[0x102 + 4 * i] = effectdate.controlList[i].b; // B
+                        FWData[0x100 + 4 * i] = effectData.controlList[i].r; // R
+                        FWData[0x101 + 4 * i] = effectData.controlList[i].g; // G
+                        FWData[0x102 + 4 * i] = effectData.controlList[i].b; // B
                     }
                 }
             }
@@ -379,9 +379,9 @@ namespace App.HidStruct
         /// <summary>
         /// Directions other than EffectLeft and EffectRight leave the mode byte at 0x28 as it was.
         /// </summary>
-        public void SetCyclelight(EffectData effectdate, bool enableDisLight)
+        public void SetCyclelight(EffectData effectData, bool enableDisLight)
         {
-            switch (effectdate.direction.ToString())
+            switch (effectData.direction.ToString())
             {
                 case "EffectLeft":
                     FWData[0x28] = 0x04;
@@ -394,13 +394,13 @@ namespace App.HidStruct
 
             // Duration is in 512 ms units and forced into one byte, so byte 0x2A always receives
             // 0; 2 s gives 3.
-            var iduration = Convert.ToByte( ((effectdate.duration) * 1000) / 512);          // ms resultion
+            var iduration = Convert.ToByte( ((effectData.duration) * 1000) / 512);          // ms resultion
             FWData[0x29] = Convert.ToByte(iduration&0xff);
             FWData[0x2A] = Convert.ToByte(iduration >> 8 & 0xff);   
-            FWData[0x2B] = (byte)effectdate.controlList.Count;
-            for (var i = 0; i < effectdate.controlList.Count; i++)
+            FWData[0x2B] = (byte)effectData.controlList.Count;
+            for (var i = 0; i < effectData.controlList.Count; i++)
             {
-                FWData[0x2C + 4 * i] = Convert.ToByte(effectdate.controlList[i].iBrightness * 2.4); // Brightness
+                FWData[0x2C + 4 * i] = Convert.ToByte(effectData.controlList[i].iBrightness * 2.4); // Brightness
                 if (enableDisLight)
                 {
                     FWData[0x2D + 4 * i] = 0;
@@ -409,9 +409,9 @@ namespace App.HidStruct
                 }
                 else
                 {
-                    FWData[0x2D + 4 * i] = effectdate.controlList[i].r; // R 
-                    FWData[0x2E + 4 * i] = effectdate.controlList[i].g; // G
-                    FWData[0x2F + 4 * i] = effectdate.controlList[i].b; // B 
+                    FWData[0x2D + 4 * i] = effectData.controlList[i].r; // R 
+                    FWData[0x2E + 4 * i] = effectData.controlList[i].g; // G
+                    FWData[0x2F + 4 * i] = effectData.controlList[i].b; // B 
                 }
             }
         }

@@ -235,27 +235,27 @@ namespace App.Struct
             XmlElement xe = (XmlElement)rootXml.SelectSingleNode("Profile");
             if (xe != null)
             {
-                XmlNode profileElment = xe;
-                curProfileName = profileElment.GetXmlChildNodeValueStr("CurrentProfileName");
-                fwProfileName = profileElment.GetXmlChildNodeValueStr("FwProfileName");
+                XmlNode profileElement = xe;
+                curProfileName = profileElement.GetXmlChildNodeValueStr("CurrentProfileName");
+                fwProfileName = profileElement.GetXmlChildNodeValueStr("FwProfileName");
                 // Elements such as CurrentProfile and EnableProfileSwitch can be missing. Load
                 // relies on the helper to return a default for them, and Save then creates them.
-                curprofile = profileElment.GetXmlChildNodeValueInt("CurrentProfile");
-                enableProfileSwitch = profileElment.GetXmlChildNodeValueBool("EnableProfileSwitch");
-                AllowProfile = profileElment.GetXmlChildNodeValueInt("AllowProfileSwitch");
-                curLang = profileElment.GetXmlChildNodeValueStr("Lang");
-                restart = profileElment.GetXmlChildNodeValueBool("Restart");
+                curprofile = profileElement.GetXmlChildNodeValueInt("CurrentProfile");
+                enableProfileSwitch = profileElement.GetXmlChildNodeValueBool("EnableProfileSwitch");
+                AllowProfile = profileElement.GetXmlChildNodeValueInt("AllowProfileSwitch");
+                curLang = profileElement.GetXmlChildNodeValueStr("Lang");
+                restart = profileElement.GetXmlChildNodeValueBool("Restart");
                 
                 for (int i = 0; i < fwProfileSwitchName.Length; i++)
                 {
                     string fwName = string.Format("FwProfileSwitchName{0}", i);
-                    fwProfileSwitchName[i] = profileElment.GetXmlChildNodeValueStr(fwName);
+                    fwProfileSwitchName[i] = profileElement.GetXmlChildNodeValueStr(fwName);
                 }
 
                 for (int i = 0; i < CurfwProfileSwitchName.Length; i++)
                 {
                     string fwName = string.Format("CurfwProfileSwitchName{0}", i);
-                    CurfwProfileSwitchName[i] = profileElment.GetXmlChildNodeValueStr(fwName);
+                    CurfwProfileSwitchName[i] = profileElement.GetXmlChildNodeValueStr(fwName);
                 }
 
                 CommDefine.CreatePath(CommDefine.ProfilePath);
@@ -268,27 +268,27 @@ namespace App.Struct
             XmlElement xe = (XmlElement)rootXml.SelectSingleNode("Profile");
             if (xe != null)
             {
-                XmlNode profileElment = xe;
+                XmlNode profileElement = xe;
 
-                GARREVEX.PublicObj.SetDataNode(profileElment, "CurrentProfileName", curProfileName, rootXml);
-                GARREVEX.PublicObj.SetDataNode(profileElment, "FwProfileName", fwProfileName, rootXml);
-                GARREVEX.PublicObj.SetDataNode(profileElment, "CurrentProfile", curprofile.ToString(), rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "CurrentProfileName", curProfileName, rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "FwProfileName", fwProfileName, rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "CurrentProfile", curprofile.ToString(), rootXml);
 
-                GARREVEX.PublicObj.SetDataNode(profileElment, "EnableProfileSwitch", enableProfileSwitch.ToString(), rootXml);
-                GARREVEX.PublicObj.SetDataNode(profileElment, "AllowProfileSwitch", AllowProfile.ToString(), rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "EnableProfileSwitch", enableProfileSwitch.ToString(), rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "AllowProfileSwitch", AllowProfile.ToString(), rootXml);
 
-                GARREVEX.PublicObj.SetDataNode(profileElment, "Lang", curLang, rootXml);
-                GARREVEX.PublicObj.SetDataNode(profileElment, "Restart", restart.ToString(), rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "Lang", curLang, rootXml);
+                GARREVEX.PublicObj.SetDataNode(profileElement, "Restart", restart.ToString(), rootXml);
                 for (int i = 0; i < fwProfileSwitchName.Length; i++)
                 {
                     string fwName = string.Format("FwProfileSwitchName{0}", i);
-                    GARREVEX.PublicObj.SetDataNode(profileElment, fwName, fwProfileSwitchName[i], rootXml);
+                    GARREVEX.PublicObj.SetDataNode(profileElement, fwName, fwProfileSwitchName[i], rootXml);
                 }
 
                 for (int i = 0; i < CurfwProfileSwitchName.Length; i++)
                 {
                     string fwName = string.Format("CurfwProfileSwitchName{0}", i);
-                    GARREVEX.PublicObj.SetDataNode(profileElment, fwName, CurfwProfileSwitchName[i], rootXml);
+                    GARREVEX.PublicObj.SetDataNode(profileElement, fwName, CurfwProfileSwitchName[i], rootXml);
                 }
             }
             rootXml.Save(FullFilePathName);
@@ -512,11 +512,11 @@ namespace App.Struct
         public void SetLinkProgram(bool bLink,string linkPath)
         {
             string path = FilePath + "use.ini";
-            XmlNode profileElment = usedXml.SelectSingleNode("Profile");
+            XmlNode profileElement = usedXml.SelectSingleNode("Profile");
             bLinkProgram =bLink;
             LinkProgramPath = linkPath;
-            PublicObj.SetDataNode(profileElment, "LinkProgram", bLink.ToString(), usedXml);
-            PublicObj.SetDataNode(profileElment, "LinkProgramPath", linkPath, usedXml);
+            PublicObj.SetDataNode(profileElement, "LinkProgram", bLink.ToString(), usedXml);
+            PublicObj.SetDataNode(profileElement, "LinkProgramPath", linkPath, usedXml);
             usedXml.Save(path);
         }
 
